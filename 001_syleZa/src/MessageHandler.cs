@@ -11,7 +11,6 @@ using System.Collections;
 using System.Data;
 using System.Globalization;
 using Npgsql;
-using TCX.LicMgmt;
 
 namespace syleZa
 {

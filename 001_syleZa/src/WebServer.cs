@@ -834,7 +834,7 @@ namespace syleZa
                                     if (status == null)
                                     {
                                         status = ext.CreateProperty();
-                                        status.Name = "RoomStat";
+                                        status.Name = "ROOMSTAT";
                                         status.Type = PropertyType.String;
                                         status.Description = "Represents the room status for the corresponding room of the current extension";
                                     }

@@ -22,6 +22,7 @@ namespace syleZa
             // Configure the service isntallation
             this.ServiceName = "3cx Phone System for Hotel";
             this.CanStop = true;
+            this.CanPauseAndContinue = true;
             _messHandler = new MessageHandler();
              _pause = new ManualResetEvent(false);
 
@@ -86,8 +87,15 @@ namespace syleZa
                 _pause.Reset();
             }
 
-            // Asks the service control manager for 4 more seconds to finish stopping.
-            this.RequestAdditionalTime(4000);
+            // Asks the service control manager for 4 more seconds to finish stopping. Mono has no
+            // such manager and throws NotImplementedException, which must not end the stop.
+            try
+            {
+                this.RequestAdditionalTime(4000);
+            }
+            catch (System.NotImplementedException)
+            {
+            }
             base.OnStop();
             ExitCode = 0;
 
