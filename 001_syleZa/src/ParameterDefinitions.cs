@@ -46,5 +46,20 @@ namespace syleZa
         /// The direction of the entered hotel minibar codes.(left to right, no of items - code or code to no of items)
         /// </summary>
         public static ParameterObj MinibarDirect = new ParameterObj("HOTELMINIBARDIRECTION", "The direction of the entered hotel minibar codes.(left to right, no of items - code or code to no of items)", ParameterType.String, string.Empty);
+
+        /// <summary>
+        /// The number of the hotel IVR (guest IVR) whose EXTERNALLINK points to the hotel web server
+        /// </summary>
+        public static ParameterObj HotelIvr = new ParameterObj("HOTELIVR", "The number of the hotel IVR (guest IVR) whose EXTERNALLINK points to the hotel web server", ParameterType.String, string.Empty);
+
+        /// <summary>
+        /// The number of the IVR that places the wake-up calls
+        /// </summary>
+        public static ParameterObj WakeupDR = new ParameterObj("WAKEUPDR", "The number of the IVR that places the wake-up calls", ParameterType.String, string.Empty);
+
+        /// <summary>
+        /// Changed (1 or 2) whenever the web UI saves other groups, so the service reloads them
+        /// </summary>
+        public static ParameterObj GroupChanged = new ParameterObj("GROUPCHANGED", "Changed (1 or 2) whenever the web UI saves other groups, so the service reloads them", ParameterType.String, string.Empty);
     }
 }

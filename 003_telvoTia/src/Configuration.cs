@@ -11,6 +11,7 @@ using System.Drawing;
 using telvoTia.Base_Controls;
 using Gizmox.WebGUI.Common.Resources;
 using Gizmox.WebGUI.Forms.Layout;
+using syleZa;
 
 namespace telvoTia
 {
@@ -373,7 +374,7 @@ namespace telvoTia
             try
             {
                 Utilities.ClearError(ipPmsTextBox, ipPmsLabel);
-                Utilities.ClearError(portPmsTextBox, wakeDrLabel);
+                Utilities.ClearError(portPmsTextBox, portPmsLabel);
 
                 if ((ipPmsTextBox.Text == string.Empty) || !Utilities.IPValidatorRegex.IsMatch(ipPmsTextBox.Text.Trim()))
                 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Gizmox.WebGUI.Common;
 using Gizmox.WebGUI.Forms;
 using telvoTia.Base_Controls;
-using PBXInterfaceCommon;
 using System.IO;
 
 namespace telvoTia

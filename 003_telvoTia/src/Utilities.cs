@@ -16,13 +16,12 @@ using System.Data;
 using Npgsql;
 using System.Globalization;
 using System.Threading;
-using TCX.CRMWrapper;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Net.NetworkInformation;
 using cmStatus;
+using syleZa;
 using System.Linq;
-using telvoTia.DBUtility;
 using System.Security.Cryptography;
 
 namespace telvoTia
@@ -478,7 +477,7 @@ namespace telvoTia
         {
             get
             {
-                return @"Bin/3cxHotelConfFile.xml";
+                return @"Bin/3CXHotelConfFile.xml";
             }
         }
         public static string LicPath

@@ -78,6 +78,7 @@ namespace TCX.Configuration
         public List<Parameter> Parameters = new List<Parameter>();
         public List<Tenant> Tenants = new List<Tenant>();
         public List<Extension> Extensions = new List<Extension>();
+        public List<Group> Groups = new List<Group>();
 
         public event NotificationEventHandler Updated;
         public event NotificationEventHandler Inserted;
@@ -147,6 +148,19 @@ namespace TCX.Configuration
             return Extensions.ToArray();
         }
 
+        public Group[] GetExtensionGroups()
+        {
+            return Groups.ToArray();
+        }
+
+        /// <summary>
+        /// A new parameter; it joins the data on its Save()
+        /// </summary>
+        public Parameter CreateParameter()
+        {
+            return new Parameter();
+        }
+
         public Tenant[] GetTenants()
         {
             return Tenants.ToArray();
@@ -190,6 +204,21 @@ namespace TCX.Configuration
         public string Name;
         [XmlAttribute]
         public string Value = string.Empty;
+        [XmlAttribute]
+        public string Description = string.Empty;
+        [XmlAttribute]
+        public ParameterType Type;
+
+        public void Save()
+        {
+            PhoneSystem root = PhoneSystem.Root;
+            bool inserted = !root.Parameters.Contains(this);
+            if (inserted)
+            {
+                root.Parameters.Add(this);
+            }
+            root.Save("PARAMETER", this, inserted);
+        }
     }
 
     public class Tenant
@@ -242,6 +271,36 @@ namespace TCX.Configuration
     {
         [XmlAttribute]
         public string Name;
+        [XmlAttribute]
+        public string PromptFilename = string.Empty;
+        public List<DNProperty> Properties = new List<DNProperty>();
+
+        public DNProperty GetPropertyByName(string name)
+        {
+            DNProperty property = Properties.Find(p => p.Name == name);
+            if (property != null)
+            {
+                property.Owner = this;
+            }
+            return property;
+        }
+
+        public DNProperty CreateProperty()
+        {
+            return new DNProperty { Owner = this };
+        }
+
+        public void Save()
+        {
+            PhoneSystem.Root.Save("DN", this, false);
+        }
+
+        /// <summary>
+        /// The object is the loaded data itself, so there is nothing newer to read
+        /// </summary>
+        public void Refresh()
+        {
+        }
     }
 
     public class ExternalLine : DN
@@ -287,7 +346,7 @@ namespace TCX.Configuration
 
     public class DNProperty
     {
-        internal Extension Owner;
+        internal DN Owner;
 
         [XmlAttribute]
         public string Name;
@@ -300,10 +359,11 @@ namespace TCX.Configuration
 
         public void Save()
         {
-            bool inserted = !Owner.Properties.Contains(this);
+            List<DNProperty> properties = Owner is IVR ? ((IVR)Owner).Properties : ((Extension)Owner).Properties;
+            bool inserted = !properties.Contains(this);
             if (inserted)
             {
-                Owner.Properties.Add(this);
+                properties.Add(this);
             }
             PhoneSystem.Root.Save("DNPROP", this, inserted);
         }
@@ -311,6 +371,11 @@ namespace TCX.Configuration
 
     public class Extension : DN
     {
+        /// <summary>
+        /// Matches an e-mail address such as name@example.com
+        /// </summary>
+        public const string RegexEmail = @"^[\w.%+-]+@[\w-]+(\.[\w-]+)*\.[A-Za-z]{2,}$";
+
         [XmlAttribute]
         public string FirstName = string.Empty;
         [XmlAttribute]
@@ -327,6 +392,8 @@ namespace TCX.Configuration
         public int NoAnswerTimeout = 20;
         [XmlAttribute]
         public VMEmailOptionsType VMEmailOptions;
+        [XmlAttribute]
+        public bool VMEnabled;
         [XmlAttribute("CurrentProfile")]
         public string CurrentProfileName;
         public VMBInformation VoiceMailBox = new VMBInformation();

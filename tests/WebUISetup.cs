@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using syleZa;
+
+namespace Tests
+{
+    /// <summary>
+    /// Points the web UI's Utilities at the data folder and phone-system install of ServiceSetup,
+    /// with the web UI's language files in Data/Language
+    /// </summary>
+    public static class WebUISetup
+    {
+        private static bool _done;
+
+        public static void Init()
+        {
+            ServiceSetup.Init();
+            lock (ServiceSetup.Root)
+            {
+                if (_done)
+                {
+                    return;
+                }
+                string langDir = Path.Combine(ServiceSetup.DataPath, "Data/Language");
+                Directory.CreateDirectory(langDir);
+                string output = Path.GetDirectoryName(typeof(WebUISetup).Assembly.Location);
+                foreach (string file in Directory.GetFiles(Path.Combine(output, "Language")))
+                {
+                    File.Copy(file, Path.Combine(langDir, Path.GetFileName(file)), true);
+                }
+                // Setting the paths runs the static constructor first, which reads the settings
+                // from the machine's data folder (not there in a test); what it would read from
+                // the test's 3CXHotelConfFile.xml is set after it.
+                Type utilities = typeof(telvoTia.Utilities);
+                utilities.GetField("_appDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.DataPath);
+                utilities.GetField("appPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.PbxPath);
+                telvoTia.Utilities.ExistGroups = new List<string> { "Rooms" };
+                telvoTia.Utilities.CurrentProtocol = SuppProtocols.Fidelio;
+                if (telvoTia.Utilities.MadeCodeDict == null)
+                {
+                    telvoTia.Utilities.MadeCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
+                }
+                _done = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Xml;
+using Gizmox.WebGUI.Forms;
+using telvoTia;
+using Xunit;
+
+namespace Tests
+{
+    public class WebUITests
+    {
+        /// <summary>
+        /// Each page and dialog loads on the stand-in without an error and shows its texts in the
+        /// session's language (English by default); "list.N" names column N of a list
+        /// </summary>
+        [Theory]
+        [InlineData("LoginForm", "", "Please enter a user name.")]
+        [InlineData("RoomsCtrl", "extListView.1", "Room")]
+        [InlineData("CheckIn", "", "Check in")]
+        [InlineData("WakeupCalls", "wakeupCallsListView.2", "Wake-up time")]
+        [InlineData("Configuration", "portPmsLabel", "PMS port")]
+        [InlineData("SelectGroups", "selAllCheckBox", "Select all")]
+        [InlineData("Activate3Cx", "", "Please enter the licence key.")]
+        [InlineData("AdminCredentials", "userLabel", "User name")]
+        [InlineData("LogViewer", "mbLogsListView.1", "Time")]
+        public void PageLoadsTranslated(string page, string control, string expected)
+        {
+            WebUISetup.Init();
+            StringWriter output = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Control shown = Show(page);
+                if (control == string.Empty && shown is ContainerControl && page != "LoginForm" && page != "Activate3Cx")
+                {
+                    Assert.Equal(expected, shown.Text);
+                }
+                else if (control == string.Empty)
+                {
+                    // An empty form: the first check refuses it with a translated message
+                    Find(shown, page == "LoginForm" ? "LoginButton" : "activateButton").PerformClick();
+                    Assert.Contains("MessageBox (" + (page == "LoginForm" ? "Warning" : "Error") + ") Hotel Interface: " + expected, output.ToString());
+                }
+                else
+                {
+                    string[] parts = control.Split('.');
+                    Control ctrl = Find(shown, parts[0]);
+                    Assert.Equal(expected, parts.Length > 1 ? ((ListView)ctrl).Columns[int.Parse(parts[1])].Text : ctrl.Text);
+                }
+                Assert.DoesNotContain("An exception occurred", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+        }
+
+        private static Control Show(string page)
+        {
+            switch (page)
+            {
+                case "LoginForm": return ShowForm(new LoginForm());
+                case "CheckIn": return ShowForm(new CheckIn(null));
+                case "WakeupCalls":
+                    XmlDocument calls = new XmlDocument();
+                    calls.LoadXml("<WakeUpCalls><WakeUpCall Number=\"101\">2030-01-01 07:30</WakeUpCall></WakeUpCalls>");
+                    return ShowForm(new WakeupCalls(calls));
+                case "SelectGroups": return ShowForm(new SelectGroups(new Configuration(), null));
+                case "RoomsCtrl": return LoadPage(new RoomsCtrl(NodeType.All, new PhoneSysMainForm()));
+                case "Configuration": return LoadPage(new Configuration());
+                case "Activate3Cx": return LoadPage(new Activate3Cx());
+                case "AdminCredentials": return LoadPage(new AdminCredentials());
+                default: return LoadPage(new LogViewer(@"Data\Logs\Minibar.log"));
+            }
+        }
+
+        private static Control ShowForm(Form form)
+        {
+            form.ShowDialog();
+            return form;
+        }
+
+        private static Control LoadPage(UserControl page)
+        {
+            page.PerformLoad();
+            return page;
+        }
+
+        private static Control Find(Control root, string name)
+        {
+            if (root.Name == name)
+            {
+                return root;
+            }
+            foreach (Control child in root.Controls)
+            {
+                Control found = Find(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+}
