@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using LoggerNet;
 using syleZa;
 
 namespace Tests
@@ -31,8 +32,8 @@ namespace Tests
                     File.Copy(file, Path.Combine(langDir, Path.GetFileName(file)), true);
                 }
                 // Setting the paths runs the static constructor first, which reads the settings
-                // from the machine's data folder (not there in a test); what it would read from
-                // the test's 3CXHotelConfFile.xml is set after it.
+                // from the machine's data folder (/usr/share/Hotelmodule, if there); what it would
+                // read from the test's 3CXHotelConfFile.xml is set after it, the log included.
                 Type utilities = typeof(telvoTia.Utilities);
                 utilities.GetField("_appDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.DataPath);
                 utilities.GetField("appPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.PbxPath);
@@ -42,6 +43,7 @@ namespace Tests
                 {
                     telvoTia.Utilities.MadeCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
                 }
+                Log.Init(Path.Combine(ServiceSetup.DataPath, "Data/Logs/3CxHotelAppUtility.log"), Log.Severity.All, 65535);
                 _done = true;
             }
         }

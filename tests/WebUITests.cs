@@ -11,19 +11,21 @@ namespace Tests
     {
         /// <summary>
         /// Each page and dialog loads on the stand-in without an error and shows its texts in the
-        /// session's language (English by default); "list.N" names column N of a list
+        /// session's language (English by default). The text read is: "" the title, "name" a
+        /// control's text, "name.N" column N of a list, "!name" the message a click on an empty
+        /// form's button shows
         /// </summary>
         [Theory]
-        [InlineData("LoginForm", "", "Please enter a user name.")]
+        [InlineData("LoginForm", "!LoginButton", "(Warning) Hotel Interface: Please enter a user name.")]
         [InlineData("RoomsCtrl", "extListView.1", "Room")]
         [InlineData("CheckIn", "", "Check in")]
         [InlineData("WakeupCalls", "wakeupCallsListView.2", "Wake-up time")]
         [InlineData("Configuration", "portPmsLabel", "PMS port")]
         [InlineData("SelectGroups", "selAllCheckBox", "Select all")]
-        [InlineData("Activate3Cx", "", "Please enter the licence key.")]
+        [InlineData("Activate3Cx", "!activateButton", "(Error) Hotel Interface: Please enter the licence key.")]
         [InlineData("AdminCredentials", "userLabel", "User name")]
         [InlineData("LogViewer", "mbLogsListView.1", "Time")]
-        public void PageLoadsTranslated(string page, string control, string expected)
+        public void PageLoadsTranslated(string page, string text, string expected)
         {
             WebUISetup.Init();
             StringWriter output = new StringWriter();
@@ -32,23 +34,18 @@ namespace Tests
             try
             {
                 Control shown = Show(page);
-                if (control == string.Empty && shown is ContainerControl && page != "LoginForm" && page != "Activate3Cx")
+                Assert.DoesNotContain("An exception occurred", output.ToString());
+                string[] parts = text.TrimStart('!').Split('.');
+                Control ctrl = Find(shown, parts[0]);
+                if (text.StartsWith("!"))
                 {
-                    Assert.Equal(expected, shown.Text);
-                }
-                else if (control == string.Empty)
-                {
-                    // An empty form: the first check refuses it with a translated message
-                    Find(shown, page == "LoginForm" ? "LoginButton" : "activateButton").PerformClick();
-                    Assert.Contains("MessageBox (" + (page == "LoginForm" ? "Warning" : "Error") + ") Hotel Interface: " + expected, output.ToString());
+                    ctrl.PerformClick();
+                    Assert.Contains("MessageBox " + expected, output.ToString());
                 }
                 else
                 {
-                    string[] parts = control.Split('.');
-                    Control ctrl = Find(shown, parts[0]);
-                    Assert.Equal(expected, parts.Length > 1 ? ((ListView)ctrl).Columns[int.Parse(parts[1])].Text : ctrl.Text);
+                    Assert.Equal(expected, text == string.Empty ? shown.Text : parts.Length > 1 ? ((ListView)ctrl).Columns[int.Parse(parts[1])].Text : ctrl.Text);
                 }
-                Assert.DoesNotContain("An exception occurred", output.ToString());
             }
             finally
             {
