@@ -43,6 +43,12 @@ namespace Tests
                 {
                     telvoTia.Utilities.MadeCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
                 }
+                // The hosting values ASP.NET sets in the application's domain, read by forms authentication
+                foreach (string[] data in new[] { new[] { ".appDomain", "*" }, new[] { ".appPath", output + "/" }, new[] { ".appVPath", "/" }, new[] { ".appId", "tests" }, new[] { ".hostingVirtualPath", "/" } })
+                {
+                    AppDomain.CurrentDomain.SetData(data[0], data[1]);
+                }
+                telvoTia.PhoneSysMainForm.PipeName = "\\\\.\\pipe\\hotel-tests-" + Guid.NewGuid().ToString("N");
                 Log.Init(Path.Combine(ServiceSetup.DataPath, "Data/Logs/3CxHotelAppUtility.log"), Log.Severity.All, 65535);
                 _done = true;
             }

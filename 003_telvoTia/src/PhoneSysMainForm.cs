@@ -275,7 +275,7 @@ namespace telvoTia
 
         private void PipeReply(string reply)
         {
-            Log.Info("Message received from pipe:" + reply);
+            Log.Info("Reply from the service:" + reply);
             string[] parts = reply.Split(';');
             if (parts.Length < 2)
             {
