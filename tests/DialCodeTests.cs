@@ -1,4 +1,7 @@
 using System.IO;
+using System.IO.Pipes;
+using System.Text;
+using System.Text.RegularExpressions;
 using syleZa;
 using TCX.Configuration;
 using Xunit;
@@ -23,6 +26,148 @@ namespace Tests
                 Assert.Equal("RE|RN101|RS3|", h.NextFrame());
                 PhoneSystem.DataFile = PhoneSystem.DataFile; // loads the data file anew
                 Assert.Equal("3", PhoneSystem.Root.GetExtensions()[0].GetPropertyByName("ROOMSTAT").Value);
+            }
+        }
+
+        [Fact]
+        public void FidelioMinibarCodePostsOnePSAndLogsEachItem()
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            {
+                string answer = h.Get("102", "*55*1*2*2*1");
+
+                Assert.StartsWith("HTTP/1.1 200 OK", answer);
+                Assert.Contains("success.wav", answer);
+                Match ps = Regex.Match(h.NextFrame(), @"^PS\|RN102\|PTM\|MA1\|M#2\|MA2\|M#1\|DA\d{6}\|TI\d{6}\|P#(\d+)\|$");
+                Assert.True(ps.Success);
+                string log = PostingHarness.MinibarLog;
+                Assert.Contains("|Send 2 item(s) request for minibar code 1[Water] from extension 102 with sequence no " + ps.Groups[1].Value, log);
+                Assert.Contains("|Send 1 item(s) request for minibar code 2[Beer] from extension 102 with sequence no " + ps.Groups[1].Value, log);
+            }
+        }
+
+        [Theory]
+        [InlineData("*55*9*1")]     // unknown item
+        [InlineData("*55*1*2*2")]   // odd number of fields
+        [InlineData("*557")]        // maid codes end at 6 under Fidelio
+        [InlineData("*44*1*2")]     // another access code
+        public void RejectedCodesAnswerTheFailedMediaAndPostNothing(string to)
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            {
+                long minibarLog = PostingHarness.MinibarLog.Length;
+
+                string answer = h.Get("101", to);
+
+                Assert.StartsWith("HTTP/1.1 200 OK", answer);
+                Assert.Contains("<audio src=\"failed.wav\"/>", answer);
+                Assert.Equal(minibarLog, PostingHarness.MinibarLog.Length);
+                h.Get("101", "*551");
+                Assert.Equal("RE|RN101|RS1|", h.NextFrame()); // nothing was posted before it
+            }
+        }
+
+        [Fact]
+        public void TcxPmsMaidAndMinibarCodesSendStsAndMnbFrames()
+        {
+            using (var h = new PostingHarness(SuppProtocols.TCXPMS))
+            {
+                Assert.Contains("success.wav", h.Get("101", "*559"));
+                Assert.Contains("success.wav", h.Get("101", "*55*2*3"));
+
+                Assert.Equal("STS9   101", h.NextFrame());
+                Assert.Equal("MNB " + "*2*3".PadRight(30) + "  101", h.NextFrame());
+                Assert.Contains("|Send 3 item(s) request for minibar code 2[Beer] from extension 101", PostingHarness.MinibarLog);
+            }
+        }
+
+        [Fact]
+        public void TenDigitCodeRegistersAWakeUpCallForTheRoom()
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var ui = new NamedPipeClientStream(".", h.PipeName, PipeDirection.InOut))
+            {
+                ui.Connect(10000);
+                PostingHarness.Poll(() => PostingHarness.Invoke(h["_pipeServer"], "SendMessage", "") == null &&
+                    ((System.Collections.ICollection)typeof(PipeServer).GetField("_clients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h["_pipeServer"])).Count == 1);
+
+                string answer = h.Get("103", "*552612240630");
+                string unknownRoom = h.Get("999", "*552612240630");
+
+                Assert.StartsWith("HTTP/1.1 200 OK", answer);
+                Assert.Contains("Wake up call successfully registered from phone for ext='103': 2612240630", answer);
+                var ack = new byte[64];
+                Assert.Equal("ACK103;2026-12-24 06:30#", Encoding.UTF8.GetString(ack, 0, ui.Read(ack, 0, ack.Length)));
+                Assert.Contains("<Extension value=\"103\">2026-12-24 06:30</Extension>",
+                    File.ReadAllText(Path.Combine(ServiceSetup.DataPath, "Data/WakeupCalls/Wakeup_Calls.xml")));
+                Assert.StartsWith("HTTP/1.1 500 Internal Server Error", unknownRoom);
+            }
+        }
+
+        [Theory]
+        [InlineData("GET /?from=101&to=*553 HTTP/1.1\r\n\r\n", "HTTP/1.1 404 Not Found")]
+        [InlineData("GET /?dr=800&from=101&to= HTTP/1.1\r\n\r\n", "HTTP/1.1 404 Not Found")]
+        [InlineData("POST /?dr=800&from=101&to=*553 HTTP/1.1\r\n\r\n", "")]
+        public void RequestsWithoutTheFieldsOrNotGetGetNoDialCodeAnswer(string request, string answer)
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            {
+                string got = h.Http(request);
+
+                Assert.True(answer == "" ? got == "" : got.StartsWith(answer), got);
+            }
+        }
+
+        [Theory]
+        [InlineData("HOTELACCESSCODE", "#9", "#93", "success.wav")]
+        [InlineData("HOTELSUCCMEDIAFILE", "done.wav", "*553", "done.wav")]
+        [InlineData("HOTELFAILEDMEDIAFILE", "sorry.wav", "*558", "sorry.wav")]
+        [InlineData("USEHOTELMINIBAR", "0", "*55*1*2", "failed.wav")]
+        public void ParameterChangesTakeEffectOnTheNextRequest(string name, string value, string to, string media)
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            {
+                PostingHarness.ChangeParameter(name, value);
+
+                Assert.Contains("<audio src=\"" + media + "\"/>", h.Get("101", to));
+            }
+        }
+
+        [Fact]
+        public void MinibarItemsReloadAndDirectionSwitchAtRunTime()
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio, "USEHOTELMINIBAR", "0"))
+            {
+                Assert.Contains("failed.wav", h.Get("101", "*55*1*2"));
+                PostingHarness.ChangeParameter("USEHOTELMINIBAR", "1");
+                PostingHarness.ChangeParameter("HOTELMINIBARDIRECTION", "NumofItemsToCode");
+
+                Assert.Contains("success.wav", h.Get("101", "*55*3*2"));
+                Assert.Matches(@"^PS\|RN101\|PTM\|MA2\|M#3\|DA", h.NextFrame());
+            }
+        }
+
+        [Fact]
+        public void DialCodesOffStopTheServerAndANewPortMovesIt()
+        {
+            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            {
+                int oldPort = h.WebPort, newPort = PostingHarness.FreePort();
+                PostingHarness.ChangeParameter("HOTELWEBSERVPATH", newPort.ToString());
+                Assert.False(h.WebRunning);
+                // the restart is behind StartWebServer's licence check, which the stand-in refuses
+                h.StartWebServer();
+                Assert.Contains("success.wav", h.Http("GET /?dr=800&from=101&to=*551 HTTP/1.1\r\n\r\n", newPort));
+                Assert.Throws<System.Net.Sockets.SocketException>(() => h.Http("GET / HTTP/1.1\r\n\r\n", oldPort));
+
+                PostingHarness.ChangeParameter("HOTELDIALCODEEN", "0");
+                Assert.False(h.WebRunning);
+                Assert.Throws<System.Net.Sockets.SocketException>(() => h.Get("101", "*551"));
+                h.StartWebServer();
+                Assert.False(h.WebRunning); // Start keeps it off while the dial codes are off
+                PostingHarness.ChangeParameter("HOTELDIALCODEEN", "1");
+                h.StartWebServer();
+                Assert.Contains("success.wav", h.Get("101", "*551"));
             }
         }
     }

@@ -21,7 +21,7 @@ namespace Tests
     public sealed class PostingHarness : IDisposable
     {
         private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
-        public readonly MessageHandler Handler = new MessageHandler();
+        public readonly MessageHandler Handler;
         public readonly ManualResetEvent Pause = new ManualResetEvent(true);
         public readonly string PipeName = "HotelApp-" + Guid.NewGuid().ToString("N");
         public Socket Pms;
@@ -32,6 +32,7 @@ namespace Tests
             ServiceSetup.Init();
             ServiceSetup.ResetPhoneSystem();
             ReopenLogs();
+            Handler = new MessageHandler();
             string wakeUps = Path.Combine(ServiceSetup.DataPath, "Data/WakeupCalls/Wakeup_Calls.xml");
             File.WriteAllText(wakeUps, "<WakeUpCalls />");
             PhoneSystem root = PhoneSystem.Root;
