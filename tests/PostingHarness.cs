@@ -304,6 +304,7 @@ namespace Tests
             Invoke(this["_tcpConn"], "Disconnect");
             ((PipeServer)this["_pipeServer"]).CloseConnection();
             Pms.Close();
+            ServiceSetup.ResetPhoneSystem();
         }
 
         /// <summary>
