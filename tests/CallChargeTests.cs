@@ -30,8 +30,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Inserts a call of the room to the number, answered at the given time, and returns the
-        /// test's own marker for clean-up (the dialled number)
+        /// Inserts a call of the room to the number (each test's own, for clean-up), started 5 s
+        /// before it was answered
         /// </summary>
         private static void InsertCall(string room, string dialled, DateTime answered, TimeSpan duration, decimal cost)
         {

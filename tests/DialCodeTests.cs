@@ -88,8 +88,8 @@ namespace Tests
             using (var ui = new NamedPipeClientStream(".", h.PipeName, PipeDirection.InOut))
             {
                 ui.Connect(10000);
-                PostingHarness.Poll(() => PostingHarness.Invoke(h["_pipeServer"], "SendMessage", "") == null &&
-                    ((System.Collections.ICollection)typeof(PipeServer).GetField("_clients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h["_pipeServer"])).Count == 1);
+                var clients = (System.Collections.ICollection)typeof(PipeServer).GetField("_clients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h["_pipeServer"]);
+                PostingHarness.Poll(() => clients.Count == 1);
 
                 string answer = h.Get("103", "*552612240630");
                 string unknownRoom = h.Get("999", "*552612240630");
