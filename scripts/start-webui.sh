@@ -10,5 +10,6 @@ mkdir -p "$DATA/Bin" "$DATA/Data/Logs" "$DATA/Data/WakeupCalls"
 [ -f "$DATA/Data/WakeupCalls/Wakeup_Calls.xml" ] || echo "<WakeUpCalls />" > "$DATA/Data/WakeupCalls/Wakeup_Calls.xml"
 bash stubs/TCX/install.sh >/dev/null
 bash scripts/layout-webui.sh
+mkdir -p /usr/share/3CX/Data/Http/Interface/provisioning   # where the phone book files for the phones are written
 cd examples/WebUIHost/bin/Debug/net48
 MONO_IOMAP=all exec mono WebUIHost.exe

@@ -33,13 +33,21 @@ namespace Tests
         {
             WebUISetup.Init();
             ServiceSetup.ResetPhoneSystem();
+            GuestIn103();
+            HttpContext.Current = new HttpContext(new HttpRequest("PhoneSysMainForm.wgx", "http://localhost/PhoneSysMainForm.wgx", ""), new HttpResponse(TextWriter.Null));
+            Console.SetOut(_out);
+        }
+
+        /// <summary>
+        /// Room 103 checked in, in DND, clean and occupied, with a wake-up call
+        /// </summary>
+        private void GuestIn103()
+        {
             File.WriteAllText(_wakeUpFile, "<WakeUpCalls><Extension value=\"103\">2030-01-02 07:30</Extension></WakeUpCalls>");
             Extension guest = Ext("103");
             guest.Properties.Add(new DNProperty { Name = "STARTTIME", Value = "2030-01-01T10:00:00" });
             guest.Properties.Add(new DNProperty { Name = "ROOMSTAT", Value = "4" });
             guest.UserStatus = UserStatusType.LoggedOn;
-            HttpContext.Current = new HttpContext(new HttpRequest("PhoneSysMainForm.wgx", "http://localhost/PhoneSysMainForm.wgx", ""), new HttpResponse(TextWriter.Null));
-            Console.SetOut(_out);
         }
 
         public void Dispose()
@@ -237,21 +245,18 @@ namespace Tests
 
         /// <summary>
         /// W5: the wake-up calls dialog lists the calls of the XML; a deleted and an edited call
-        /// reach the XML and, over the pipe, the service (behind its licence check: a
-        /// MessageHandler with a real PipeServer), whose ACK replies update the rooms list
+        /// reach the XML and, over the pipe, the service (behind its licence check), whose log
+        /// shows them and whose ACK replies update the rooms list
         /// </summary>
         [Fact]
         public void W5_WakeUpCallsReachXmlAndService()
         {
-            MessageHandler service = new MessageHandler();
-            PipeServer pipe = new PipeServer { PipeName = PhoneSysMainForm.PipeName };
-            typeof(MessageHandler).GetField("_pipeServer", Any).SetValue(service, pipe);
-            ((Dictionary<string, DateTime>)Field(service, "_wakeUpCalls"))["103"] = new DateTime(2030, 1, 2, 7, 30, 0);
-            pipe.MessageReceived += (client, message) => Call(service, "_pipeServer_MessageReceived", client, message);
-            pipe.Start();
-            PhoneSysMainForm main = ShowMain();
-            try
+            using (PostingHarness service = new PostingHarness(SuppProtocols.Fidelio))
             {
+                GuestIn103();
+                ((Dictionary<string, DateTime>)service["_wakeUpCalls"])["103"] = new DateTime(2030, 1, 2, 7, 30, 0);
+                PhoneSysMainForm.PipeName = "\\\\.\\pipe\\" + service.PipeName;
+                PhoneSysMainForm main = ShowMain();
                 Poll(() => Field(main, "_pipe") != null);
                 main.ExtSelected(Ext("103"), true);
                 Find<Button>(main, "wakeupButton").PerformClick();
@@ -261,7 +266,7 @@ namespace Tests
                 Find<Button>(dialog, "okButton").PerformClick();
                 Poll(() => !main.WakeUpCallDict.ContainsKey("103"));
                 Assert.DoesNotContain("103", File.ReadAllText(_wakeUpFile));
-                Assert.Equal("103| |Away|0|Available||Clean, occupied", Rows(main)[2].Replace("Anna Smith", " "));
+                Assert.Equal("103|Anna Smith|Away|0|Available||Clean, occupied", Rows(main)[2]);
 
                 File.WriteAllText(_wakeUpFile, "<WakeUpCalls><Extension value=\"101\">2030-01-03 06:00</Extension></WakeUpCalls>");
                 main.ExtSelected(Ext("101"), true);
@@ -272,16 +277,12 @@ namespace Tests
                 Find<Button>(dialog, "okButton").PerformClick();
                 Poll(() => main.WakeUpCallDict.ContainsKey("101"));
                 Assert.Contains("<Extension value=\"101\">2030-01-03 06:45</Extension>", File.ReadAllText(_wakeUpFile));
-                Assert.Equal(new DateTime(2030, 1, 3, 6, 45, 0), ((Dictionary<string, DateTime>)Field(service, "_wakeUpCalls"))["101"]);
+                Assert.Equal(new DateTime(2030, 1, 3, 6, 45, 0), ((Dictionary<string, DateTime>)service["_wakeUpCalls"])["101"]);
                 Poll(() => Rows(main)[0].Contains("Thursday, January 3, 2030 6:45 AM"));
-                string log = string.Concat(Directory.GetFiles(Path.Combine(ServiceSetup.DataPath, "Data/Logs")).Select(File.ReadAllText));
+                string log = string.Concat(Directory.GetFiles(Path.Combine(ServiceSetup.DataPath, "Data/Logs")).Select(PostingHarness.ReadShared));
                 Assert.Contains("Message received from pipe:remove:103#", log);
                 Assert.Contains("Reply from the service:ACK103;rem", log);
                 Assert.Contains("Message received from pipe:101;2030-01-03 06:45#", log);
-            }
-            finally
-            {
-                pipe.CloseConnection();
             }
         }
 

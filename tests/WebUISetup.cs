@@ -33,7 +33,8 @@ namespace Tests
                 }
                 // Setting the paths runs the static constructor first, which reads the settings
                 // from the machine's data folder (/usr/share/Hotelmodule, if there); what it would
-                // read from the test's 3CXHotelConfFile.xml is set after it, the log included.
+                // read from the test's 3CXHotelConfFile.xml is set after it, the log included (one log
+                // shared with the service's tests: the logger is one per process).
                 Type utilities = typeof(telvoTia.Utilities);
                 utilities.GetField("_appDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.DataPath);
                 utilities.GetField("appPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.PbxPath);
@@ -49,7 +50,7 @@ namespace Tests
                     AppDomain.CurrentDomain.SetData(data[0], data[1]);
                 }
                 telvoTia.PhoneSysMainForm.PipeName = "\\\\.\\pipe\\hotel-tests-" + Guid.NewGuid().ToString("N");
-                Log.Init(Path.Combine(ServiceSetup.DataPath, "Data/Logs/3CxHotelAppUtility.log"), Log.Severity.All, 65535);
+                Log.Init(ServiceSetup.LogFile, Log.Severity.All, 65535);
                 _done = true;
             }
         }
