@@ -18,6 +18,9 @@ namespace WebUIHost
     ///   type NAME TEXT | click NAME | choose NAME ITEM | list NAME | show | quit
     ///   select ROOM   - what RoomsCtrl does behind its licence check: the main form's ExtSelected
     ///   event TYPE    - a client event (LogSesOut) to the session time-out component
+    /// Outside a real ASP.NET host, Mono's web configuration does not find the folder's web.config:
+    /// forms authentication takes the machine's defaults (cookie .ASPXAUTH, /default.aspx), and once
+    /// it has read them, appSettings (AvProfile) are read from the machine's configuration too.
     /// </summary>
     class Program : MarshalByRefObject
     {
