@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Web;
 using System.Web.Security;
 using Gizmox.WebGUI.Forms;
-using TCX.Configuration;
 using telvoTia;
 
 namespace WebUIHost
@@ -16,7 +15,6 @@ namespace WebUIHost
     /// for forms authentication, shows LoginForm and, once logged in, PhoneSysMainForm. Commands
     /// on standard input act on the named controls of the topmost form:
     ///   type NAME TEXT | click NAME | choose NAME ITEM | list NAME | show | quit
-    ///   select ROOM   - what RoomsCtrl does behind its licence check: the main form's ExtSelected
     ///   event TYPE    - a client event (LogSesOut) to the session time-out component
     /// Outside a real ASP.NET host, Mono's web configuration does not find the folder's web.config:
     /// forms authentication takes the machine's defaults (cookie .ASPXAUTH, /default.aspx), and once
@@ -111,14 +109,10 @@ namespace WebUIHost
                             Console.WriteLine((i == ((ListControl)ctrl).SelectedIndex ? "* " : "  ") + (ctrl is CheckedListBox ? (((CheckedListBox)ctrl).CheckedItems.Contains(((ListControl)ctrl).Items[i]) ? "[x] " : "[ ] ") : "") + ((ListControl)ctrl).Items[i]);
                     break;
                 case "show": Show(top, ""); break;
-                case "select":
-                    Extension ext = PhoneSystem.Root.GetExtensions().First(x => x.Number == words[1]);
-                    main.ExtSelected(ext, main.WakeUpCallDict.ContainsKey(ext.Number));
-                    break;
                 case "event":
                     ((Gizmox.WebGUI.Forms.Component)typeof(PhoneSysMainForm).GetField("sessionTimeOut", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).PerformEvent(words[1]);
                     break;
-                default: Console.WriteLine("commands: type NAME TEXT, click NAME, choose NAME ITEM, list NAME, show, select ROOM, event TYPE, quit"); break;
+                default: Console.WriteLine("commands: type NAME TEXT, click NAME, choose NAME ITEM, list NAME, show, event TYPE, quit"); break;
             }
         }
 
