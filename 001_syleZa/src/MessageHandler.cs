@@ -1884,18 +1884,13 @@ namespace syleZa
 
             foreach (string str in fieldsArr)
             {
-                // The loop stops at the first match, so the answer status is only seen if it comes
-                // before the room number. Otherwise answerStat stays empty and no check-out is
-                // done.
                 if (str.Contains(FiasFields.RoomNO))
                 {
                     roomNo = str.Replace(FiasFields.RoomNO, string.Empty);
-                    break;
                 }
                 else if (str.Contains(FiasFields.AnswStat))
                 {
                     answerStat = str.Replace(FiasFields.AnswStat, string.Empty);
-                    break;
                 }
             }
 
