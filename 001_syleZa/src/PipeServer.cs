@@ -28,6 +28,7 @@ namespace syleZa
         private const int BufferSize = 4096;
         private readonly List<Client> _clients = new List<Client>();
         private Thread _listenThread;
+        private NamedPipeServerStream _waiting;
         private volatile bool _running;
 
         /// <summary>
@@ -50,7 +51,7 @@ namespace syleZa
             {
                 try
                 {
-                    var stream = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                    var stream = _waiting = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     stream.WaitForConnection();
                     var client = new Client { Stream = stream };
                     lock (_clients)
@@ -129,6 +130,10 @@ namespace syleZa
         public void CloseConnection()
         {
             _running = false;
+            if (_waiting != null)
+            {
+                _waiting.Dispose();
+            }
             lock (_clients)
             {
                 foreach (Client client in _clients)
