@@ -40,8 +40,8 @@ namespace Tests
             {
                 int colon = e.IndexOf(':'), equals = e.LastIndexOf('=');
                 System.Xml.XmlNode node = Harness.SavedExt(e.Substring(0, colon)).SelectSingleNode(e.Substring(colon + 1, equals - colon - 1));
-                Assert.True(node != null, e);
-                Assert.True(e.Substring(equals + 1) == node.Value, e + " but was " + node.Value);
+                string value = node == null ? string.Empty : node.Value;
+                Assert.True(e.Substring(equals + 1) == value, e + " but was " + value);
             }
         }
 

@@ -75,6 +75,8 @@ namespace Tests
             string interpret;
             if (protocol == SuppProtocols.TCXPMS)
             {
+                // the sender waits 10 s between looks for a PMS connection; a test need not
+                Service.GetType("syleZa.TCPServerCon").GetField("CheckForConnTimeout", F).SetValue(null, 200);
                 Set("_tcpConn", New("TCPServerCon", Port, _queue, sem));
                 interpret = "InterpretMyPmsMess";
                 SetDelegate("SendMessWaitDelegate", "SendMPmsNewMessNotif");
@@ -204,6 +206,16 @@ namespace Tests
         {
             Assert.True(Pms.Server.Poll(15000000, SelectMode.SelectRead), "the service did not connect");
             return new Peer(Pms.AcceptSocket());
+        }
+
+        /// <summary>
+        /// Connects a fake PMS to the service's TCXPMS port
+        /// </summary>
+        public Peer ConnectPms()
+        {
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket.Connect(IPAddress.Loopback, Port);
+            return new Peer(socket);
         }
 
         public Peer ConnectPipe()

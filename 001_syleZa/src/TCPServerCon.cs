@@ -263,9 +263,9 @@ namespace syleZa
                             if (str.Contains(","))
                             {
                                 string[] names = str.Split(new char[] { ',' }, 2, StringSplitOptions.RemoveEmptyEntries);
-                                mObj.Variables.Add(MPmsObj.LNameVar, names[0]);
+                                mObj.Variables.Add(MPmsObj.LNameVar, names[0].Trim());
                                 if (names.Length > 1)
-                                    mObj.Variables.Add(MPmsObj.FNameVar, names[1]);
+                                    mObj.Variables.Add(MPmsObj.FNameVar, names[1].Trim());
                             }
                             else
                                 mObj.Variables.Add(MPmsObj.LNameVar, str.Trim());

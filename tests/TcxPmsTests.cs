@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using syleZa;
+using TCX.Configuration;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// S6: the TCXPMS protocol, the service listening on port_pms with a fake PMS connecting
+    /// </summary>
+    public class TcxPmsTests
+    {
+        const string ENQ = "\u0005", ACK = "\u0006", NAK = "\u0015";
+
+        /// <summary>
+        /// Sends the frames (STX and ETX added), waits for as many answers and for the service
+        /// to interpret them; returns the answers
+        /// </summary>
+        static string Send(Harness h, Peer pms, params string[] frames)
+        {
+            int done = h.Processed;
+            pms.Clear();
+            pms.Send(string.Concat(frames.Select(FiasTests.Rec)));
+            Harness.WaitUntil(() => pms.Text.Length >= frames.Length);
+            Harness.WaitUntil(() => h.Processed >= done + frames.Count(f => !f.StartsWith("NAM3")));
+            return pms.Text;
+        }
+
+        [Fact]
+        public void EnquiryAndCheckInAreAcknowledged()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            using (var pms = h.ConnectPms())
+            {
+                pms.Send(ENQ);
+                pms.WaitFor(ACK);
+                Assert.Equal(ACK, Send(h, pms, "CHK1   101"));
+                FiasTests.AssertSaved("101:@FirstName=;101:@LastName=101;101:@Internal=false;101:@CurrentProfile=Available");
+            }
+        }
+
+        [Theory]
+        [InlineData("CHK1   103;CHK0   103", "103:@FirstName=;103:@LastName=;103:@Internal=true")]
+        [InlineData("DND1   101", "101:@UserStatus=LoggedOn;101:@CurrentProfile=Away")]
+        [InlineData("MW 1   103;MW 0   103", "103:VoiceMailBox/@New=0;103:VoiceMailBox/@Total=3")]
+        [InlineData("NAM1Doe,Jane                103", "103:@FirstName=Jane;103:@LastName=Doe")]
+        [InlineData("NAM2Doe                     103", "103:@FirstName=;103:@LastName=Doe")]
+        [InlineData("NAM1Doe,Jane                101", "101:@FirstName=;101:@LastName=")]
+        [InlineData("NAM3Doe,Jane                103", "103:@FirstName=Anna;103:@LastName=Smith")]
+        [InlineData("NAM4Doe,Jane                103  101", "101:@FirstName=Jane;101:@LastName=Doe;101:@Internal=false;103:@FirstName=;103:@Internal=true")]
+        [InlineData("NAM4Doe,Jane                103  103", "103:@FirstName=Anna")]
+        [InlineData("RST0   103", "103:@Internal=true")]
+        public void RecordsSetTheRooms(string frames, string expected)
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            using (var pms = h.ConnectPms())
+            {
+                Harness.Ext("103").VoiceMailBox = new VMBInformation(3, 2);
+                string[] sent = frames.Split(';');
+                Assert.Equal(new string(ACK[0], sent.Length), Send(h, pms, sent));
+                FiasTests.AssertSaved(expected);
+            }
+        }
+
+        [Fact]
+        public void BadStatusIsAnsweredWithNak()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            using (var pms = h.ConnectPms())
+            {
+                Assert.Equal(NAK + NAK + NAK + ACK, Send(h, pms, "CHK2   101", "DND7   101", "MW 5   101", "DND0   101"));
+            }
+        }
+
+        [Fact]
+        public void WakeUpTimesAreSetForTodayOrTheNextDayAndCancelled()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            using (var pms = h.ConnectPms())
+            using (var pipe = h.ConnectPipe())
+            {
+                string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
+                Send(h, pms, "WKP0730  101", "WKP2430  102");
+                pipe.WaitFor("ACK101;" + today + " 07:30#ACK102;" + tomorrow + " 00:30#");
+                string file = System.IO.File.ReadAllText(h.WakeupFile);
+                Assert.Contains("<Extension value=\"101\">" + today + " 07:30</Extension>", file);
+                Assert.Contains("<Extension value=\"102\">" + tomorrow + " 00:30</Extension>", file);
+                Send(h, pms, "WKP      101");
+                pipe.WaitFor("ACK101;rem#");
+                Assert.Equal(new[] { "102" }, h.WakeUpCalls.Keys);
+                Assert.DoesNotContain("\"101\"", System.IO.File.ReadAllText(h.WakeupFile));
+            }
+        }
+
+        [Fact]
+        public void OnlyTheAcceptedPmsAddressMayConnect()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            {
+                PhoneSystem.Root.RaiseEvent("Updated", "PARAMETER", new Parameter { Name = "3CXPMSIP", Value = "127.0.0.2" });
+                using (var refused = h.ConnectPms())
+                {
+                    Harness.WaitUntil(() => refused.Closed);
+                }
+                PhoneSystem.Root.RaiseEvent("Updated", "PARAMETER", new Parameter { Name = "3CXPMSIP", Value = "127.0.0.1" });
+                using (var pms = h.ConnectPms())
+                {
+                    pms.Send(ENQ);
+                    pms.WaitFor(ACK);
+                }
+            }
+        }
+
+        [Fact]
+        public void LampMaidAndCallRegistrationGoOutWithTheHandshake()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            using (var pms = h.ConnectPms())
+            {
+                pms.Send(ENQ);
+                pms.WaitFor(ACK);
+                pms.Clear();
+                Extension room = Harness.Ext("101");
+                room.VoiceMailBox = new VMBInformation(2, 1);
+                PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
+                h.Call("SendMaidCode", "3", "101");
+                PhoneSystem.Root.RaiseEvent("Deleted", "ACTIVECONNECTION", new ActiveConnection { DN = new ExternalLine { Number = "10000" }, InternalParty = room, Status = ConnectionStatus.Connected });
+                foreach (string frame in new[] { "MW 1   101", "STS3   101", "MR 0001  101" })
+                {
+                    pms.WaitFor(ENQ);
+                    pms.Clear();
+                    pms.Send(ACK);
+                    pms.WaitFor(FiasTests.Rec(frame));
+                    Assert.Equal(FiasTests.Rec(frame), pms.Text);
+                    pms.Clear();
+                    pms.Send(ACK);
+                }
+            }
+        }
+    }
+}
