@@ -222,7 +222,17 @@ namespace Tests
         {
             var client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut);
             client.Connect(5000);
+            WaitForPipeClient((PipeServer)Get("_pipeServer"));
             return new Peer(client);
+        }
+
+        /// <summary>
+        /// Waits until the pipe server has taken the client that connected in
+        /// </summary>
+        public static void WaitForPipeClient(PipeServer server)
+        {
+            var clients = (ICollection)typeof(PipeServer).GetField("_clients", F).GetValue(server);
+            WaitUntil(() => clients.Count > 0);
         }
 
         public void Dispose()

@@ -139,6 +139,7 @@ namespace Tests
             server.Start();
             var client = new System.IO.Pipes.NamedPipeClientStream(".", server.PipeName.Substring(9), System.IO.Pipes.PipeDirection.InOut);
             client.Connect(5000);
+            Harness.WaitForPipeClient(server);
             using (var peer = new Peer(client))
             {
                 server.SendMessage("hello#");
