@@ -79,10 +79,11 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("GI|RN101|GNSmith|GFJohn|", "101:@FirstName=John;101:@LastName=Smith;101:@Internal=false;101:@CurrentProfile=Available;101:Properties/DNProperty[@Name='STARTTIME']/@Name=STARTTIME")]
+        [InlineData("GI|RN101|GNSmith|GFJohn|", "101:@FirstName=John;101:@LastName=Smith;101:@Internal=false")]
+        [InlineData("GI|RN101|GNWAGNER|GFBERNARD|", "101:@FirstName=BERNARD;101:@LastName=WAGNER;101:@Internal=false;101:@CurrentProfile=Available;101:Properties/DNProperty[@Name='STARTTIME']/@Name=STARTTIME")]
         [InlineData("GO|RN103|GSY|", "103:@FirstName=Anna;103:@LastName=Smith")]
         [InlineData("GO|RN103|GSN|", "103:@FirstName=;103:@LastName=;103:@Internal=true")]
-        [InlineData("GC|RN103|GNDoe|GFJane|", "103:@FirstName=Jane;103:@LastName=Doe")]
+        [InlineData("GC|RN103|GNWAGNER|GFJane|", "103:@FirstName=Jane;103:@LastName=WAGNER")]
         [InlineData("GC|RN102|RO103|", "102:@FirstName=Anna;102:@LastName=Smith;103:@FirstName=;103:@Internal=true")]
         [InlineData("XC|RN103|ASOK|", "103:@FirstName=;103:@LastName=")]
         [InlineData("XC|RN103|ASNG|", "103:@FirstName=Anna")]

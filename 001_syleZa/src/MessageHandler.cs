@@ -1828,21 +1828,21 @@ namespace syleZa
 
             foreach (string str in fieldsArr)
             {
-                if (str.Contains(FiasFields.RoomNO))
+                if (str.StartsWith(FiasFields.RoomNO))
                 {
                     roomNo = str.Replace(FiasFields.RoomNO, string.Empty);
                 }
-                else if (str.Contains(FiasFields.GuestName))
+                else if (str.StartsWith(FiasFields.GuestName))
                 {
-                    guestName = str.Replace(FiasFields.GuestName, string.Empty);
+                    guestName = str.Substring(FiasFields.GuestName.Length);
                 }
-                else if (str.Contains(FiasFields.FirstName))
+                else if (str.StartsWith(FiasFields.FirstName))
                 {
-                    firstName = str.Replace(FiasFields.FirstName, string.Empty);
+                    firstName = str.Substring(FiasFields.FirstName.Length);
                 }
-                else if (str.Contains(FiasFields.GuestTitle))
+                else if (str.StartsWith(FiasFields.GuestTitle))
                 {
-                    guestTile = str.Replace(FiasFields.GuestTitle, string.Empty);
+                    guestTile = str.Substring(FiasFields.GuestTitle.Length);
                 }
             }
 
@@ -1919,18 +1919,18 @@ namespace syleZa
                 }
                 else if (str.StartsWith(FiasFields.GuestName))
                 {
-                    guestName = str.Replace(FiasFields.GuestName, string.Empty);
+                    guestName = str.Substring(FiasFields.GuestName.Length);
                     continue;
                 }
                 else if (str.StartsWith(FiasFields.FirstName))
                 {//the guest might have a second name specified
                     // Fields are prepended, so a first name or title that comes after the last
                     // name still ends up in front of it.
-                    guestName = str.Replace(FiasFields.FirstName, string.Empty) + " " + guestName;
+                    guestName = str.Substring(FiasFields.FirstName.Length) + " " + guestName;
                 }
                 else if (str.StartsWith(FiasFields.GuestTitle))
                 {//the guest might have a second name specified
-                    guestName = str.Replace(FiasFields.GuestTitle, string.Empty) + " " + guestName;
+                    guestName = str.Substring(FiasFields.GuestTitle.Length) + " " + guestName;
                 }
             }
 
