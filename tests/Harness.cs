@@ -239,7 +239,12 @@ namespace Tests
         {
             _stop = true;
             _loop.Join(5000);
-            Get("_tcpConn").GetType().GetMethod("Disconnect").Invoke(Get("_tcpConn"), null);
+            // Disconnect aborts the link's threads; one aborted inside the logger's write would
+            // leave the log file open and every later line lost, so the logger is held meanwhile
+            lock (typeof(LoggerNet.Log).GetField("_lock", F).GetValue(null))
+            {
+                Get("_tcpConn").GetType().GetMethod("Disconnect").Invoke(Get("_tcpConn"), null);
+            }
             ((PipeServer)Get("_pipeServer")).CloseConnection();
             if (Pms != null)
             {
