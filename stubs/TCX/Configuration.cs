@@ -167,10 +167,16 @@ namespace TCX.Configuration
         }
 
         /// <summary>
-        /// Writes the data file back and raises Inserted for a new object, Updated otherwise
+        /// Adds the object to its list when it is new, writes the data file back and raises
+        /// Inserted for a new object, Updated otherwise
         /// </summary>
-        internal void Save(string entityName, object confObject, bool inserted)
+        internal void Save<T>(List<T> list, T confObject, string entityName)
         {
+            bool inserted = !list.Contains(confObject);
+            if (inserted)
+            {
+                list.Add(confObject);
+            }
             lock (_lock)
             {
                 string tmp = DataFile + ".tmp";
@@ -211,13 +217,7 @@ namespace TCX.Configuration
 
         public void Save()
         {
-            PhoneSystem root = PhoneSystem.Root;
-            bool inserted = !root.Parameters.Contains(this);
-            if (inserted)
-            {
-                root.Parameters.Add(this);
-            }
-            root.Save("PARAMETER", this, inserted);
+            PhoneSystem.Root.Save(PhoneSystem.Root.Parameters, this, "PARAMETER");
         }
     }
 
@@ -265,14 +265,6 @@ namespace TCX.Configuration
     {
         [XmlAttribute]
         public string Number;
-    }
-
-    public class IVR : DN
-    {
-        [XmlAttribute]
-        public string Name;
-        [XmlAttribute]
-        public string PromptFilename = string.Empty;
         public List<DNProperty> Properties = new List<DNProperty>();
 
         public DNProperty GetPropertyByName(string name)
@@ -289,10 +281,19 @@ namespace TCX.Configuration
         {
             return new DNProperty { Owner = this };
         }
+    }
+
+    public class IVR : DN
+    {
+        [XmlAttribute]
+        public string Name;
+        [XmlAttribute]
+        public string PromptFilename = string.Empty;
+
 
         public void Save()
         {
-            PhoneSystem.Root.Save("DN", this, false);
+            PhoneSystem.Root.Save(PhoneSystem.Root.Tenants.Find(t => t.IVRs.Contains(this)).IVRs, this, "DN");
         }
 
         /// <summary>
@@ -359,13 +360,7 @@ namespace TCX.Configuration
 
         public void Save()
         {
-            List<DNProperty> properties = Owner is IVR ? ((IVR)Owner).Properties : ((Extension)Owner).Properties;
-            bool inserted = !properties.Contains(this);
-            if (inserted)
-            {
-                properties.Add(this);
-            }
-            PhoneSystem.Root.Save("DNPROP", this, inserted);
+            PhoneSystem.Root.Save(Owner.Properties, this, "DNPROP");
         }
     }
 
@@ -400,7 +395,6 @@ namespace TCX.Configuration
         public Group[] Groups = new Group[0];
         public FwdProfile[] FwdProfiles = new FwdProfile[0];
         public PhoneDevice[] PhoneDevices = new PhoneDevice[0];
-        public List<DNProperty> Properties = new List<DNProperty>();
         public List<PhoneBookEntry> PhoneBook = new List<PhoneBookEntry>();
 
         [XmlIgnore]
@@ -410,20 +404,6 @@ namespace TCX.Configuration
             set { CurrentProfileName = value == null ? null : value.Name; }
         }
 
-        public DNProperty GetPropertyByName(string name)
-        {
-            DNProperty property = Properties.Find(p => p.Name == name);
-            if (property != null)
-            {
-                property.Owner = this;
-            }
-            return property;
-        }
-
-        public DNProperty CreateProperty()
-        {
-            return new DNProperty { Owner = this };
-        }
 
         public PhoneBookEntry[] GetPhoneBookEntries()
         {
@@ -432,13 +412,7 @@ namespace TCX.Configuration
 
         public void Save()
         {
-            PhoneSystem root = PhoneSystem.Root;
-            bool inserted = !root.Extensions.Contains(this);
-            if (inserted)
-            {
-                root.Extensions.Add(this);
-            }
-            root.Save("DN", this, inserted);
+            PhoneSystem.Root.Save(PhoneSystem.Root.Extensions, this, "DN");
         }
     }
 
