@@ -57,10 +57,10 @@ namespace Tests
             InsertCall("101", dialled, answered, new TimeSpan(1, 2, 5), 12.5m);
             try
             {
-                using (var h = new PostingHarness(SuppProtocols.Fidelio))
+                using (var h = new Harness(SuppProtocols.Fidelio))
                 {
                     // the lookup waits CALLHISTITERIVL + 30 s; -30 makes it due at once
-                    PostingHarness.ChangeParameter("CALLHISTITERIVL", "-30");
+                    Harness.ChangeParameter("CALLHISTITERIVL", "-30");
                     Extension room = PhoneSystem.Root.GetExtensions()[0];
 
                     EndCall(7, new ExternalLine { Number = "10000" }, room, answered);
@@ -70,7 +70,7 @@ namespace Tests
                     Assert.True(ps.Success);
                     Assert.Equal(answered.AddSeconds(-5).ToString("yyMMddHHmmss"), ps.Groups[1].Value + ps.Groups[2].Value);
                     Assert.Contains("|Sending call charge information from extension 101 to destination " + dialled + " with sequence no " + ps.Groups[3].Value,
-                        PostingHarness.CallChargeLog);
+                        Harness.Log("CallCharge.log"));
                 }
             }
             finally
@@ -92,7 +92,7 @@ namespace Tests
             InsertCall("102", dialled, answered, TimeSpan.FromSeconds(30), decimal.Parse(cost, System.Globalization.CultureInfo.InvariantCulture));
             try
             {
-                using (var h = new PostingHarness(SuppProtocols.Fidelio, "CALLHISTITERIVL", "-30"))
+                using (var h = new Harness(SuppProtocols.Fidelio, "CALLHISTITERIVL", "-30"))
                 {
                     Extension room = PhoneSystem.Root.GetExtensions()[1];
                     room.Groups[0].Name = group;
@@ -107,7 +107,7 @@ namespace Tests
                         EndCall(8, line, room, answered);
                     }
                     h.Call("CheckWakeUpCalls");
-                    h.Get("102", "*551"); // a maid code after it: the next frame shows what came first
+                    h.Dial("102", "*551"); // a maid code after it: the next frame shows what came first
 
                     string frame = h.NextFrame();
                     if (posted == null)
@@ -129,12 +129,12 @@ namespace Tests
         [Fact]
         public void ACallNotYetDueStaysQueued()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
                 EndCall(9, new ExternalLine { Number = "10000" }, PhoneSystem.Root.GetExtensions()[0], DateTime.Now);
                 h.Call("CheckWakeUpCalls");
 
-                Assert.Equal(1, PostingHarness.Invoke(h["_scheduledCostCalls"], "get_Count"));
+                Assert.Equal(1, Harness.Invoke(h.Get("_scheduledCostCalls"), "get_Count"));
             }
         }
 
@@ -143,7 +143,7 @@ namespace Tests
         [InlineData("WriteCallChargeLog", "CallCharge.log")]
         public void LogsAreEmptiedPastTheirSizeLimit(string write, string file)
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
                 int minibarLimit = Utilities.MaxMinibarLogSize, chargeLimit = Utilities.MaxCallChargeLogSize;
                 try
@@ -152,7 +152,7 @@ namespace Tests
                     Utilities.MaxMinibarLogSize = Utilities.MaxCallChargeLogSize = 5;
                     h.Call(write, "second line");
 
-                    Assert.Equal("second line" + Environment.NewLine, PostingHarness.ReadShared(System.IO.Path.Combine(ServiceSetup.DataPath, "Data/Logs/" + file)));
+                    Assert.Equal("second line" + Environment.NewLine, Harness.Log(file));
                 }
                 finally
                 {

@@ -1,6 +1,4 @@
 using System.IO;
-using System.IO.Pipes;
-using System.Text;
 using System.Text.RegularExpressions;
 using syleZa;
 using TCX.Configuration;
@@ -17,9 +15,9 @@ namespace Tests
         [Fact]
         public void FidelioMaidCodeAnswersSuccessStoresRoomStatusAndPostsRE()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
-                string answer = h.Get("101", "*553");
+                string answer = h.Dial("101", "*553");
 
                 Assert.StartsWith("HTTP/1.1 200 OK", answer);
                 Assert.Contains("<audio src=\"success.wav\"/>", answer);
@@ -32,15 +30,15 @@ namespace Tests
         [Fact]
         public void FidelioMinibarCodePostsOnePSAndLogsEachItem()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
-                string answer = h.Get("102", "*55*1*2*2*1");
+                string answer = h.Dial("102", "*55*1*2*2*1");
 
                 Assert.StartsWith("HTTP/1.1 200 OK", answer);
                 Assert.Contains("success.wav", answer);
                 Match ps = Regex.Match(h.NextFrame(), @"^PS\|RN102\|PTM\|MA1\|M#2\|MA2\|M#1\|DA\d{6}\|TI\d{6}\|P#(\d+)\|$");
                 Assert.True(ps.Success);
-                string log = PostingHarness.MinibarLog;
+                string log = Harness.Log("Minibar.log");
                 Assert.Contains("|Send 2 item(s) request for minibar code 1[Water] from extension 102 with sequence no " + ps.Groups[1].Value, log);
                 Assert.Contains("|Send 1 item(s) request for minibar code 2[Beer] from extension 102 with sequence no " + ps.Groups[1].Value, log);
             }
@@ -53,16 +51,16 @@ namespace Tests
         [InlineData("*44*1*2")]     // another access code
         public void RejectedCodesAnswerTheFailedMediaAndPostNothing(string to)
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
-                long minibarLog = PostingHarness.MinibarLog.Length;
+                long minibarLog = Harness.Log("Minibar.log").Length;
 
-                string answer = h.Get("101", to);
+                string answer = h.Dial("101", to);
 
                 Assert.StartsWith("HTTP/1.1 200 OK", answer);
                 Assert.Contains("<audio src=\"failed.wav\"/>", answer);
-                Assert.Equal(minibarLog, PostingHarness.MinibarLog.Length);
-                h.Get("101", "*551");
+                Assert.Equal(minibarLog, Harness.Log("Minibar.log").Length);
+                h.Dial("101", "*551");
                 Assert.Equal("RE|RN101|RS1|", h.NextFrame()); // nothing was posted before it
             }
         }
@@ -70,36 +68,30 @@ namespace Tests
         [Fact]
         public void TcxPmsMaidAndMinibarCodesSendStsAndMnbFrames()
         {
-            using (var h = new PostingHarness(SuppProtocols.TCXPMS))
+            using (var h = new Harness(SuppProtocols.TCXPMS))
             {
-                Assert.Contains("success.wav", h.Get("101", "*559"));
-                Assert.Contains("success.wav", h.Get("101", "*55*2*3"));
+                Assert.Contains("success.wav", h.Dial("101", "*559"));
+                Assert.Contains("success.wav", h.Dial("101", "*55*2*3"));
 
                 Assert.Equal("STS9   101", h.NextFrame());
                 Assert.Equal("MNB " + "*2*3".PadRight(30) + "  101", h.NextFrame());
-                Assert.Contains("|Send 3 item(s) request for minibar code 2[Beer] from extension 101", PostingHarness.MinibarLog);
+                Assert.Contains("|Send 3 item(s) request for minibar code 2[Beer] from extension 101", Harness.Log("Minibar.log"));
             }
         }
 
         [Fact]
         public void TenDigitCodeRegistersAWakeUpCallForTheRoom()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
-            using (var ui = new NamedPipeClientStream(".", h.PipeName, PipeDirection.InOut))
+            using (var h = new Harness(SuppProtocols.Fidelio))
+            using (var pipe = h.ConnectPipe())
             {
-                ui.Connect(10000);
-                var clients = (System.Collections.ICollection)typeof(PipeServer).GetField("_clients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(h["_pipeServer"]);
-                PostingHarness.Poll(() => clients.Count == 1);
-
-                string answer = h.Get("103", "*552612240630");
-                string unknownRoom = h.Get("999", "*552612240630");
+                string answer = h.Dial("103", "*552612240630");
+                string unknownRoom = h.Dial("999", "*552612240630");
 
                 Assert.StartsWith("HTTP/1.1 200 OK", answer);
                 Assert.Contains("Wake up call successfully registered from phone for ext='103': 2612240630", answer);
-                var ack = new byte[64];
-                Assert.Equal("ACK103;2026-12-24 06:30#", Encoding.UTF8.GetString(ack, 0, ui.Read(ack, 0, ack.Length)));
-                Assert.Contains("<Extension value=\"103\">2026-12-24 06:30</Extension>",
-                    File.ReadAllText(Path.Combine(ServiceSetup.DataPath, "Data/WakeupCalls/Wakeup_Calls.xml")));
+                Assert.Equal("ACK103;2026-12-24 06:30#", pipe.WaitFor("ACK103;2026-12-24 06:30#"));
+                Assert.Contains("<Extension value=\"103\">2026-12-24 06:30</Extension>", File.ReadAllText(Harness.WakeupFile));
                 Assert.StartsWith("HTTP/1.1 500 Internal Server Error", unknownRoom);
             }
         }
@@ -110,7 +102,7 @@ namespace Tests
         [InlineData("POST /?dr=800&from=101&to=*553 HTTP/1.1\r\n\r\n", "")]
         public void RequestsWithoutTheFieldsOrNotGetGetNoDialCodeAnswer(string request, string answer)
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
                 string got = h.Http(request);
 
@@ -125,24 +117,24 @@ namespace Tests
         [InlineData("USEHOTELMINIBAR", "0", "*55*1*2", "failed.wav")]
         public void ParameterChangesTakeEffectOnTheNextRequest(string name, string value, string to, string media)
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
-                PostingHarness.ChangeParameter(name, value);
+                Harness.ChangeParameter(name, value);
 
-                Assert.Contains("<audio src=\"" + media + "\"/>", h.Get("101", to));
+                Assert.Contains("<audio src=\"" + media + "\"/>", h.Dial("101", to));
             }
         }
 
         [Fact]
         public void MinibarItemsReloadAndDirectionSwitchAtRunTime()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio, "USEHOTELMINIBAR", "0"))
+            using (var h = new Harness(SuppProtocols.Fidelio, "USEHOTELMINIBAR", "0"))
             {
-                Assert.Contains("failed.wav", h.Get("101", "*55*1*2"));
-                PostingHarness.ChangeParameter("USEHOTELMINIBAR", "1");
-                PostingHarness.ChangeParameter("HOTELMINIBARDIRECTION", "NumofItemsToCode");
+                Assert.Contains("failed.wav", h.Dial("101", "*55*1*2"));
+                Harness.ChangeParameter("USEHOTELMINIBAR", "1");
+                Harness.ChangeParameter("HOTELMINIBARDIRECTION", "NumofItemsToCode");
 
-                Assert.Contains("success.wav", h.Get("101", "*55*3*2"));
+                Assert.Contains("success.wav", h.Dial("101", "*55*3*2"));
                 Assert.Matches(@"^PS\|RN101\|PTM\|MA2\|M#3\|DA", h.NextFrame());
             }
         }
@@ -150,24 +142,24 @@ namespace Tests
         [Fact]
         public void DialCodesOffStopTheServerAndANewPortMovesIt()
         {
-            using (var h = new PostingHarness(SuppProtocols.Fidelio))
+            using (var h = new Harness(SuppProtocols.Fidelio))
             {
-                int oldPort = h.WebPort, newPort = PostingHarness.FreePort();
-                PostingHarness.ChangeParameter("HOTELWEBSERVPATH", newPort.ToString());
+                int oldPort = h.WebPort, newPort = Harness.FreePort();
+                Harness.ChangeParameter("HOTELWEBSERVPATH", newPort.ToString());
                 Assert.False(h.WebRunning);
                 // the restart is behind StartWebServer's licence check, which the stand-in refuses
                 h.StartWebServer();
                 Assert.Contains("success.wav", h.Http("GET /?dr=800&from=101&to=*551 HTTP/1.1\r\n\r\n", newPort));
                 Assert.Throws<System.Net.Sockets.SocketException>(() => h.Http("GET / HTTP/1.1\r\n\r\n", oldPort));
 
-                PostingHarness.ChangeParameter("HOTELDIALCODEEN", "0");
+                Harness.ChangeParameter("HOTELDIALCODEEN", "0");
                 Assert.False(h.WebRunning);
-                Assert.Throws<System.Net.Sockets.SocketException>(() => h.Get("101", "*551"));
+                Assert.Throws<System.Net.Sockets.SocketException>(() => h.Dial("101", "*551"));
                 h.StartWebServer();
                 Assert.False(h.WebRunning); // Start keeps it off while the dial codes are off
-                PostingHarness.ChangeParameter("HOTELDIALCODEEN", "1");
+                Harness.ChangeParameter("HOTELDIALCODEEN", "1");
                 h.StartWebServer();
-                Assert.Contains("success.wav", h.Get("101", "*551"));
+                Assert.Contains("success.wav", h.Dial("101", "*551"));
             }
         }
     }

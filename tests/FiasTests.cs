@@ -13,63 +13,30 @@ namespace Tests
     /// </summary>
     public class FiasTests
     {
-        public static string Rec(string record)
-        {
-            return "\u0002" + record + "\u0003";
-        }
-
-        /// <summary>
-        /// Sends the records and waits until the service has interpreted them all
-        /// </summary>
-        public static void Send(Harness h, Peer pms, params string[] records)
-        {
-            int done = h.Processed;
-            foreach (string r in records)
-            {
-                pms.Send(Rec(r));
-            }
-            Harness.WaitUntil(() => h.Processed >= done + records.Count(r => r.Contains("|")));
-        }
-
-        /// <summary>
-        /// Checks "ext:xpath=value" against the stand-in's data file
-        /// </summary>
-        public static void AssertSaved(string expectations)
-        {
-            foreach (string e in expectations.Split(';'))
-            {
-                int colon = e.IndexOf(':'), equals = e.LastIndexOf('=');
-                System.Xml.XmlNode node = Harness.SavedExt(e.Substring(0, colon)).SelectSingleNode(e.Substring(colon + 1, equals - colon - 1));
-                string value = node == null ? string.Empty : node.Value;
-                Assert.True(e.Substring(equals + 1) == value, e + " but was " + value);
-            }
-        }
-
         [Fact]
         public void LinkStartIsAnsweredAndLinkAliveAsksForTheDatabaseOnce()
         {
             try
             {
                 using (var h = new Harness(SuppProtocols.Fidelio))
-                using (var pms = h.AcceptPms())
                 {
                     Utilities.HasToRequestDbSwapOnStartUp = true;
-                    pms.Send(Rec("LS|DA261214|TI120000|"));
-                    string got = pms.WaitFor("\u0002LA|");
+                    h.Pms.Send(Harness.Rec("LS|DA261214|TI120000|"));
+                    string got = h.Pms.WaitFor("\u0002LA|");
                     Assert.Matches("^\u0002LD\\|DA\\d{6}\\|TI\\d{6}\\|V#1.01\\|IFPB\\|\u0003\u0002LR\\|RIGI\\|FLRNG#GSGNGFGTSF\\|\u0003", got);
                     foreach (string r in new[] { "GOFLRNG#GSSF", "GCFLRNROG#GSGNGFGT", "WRFLRNDATI", "WCFLRNDATI", "WAFLRNDATIAS", "REFLRNDNCSRSVMML",
                         "PSFLRNTADATIP#DDPTMAM#DUWSSO", "PAFLRNDATIASP#WSSO" })
                     {
-                        Assert.Contains(Rec("LR|RI" + r.Replace("FL", "|FL") + "|"), got);
+                        Assert.Contains(Harness.Rec("LR|RI" + r.Replace("FL", "|FL") + "|"), got);
                     }
                     Assert.Matches("\u0002LA\\|DA\\d{6}\\|TI\\d{6}\\|\u0003$", got);
                     Assert.DoesNotContain("DR|", got);
 
-                    Send(h, pms, "LA|DA261214|TI120100|", "LA|DA261214|TI120200|", "WC|RN101|");
-                    pms.WaitFor("\u0002DR|");
-                    Send(h, pms, "LA|DA261214|TI120300|");
+                    h.Send("LA|DA261214|TI120100|", "LA|DA261214|TI120200|", "WC|RN101|");
+                    h.Pms.WaitFor("\u0002DR|");
+                    h.Send("LA|DA261214|TI120300|");
                     System.Threading.Thread.Sleep(300);
-                    Assert.Single(Regex.Matches(pms.Text, "DR\\|").Cast<Match>());
+                    Assert.Single(Regex.Matches(h.Pms.Text, "DR\\|").Cast<Match>());
                 }
             }
             finally
@@ -92,10 +59,9 @@ namespace Tests
         public void GuestRecordsSetTheRooms(string record, string expected)
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             {
-                Send(h, pms, record);
-                AssertSaved(expected);
+                h.Send(record);
+                Harness.AssertSaved(expected);
             }
         }
 
@@ -103,18 +69,17 @@ namespace Tests
         public void WakeUpRequestAndClearReachThePipeAndTheFile()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             using (var pipe = h.ConnectPipe())
             {
-                Send(h, pms, "WR|RN101|DA261215|TI073000|", "WR|RN999|DA261215|TI073000|");
+                h.Send("WR|RN101|DA261215|TI073000|", "WR|RN999|DA261215|TI073000|");
                 pipe.WaitFor("ACK101;2026-12-15 07:30#");
-                Assert.Contains("<Extension value=\"101\">2026-12-15 07:30</Extension>", File.ReadAllText(h.WakeupFile));
+                Assert.Contains("<Extension value=\"101\">2026-12-15 07:30</Extension>", File.ReadAllText(Harness.WakeupFile));
                 Assert.Equal(new DateTime(2026, 12, 15, 7, 30, 0), h.WakeUpCalls["101"]);
                 Assert.Single(h.WakeUpCalls);
 
-                Send(h, pms, "WC|RN101|DA261215|TI073000|");
+                h.Send("WC|RN101|DA261215|TI073000|");
                 pipe.WaitFor("ACK101;rem#");
-                Assert.DoesNotContain("101", File.ReadAllText(h.WakeupFile));
+                Assert.DoesNotContain("101", File.ReadAllText(Harness.WakeupFile));
                 Assert.Empty(h.WakeUpCalls);
             }
         }
@@ -123,16 +88,15 @@ namespace Tests
         public void PostingAnswersGoToTheLogOfTheirPosting()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             {
                 h.Call("addPostingSequence", 901, PostingTypes.Minibar);
                 h.Call("addPostingSequence", 902, PostingTypes.CallCharge);
-                Send(h, pms, "PA|RN101|ASOK|P#901|DA261214|TI120000|", "PA|RN102|ASNG|P#902|DA261214|TI120000|", "PA|RN101|ASOK|P#901|", "PA|RN101|ASOK|");
-                string minibar = ReadShared(Path.Combine(ServiceSetup.DataPath, "Data/Logs/Minibar.log"));
-                string charges = ReadShared(Path.Combine(ServiceSetup.DataPath, "Data/Logs/CallCharge.log"));
+                h.Send("PA|RN101|ASOK|P#901|DA261214|TI120000|", "PA|RN102|ASNG|P#902|DA261214|TI120000|", "PA|RN101|ASOK|P#901|", "PA|RN101|ASOK|");
+                string minibar = Harness.Log("Minibar.log");
+                string charges = Harness.Log("CallCharge.log");
                 Assert.Matches("\\|Posting accepted from extension 101 with sequence number 901\r?\n$", minibar);
                 Assert.Matches("\\|Posting NOT accepted from extension 102 with sequence number 902\r?\n$", charges);
-                string log = ReadShared(ServiceSetup.LogFile);
+                string log = Harness.Log("HotelService.log");
                 Assert.Contains("Posting response arrived for sequence '901', but posting type could not be matched.", log);
                 Assert.Contains("Error when interpreting the fidelio message: PA|RN101|ASOK|", log);
             }
@@ -142,13 +106,12 @@ namespace Tests
         public void BadAndUnknownRecordsAreLoggedAndTheLinkGoesOn()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             {
-                pms.Send("junk\u0003" + Rec("GIRN101GNLost") + Rec("ZZ|RN101|"));
-                Send(h, pms, "DS|DA261214|", "GI|RN102|GNKept|");
-                AssertSaved("102:@FirstName=Kept;101:@FirstName=");
+                h.Pms.Send("junk\u0003" + Harness.Rec("GIRN101GNLost") + Harness.Rec("ZZ|RN101|"));
+                h.Send("DS|DA261214|", "GI|RN102|GNKept|");
+                Harness.AssertSaved("102:@FirstName=Kept;101:@FirstName=");
                 h.Call("InterPretFidelioMess", "GIRN101GNLost");
-                string log = ReadShared(ServiceSetup.LogFile);
+                string log = Harness.Log("HotelService.log");
                 Assert.Contains("Message received from fidelio: DS|DA261214|", log);
                 Assert.Contains("Error when interpreting the fidelio message: GIRN101GNLost", log);
             }
@@ -158,30 +121,20 @@ namespace Tests
         public void NewVoicemailCountLightsTheLampOfRoomsInTheGroups()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             {
                 Extension room = Harness.Ext("101"), staff = Harness.Ext("102");
                 staff.Groups = new[] { new TCX.Configuration.Group { Name = "Staff" } };
                 room.VoiceMailBox = new VMBInformation(3, 2);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                pms.WaitFor(Rec("RE|RN101|VM0201|"));
+                h.Pms.WaitFor(Harness.Rec("RE|RN101|VM0201|"));
                 room.VoiceMailBox = new VMBInformation(3, 2);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
                 staff.VoiceMailBox = new VMBInformation(1, 1);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", staff);
                 room.VoiceMailBox = new VMBInformation(3, 0);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                string got = pms.WaitFor(Rec("RE|RN101|VM0003|"));
+                string got = h.Pms.WaitFor(Harness.Rec("RE|RN101|VM0003|"));
                 Assert.Equal(2, Regex.Matches(got, "RE\\|").Count);
-            }
-        }
-
-        public static string ReadShared(string path)
-        {
-            using (var stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var reader = new StreamReader(stream))
-            {
-                return reader.ReadToEnd();
             }
         }
     }

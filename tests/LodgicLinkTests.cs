@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Text.RegularExpressions;
 using syleZa;
 using TCX.Configuration;
 using Xunit;
@@ -26,12 +25,11 @@ namespace Tests
         public void CheckInIsActedOnAndAcknowledged()
         {
             using (var h = new Harness(SuppProtocols.LodgicLink))
-            using (var pms = h.AcceptPms())
             {
-                pms.Send(Frame(14, 7, 3, "174:101", "8:John Smith"));
-                Assert.Equal(Frame(45, 7, 3), pms.WaitFor(Frame(45, 7, 3)));
+                h.Pms.Send(Frame(14, 7, 3, "174:101", "8:John Smith"));
+                Assert.Equal(Frame(45, 7, 3), h.Pms.WaitFor(Frame(45, 7, 3)));
                 Harness.WaitUntil(() => h.Processed == 1);
-                FiasTests.AssertSaved("101:@FirstName=John;101:@LastName=Smith;101:@Internal=false");
+                Harness.AssertSaved("101:@FirstName=John;101:@LastName=Smith;101:@Internal=false");
             }
         }
 
@@ -44,12 +42,11 @@ namespace Tests
         public void RoomMessagesAreActedOnAndAcknowledged(int type, string fields, string expected)
         {
             using (var h = new Harness(SuppProtocols.LodgicLink))
-            using (var pms = h.AcceptPms())
             {
-                pms.Send(Frame(type, 12, 1, fields.Split(';')));
-                pms.WaitFor(Frame(45, 12, 1));
+                h.Pms.Send(Frame(type, 12, 1, fields.Split(';')));
+                h.Pms.WaitFor(Frame(45, 12, 1));
                 Harness.WaitUntil(() => h.Processed == 1);
-                FiasTests.AssertSaved(expected);
+                Harness.AssertSaved(expected);
             }
         }
 
@@ -57,12 +54,11 @@ namespace Tests
         public void CountRequestIsAnsweredWithTheNewMessageCount()
         {
             using (var h = new Harness(SuppProtocols.LodgicLink))
-            using (var pms = h.AcceptPms())
             {
                 Harness.Ext("101").VoiceMailBox = new VMBInformation(5, 2);
-                pms.Send(Frame(22, 9, 4, "174:101") + Frame(22, 10, 1, "174:999"));
-                pms.WaitFor(Frame(22, 9, 5, "174:101", "171:2"));
-                string got = pms.WaitFor(Frame(45, 10, 1));
+                h.Pms.Send(Frame(22, 9, 4, "174:101") + Frame(22, 10, 1, "174:999"));
+                h.Pms.WaitFor(Frame(22, 9, 5, "174:101", "171:2"));
+                string got = h.Pms.WaitFor(Frame(45, 10, 1));
                 Assert.Equal(Frame(45, 9, 4).Length * 2 + Frame(22, 9, 5, "174:101", "171:2").Length, got.Length);
             }
         }
@@ -71,19 +67,18 @@ namespace Tests
         public void NewMessageNotificationWaitsForItsAcknowledgement()
         {
             using (var h = new Harness(SuppProtocols.LodgicLink))
-            using (var pms = h.AcceptPms())
             {
                 Extension room = Harness.Ext("101");
                 room.VoiceMailBox = new VMBInformation(1, 1);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                pms.WaitFor(Frame(36, 0, 0, "144:0", "171:1", "174:101"));
+                h.Pms.WaitFor(Frame(36, 0, 0, "144:0", "171:1", "174:101"));
                 room.VoiceMailBox = new VMBInformation(2, 2);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                pms.Send(Frame(45, 0, 0));
+                h.Pms.Send(Frame(45, 0, 0));
                 Harness.WaitUntil(() => h.Processed == 1);
                 room.VoiceMailBox = new VMBInformation(3, 3);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                string got = pms.WaitFor(Frame(36, 0, 0, "144:0", "171:3", "174:101"));
+                string got = h.Pms.WaitFor(Frame(36, 0, 0, "144:0", "171:3", "174:101"));
                 Assert.Equal(2 * Frame(36, 0, 0, "144:0", "171:1", "174:101").Length, got.Length);
             }
         }

@@ -35,10 +35,9 @@ namespace Tests
             string perMac = Path.Combine(Provisioning, "000413000101-directory.xml");
             File.Delete(perMac);
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             {
                 Harness.Ext("101").PhoneBook.Add(new PhoneBookEntry { FirstName = "Zed", LastName = "Taxi", PhoneNumber = " 555 " });
-                FiasTests.Send(h, pms, "GI|RN101|GNSmith|GFJohn|");
+                h.Send("GI|RN101|GNSmith|GFJohn|");
                 Assert.Equal("Anna Smith,103\nFront Desk,100\nJohn Smith,101\n", Read("aastra_phonebook.csv").Replace("\r", ""));
                 Assert.Equal(new[] { "Smith", "Desk", "Smith" }, Values("gs_phonebook.xml", "/AddressBook/Contact/LastName"));
                 Assert.Equal(new[] { "103", "100", "101" }, Values("gs_phonebook.xml", "/AddressBook/Contact/Phone/phonenumber"));
@@ -50,7 +49,7 @@ namespace Tests
                 Assert.Equal(new[] { "103", "100", "101", "555" }, Values(perMac, "/directory/item_list/item/ct"));
 
                 PhoneSystem.Root.Parameters.Add(new Parameter { Name = "PERS_PHBK_ONLY", Value = "1" });
-                FiasTests.Send(h, pms, "GO|RN101|");
+                h.Send("GO|RN101|");
                 Assert.Equal("Anna Smith,103\nFront Desk,100\n", Read("aastra_phonebook.csv").Replace("\r", ""));
                 Assert.Equal(new[] { "Zed" }, Values(perMac, "/directory/item_list/item/fn"));
             }

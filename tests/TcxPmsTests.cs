@@ -13,30 +13,15 @@ namespace Tests
     {
         const string ENQ = "\u0005", ACK = "\u0006", NAK = "\u0015";
 
-        /// <summary>
-        /// Sends the frames (STX and ETX added), waits for as many answers and for the service
-        /// to interpret them; returns the answers
-        /// </summary>
-        static string Send(Harness h, Peer pms, params string[] frames)
-        {
-            int done = h.Processed;
-            pms.Clear();
-            pms.Send(string.Concat(frames.Select(FiasTests.Rec)));
-            Harness.WaitUntil(() => pms.Text.Length >= frames.Length);
-            Harness.WaitUntil(() => h.Processed >= done + frames.Count(f => !f.StartsWith("NAM3")));
-            return pms.Text;
-        }
-
         [Fact]
         public void EnquiryAndCheckInAreAcknowledged()
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
-            using (var pms = h.ConnectPms())
             {
-                pms.Send(ENQ);
-                pms.WaitFor(ACK);
-                Assert.Equal(ACK, Send(h, pms, "CHK1   101"));
-                FiasTests.AssertSaved("101:@FirstName=;101:@LastName=101;101:@Internal=false;101:@CurrentProfile=Available");
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
+                Assert.Equal(ACK, h.Send("CHK1   101"));
+                Harness.AssertSaved("101:@FirstName=;101:@LastName=101;101:@Internal=false;101:@CurrentProfile=Available");
             }
         }
 
@@ -54,12 +39,11 @@ namespace Tests
         public void RecordsSetTheRooms(string frames, string expected)
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
-            using (var pms = h.ConnectPms())
             {
                 Harness.Ext("103").VoiceMailBox = new VMBInformation(3, 2);
                 string[] sent = frames.Split(';');
-                Assert.Equal(new string(ACK[0], sent.Length), Send(h, pms, sent));
-                FiasTests.AssertSaved(expected);
+                Assert.Equal(new string(ACK[0], sent.Length), h.Send(sent));
+                Harness.AssertSaved(expected);
             }
         }
 
@@ -67,9 +51,8 @@ namespace Tests
         public void BadStatusIsAnsweredWithNak()
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
-            using (var pms = h.ConnectPms())
             {
-                Assert.Equal(NAK + NAK + NAK + ACK, Send(h, pms, "CHK2   101", "DND7   101", "MW 5   101", "DND0   101"));
+                Assert.Equal(NAK + NAK + NAK + ACK, h.Send("CHK2   101", "DND7   101", "MW 5   101", "DND0   101"));
             }
         }
 
@@ -77,19 +60,18 @@ namespace Tests
         public void WakeUpTimesAreSetForTodayOrTheNextDayAndCancelled()
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
-            using (var pms = h.ConnectPms())
             using (var pipe = h.ConnectPipe())
             {
                 string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
-                Send(h, pms, "WKP0730  101", "WKP2430  102");
+                h.Send("WKP0730  101", "WKP2430  102");
                 pipe.WaitFor("ACK101;" + today + " 07:30#ACK102;" + tomorrow + " 00:30#");
-                string file = System.IO.File.ReadAllText(h.WakeupFile);
+                string file = System.IO.File.ReadAllText(Harness.WakeupFile);
                 Assert.Contains("<Extension value=\"101\">" + today + " 07:30</Extension>", file);
                 Assert.Contains("<Extension value=\"102\">" + tomorrow + " 00:30</Extension>", file);
-                Send(h, pms, "WKP      101");
+                h.Send("WKP      101");
                 pipe.WaitFor("ACK101;rem#");
                 Assert.Equal(new[] { "102" }, h.WakeUpCalls.Keys);
-                Assert.DoesNotContain("\"101\"", System.IO.File.ReadAllText(h.WakeupFile));
+                Assert.DoesNotContain("\"101\"", System.IO.File.ReadAllText(Harness.WakeupFile));
             }
         }
 
@@ -104,11 +86,8 @@ namespace Tests
                     Harness.WaitUntil(() => refused.Closed);
                 }
                 PhoneSystem.Root.RaiseEvent("Updated", "PARAMETER", new Parameter { Name = "3CXPMSIP", Value = "127.0.0.1" });
-                using (var pms = h.ConnectPms())
-                {
-                    pms.Send(ENQ);
-                    pms.WaitFor(ACK);
-                }
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
             }
         }
 
@@ -116,11 +95,10 @@ namespace Tests
         public void LampMaidAndCallRegistrationGoOutWithTheHandshake()
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
-            using (var pms = h.ConnectPms())
             {
-                pms.Send(ENQ);
-                pms.WaitFor(ACK);
-                pms.Clear();
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
+                h.Pms.Clear();
                 Extension room = Harness.Ext("101");
                 room.VoiceMailBox = new VMBInformation(2, 1);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
@@ -128,13 +106,13 @@ namespace Tests
                 PhoneSystem.Root.RaiseEvent("Deleted", "ACTIVECONNECTION", new ActiveConnection { DN = new ExternalLine { Number = "10000" }, InternalParty = room, Status = ConnectionStatus.Connected });
                 foreach (string frame in new[] { "MW 1   101", "STS3   101", "MR 0001  101" })
                 {
-                    pms.WaitFor(ENQ);
-                    pms.Clear();
-                    pms.Send(ACK);
-                    pms.WaitFor(FiasTests.Rec(frame));
-                    Assert.Equal(FiasTests.Rec(frame), pms.Text);
-                    pms.Clear();
-                    pms.Send(ACK);
+                    h.Pms.WaitFor(ENQ);
+                    h.Pms.Clear();
+                    h.Pms.Send(ACK);
+                    h.Pms.WaitFor(Harness.Rec(frame));
+                    Assert.Equal(Harness.Rec(frame), h.Pms.Text);
+                    h.Pms.Clear();
+                    h.Pms.Send(ACK);
                 }
             }
         }

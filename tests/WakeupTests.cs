@@ -33,12 +33,11 @@ namespace Tests
         public void DueCallsArePlacedAndReportedAnsweredOrNot()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             using (var pipe = h.ConnectPipe())
             {
                 string day = Past("yyMMdd"), time = Past("HHmmss");
                 Harness.Ext("102").NoAnswerTimeout = -30;
-                FiasTests.Send(h, pms, "WR|RN101|DA" + day + "|TI" + time + "|", "WR|RN102|DA" + day + "|TI" + time + "|", "WR|RN103|DA" + DateTime.Now.AddDays(1).ToString("yyMMdd") + "|TI070000|");
+                h.Send("WR|RN101|DA" + day + "|TI" + time + "|", "WR|RN102|DA" + day + "|TI" + time + "|", "WR|RN103|DA" + DateTime.Now.AddDays(1).ToString("yyMMdd") + "|TI070000|");
                 int calls = PBXConnection.Calls.Count;
 
                 h.Call("CheckWakeUpCalls");
@@ -46,16 +45,16 @@ namespace Tests
                 pipe.WaitFor("ACK101;rem#");
                 pipe.WaitFor("ACK102;rem#");
                 Assert.Equal(new[] { "103" }, h.WakeUpCalls.Keys);
-                string file = File.ReadAllText(h.WakeupFile);
+                string file = File.ReadAllText(Harness.WakeupFile);
                 Assert.DoesNotContain("\"101\"", file);
                 Assert.Contains("<Extension value=\"103\">" + DateTime.Now.AddDays(1).ToString("yyyy-MM-dd") + " 07:00</Extension>", file);
                 Assert.Contains(" 101->800", File.ReadAllText(Path.Combine(Path.GetDirectoryName(PhoneSystem.DataFile), "Calls.log")));
 
                 PhoneSystem.Root.RaiseEvent("Updated", "ACTIVECONNECTION", new ActiveConnection { DN = Harness.Ext("101"), ExternalParty = "MakeCall", Status = ConnectionStatus.Connected });
-                pms.WaitFor(FiasTests.Rec("WA|RN101|DA" + day + "|TI" + time + "|ASOK|"));
+                h.Pms.WaitFor(Harness.Rec("WA|RN101|DA" + day + "|TI" + time + "|ASOK|"));
                 h.Call("CheckWakeUpCalls");
                 pipe.WaitFor("err_wk;102#");
-                string got = pms.WaitFor(FiasTests.Rec("WA|RN102|DA" + day + "|TI" + time + "|ASNR|"));
+                string got = h.Pms.WaitFor(Harness.Rec("WA|RN102|DA" + day + "|TI" + time + "|ASNR|"));
                 Assert.DoesNotContain("err_wk;101#", pipe.Text);
                 Assert.DoesNotContain("RN101|DA" + day + "|TI" + time + "|ASNR", got);
                 Assert.Equal(2, CallsSince(calls).Length);
@@ -66,10 +65,9 @@ namespace Tests
         public void RoomInDndIsTakenOutOfItAroundTheCall()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             using (var pipe = h.ConnectPipe())
             {
-                FiasTests.Send(h, pms, "RE|RN101|DNY|");
+                h.Send("RE|RN101|DNY|");
                 var seen = new List<string>();
                 PhoneSystem.Root.Updated += (s, e) => seen.Add((((Extension)e.ConfObject).UserStatus == UserStatusType.LoggedOn ? "DND " : "not DND ") + PBXConnection.Calls.LastOrDefault());
                 pipe.Send("101;" + Past("yyyy-MM-dd HH:mm") + "#");
@@ -80,7 +78,7 @@ namespace Tests
                 Assert.Equal(2, seen.Count);
                 Assert.StartsWith("not DND", seen[0]);
                 Assert.Equal("DND 101->800", seen[1]);
-                FiasTests.AssertSaved("101:@UserStatus=LoggedOn;101:@CurrentProfile=Away");
+                Harness.AssertSaved("101:@UserStatus=LoggedOn;101:@CurrentProfile=Away");
             }
         }
 
@@ -88,7 +86,6 @@ namespace Tests
         public void WakeUpIvrMissingGoesToThePipeUntilWakeupDrNamesOne()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             using (var pipe = h.ConnectPipe())
             {
                 h.Set("wakeUpDr", "999");
@@ -113,7 +110,6 @@ namespace Tests
         public void PipeSetsAndRemovesWakeUpCalls()
         {
             using (var h = new Harness(SuppProtocols.Fidelio))
-            using (var pms = h.AcceptPms())
             using (var pipe = h.ConnectPipe())
             {
                 pipe.Send("101;2026-12-15 07:30#");
@@ -121,7 +117,7 @@ namespace Tests
                 Assert.Equal(new DateTime(2026, 12, 15, 7, 30, 0), h.WakeUpCalls["101"]);
                 pipe.Send("remove:101#");
                 pipe.WaitFor("ACK101;rem#");
-                pms.WaitFor(FiasTests.Rec("WC|RN101|DA|TI|"));
+                h.Pms.WaitFor(Harness.Rec("WC|RN101|DA|TI|"));
                 Assert.Empty(h.WakeUpCalls);
 
                 pipe.Send("102;2026-12");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Web;
 using HtmlTextWriter = System.Web.UI.HtmlTextWriter;
 using System.Xml;
@@ -13,6 +12,7 @@ using TCX.Configuration;
 using telvoTia;
 using telvoTia.Printing;
 using Xunit;
+using static Tests.WebUISetup;
 using Configuration = telvoTia.Configuration;
 
 namespace Tests
@@ -27,7 +27,6 @@ namespace Tests
         private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
         private readonly StringWriter _out = new StringWriter();
         private readonly TextWriter _stdout = Console.Out;
-        private readonly string _wakeUpFile = Path.Combine(ServiceSetup.DataPath, "Data/WakeupCalls/Wakeup_Calls.xml");
 
         public WebUIJobTests()
         {
@@ -43,8 +42,8 @@ namespace Tests
         /// </summary>
         private void GuestIn103()
         {
-            File.WriteAllText(_wakeUpFile, "<WakeUpCalls><Extension value=\"103\">2030-01-02 07:30</Extension></WakeUpCalls>");
-            Extension guest = Ext("103");
+            File.WriteAllText(Harness.WakeupFile, "<WakeUpCalls><Extension value=\"103\">2030-01-02 07:30</Extension></WakeUpCalls>");
+            Extension guest = Harness.Ext("103");
             guest.Properties.Add(new DNProperty { Name = "STARTTIME", Value = "2030-01-01T10:00:00" });
             guest.Properties.Add(new DNProperty { Name = "ROOMSTAT", Value = "4" });
             guest.UserStatus = UserStatusType.LoggedOn;
@@ -57,30 +56,6 @@ namespace Tests
             {
                 form.Close();
             }
-        }
-
-        private static Extension Ext(string number)
-        {
-            return PhoneSystem.Root.GetExtensions().First(e => e.Number == number);
-        }
-
-        private static T Find<T>(Control root, string name) where T : class
-        {
-            if (root.Name == name)
-            {
-                return root as T;
-            }
-            return root.Controls.Cast<Control>().Select(c => Find<T>(c, name)).FirstOrDefault(c => c != null);
-        }
-
-        private static object Field(object obj, string name)
-        {
-            return obj.GetType().GetField(name, Any).GetValue(obj);
-        }
-
-        private static object Call(object obj, string name, params object[] args)
-        {
-            return obj.GetType().GetMethod(name, Any).Invoke(obj, args);
         }
 
         private static PhoneSysMainForm ShowMain()
@@ -98,15 +73,6 @@ namespace Tests
         private static Control Page(PhoneSysMainForm main)
         {
             return Find<Panel>(main, "contentPanel").Controls[0];
-        }
-
-        private static void Poll(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(done());
         }
 
         /// <summary>
@@ -160,9 +126,9 @@ namespace Tests
             Button checkIn = Find<Button>(main, "checkInButton"), wakeup = Find<Button>(main, "wakeupButton");
             Find<ListView>(main, "extListView").SelectedIndex = 0;
             Assert.False(checkIn.Enabled, "the free version offers no room actions");
-            main.ExtSelected(Ext("101"), false);
+            main.ExtSelected(Harness.Ext("101"), false);
             Assert.True(checkIn.Enabled && !wakeup.Enabled);
-            main.ExtSelected(Ext("103"), true);
+            main.ExtSelected(Harness.Ext("103"), true);
             Assert.True(!checkIn.Enabled && wakeup.Enabled);
             Find<Button>(main, "emptyRoomsButton").PerformClick();
             Assert.False(checkIn.Enabled || wakeup.Enabled);
@@ -179,7 +145,7 @@ namespace Tests
         [InlineData("wakeUpCallsButton", null, "103|Anna Smith|Away|0|Available|Wednesday, January 2, 2030 7:30 AM|Clean, occupied")]
         public void W3_RoomsViews(string view, string room101, string room103)
         {
-            Ext("102").Groups[0].Name = "Staff";
+            Harness.Ext("102").Groups[0].Name = "Staff";
             PhoneSysMainForm main = ShowMain();
             Find<Button>(main, view).PerformClick();
             string[] rows = Rows(main);
@@ -193,7 +159,7 @@ namespace Tests
         public void W3_PhoneSystemChangesUpdateTheList()
         {
             PhoneSysMainForm main = ShowMain();
-            Extension room = Ext("101");
+            Extension room = Harness.Ext("101");
             room.UserStatus = UserStatusType.LoggedOn;
             room.VoiceMailBox = new VMBInformation(2, 1);
             PhoneSystem.Root.RaiseEvent("Updated", "DN", room);
@@ -214,7 +180,7 @@ namespace Tests
             // The test host's configuration gets the setting the web UI's web.config has
             System.Configuration.ConfigurationManager.AppSettings.Set("AvProfile", "Available");
             PhoneSysMainForm main = ShowMain();
-            main.ExtSelected(Ext("102"), false);
+            main.ExtSelected(Harness.Ext("102"), false);
             Find<Button>(main, "checkInButton").PerformClick();
             CheckIn dialog = Application.OpenForms.OfType<CheckIn>().Single();
             ComboBox rooms = Find<ComboBox>(dialog, "extComboBox");
@@ -230,7 +196,7 @@ namespace Tests
             Find<TextBox>(dialog, "lNameTextBox").Text = "Doe";
             Find<TextBox>(dialog, "mailTextBox").Text = "john@example.com";
             Find<TextBox>(dialog, "callerIdTextBox").Text = "5551234";
-            Extension room = Ext("102");
+            Extension room = Harness.Ext("102");
             room.VoiceMailBox = new VMBInformation(3, 1);
             room.CurrentProfileName = "Away";
             ok.PerformClick();
@@ -251,35 +217,35 @@ namespace Tests
         [Fact]
         public void W5_WakeUpCallsReachXmlAndService()
         {
-            using (PostingHarness service = new PostingHarness(SuppProtocols.Fidelio))
+            using (Harness service = new Harness(SuppProtocols.Fidelio))
             {
                 GuestIn103();
-                ((Dictionary<string, DateTime>)service["_wakeUpCalls"])["103"] = new DateTime(2030, 1, 2, 7, 30, 0);
+                service.WakeUpCalls["103"] = new DateTime(2030, 1, 2, 7, 30, 0);
                 PhoneSysMainForm.PipeName = "\\\\.\\pipe\\" + service.PipeName;
                 PhoneSysMainForm main = ShowMain();
-                Poll(() => Field(main, "_pipe") != null);
-                main.ExtSelected(Ext("103"), true);
+                Harness.WaitUntil(() => Harness.Field(main, "_pipe") != null);
+                main.ExtSelected(Harness.Ext("103"), true);
                 Find<Button>(main, "wakeupButton").PerformClick();
                 WakeupCalls dialog = Application.OpenForms.OfType<WakeupCalls>().Single();
                 Assert.Equal(new[] { "103|2030-01-02 07:30" }, Rows(dialog, "wakeupCallsListView"));
                 Find<Button>(dialog, "delSelItemButton").PerformClick();
                 Find<Button>(dialog, "okButton").PerformClick();
-                Poll(() => !main.WakeUpCallDict.ContainsKey("103"));
-                Assert.DoesNotContain("103", File.ReadAllText(_wakeUpFile));
+                Harness.WaitUntil(() => !main.WakeUpCallDict.ContainsKey("103"));
+                Assert.DoesNotContain("103", File.ReadAllText(Harness.WakeupFile));
                 Assert.Equal("103|Anna Smith|Away|0|Available||Clean, occupied", Rows(main)[2]);
 
-                File.WriteAllText(_wakeUpFile, "<WakeUpCalls><Extension value=\"101\">2030-01-03 06:00</Extension></WakeUpCalls>");
-                main.ExtSelected(Ext("101"), true);
+                File.WriteAllText(Harness.WakeupFile, "<WakeUpCalls><Extension value=\"101\">2030-01-03 06:00</Extension></WakeUpCalls>");
+                main.ExtSelected(Harness.Ext("101"), true);
                 Find<Button>(main, "wakeupButton").PerformClick();
                 dialog = Application.OpenForms.OfType<WakeupCalls>().Single();
                 // The dialog has no time picker of its own: its handler for one is called directly.
-                Call(dialog, "setWakeUpCall_okBtnClick", new DateTime(2030, 1, 3, 6, 45, 0));
+                Harness.Invoke(dialog, "setWakeUpCall_okBtnClick", new DateTime(2030, 1, 3, 6, 45, 0));
                 Find<Button>(dialog, "okButton").PerformClick();
-                Poll(() => main.WakeUpCallDict.ContainsKey("101"));
-                Assert.Contains("<Extension value=\"101\">2030-01-03 06:45</Extension>", File.ReadAllText(_wakeUpFile));
-                Assert.Equal(new DateTime(2030, 1, 3, 6, 45, 0), ((Dictionary<string, DateTime>)service["_wakeUpCalls"])["101"]);
-                Poll(() => Rows(main)[0].Contains("Thursday, January 3, 2030 6:45 AM"));
-                string log = string.Concat(Directory.GetFiles(Path.Combine(ServiceSetup.DataPath, "Data/Logs")).Select(PostingHarness.ReadShared));
+                Harness.WaitUntil(() => main.WakeUpCallDict.ContainsKey("101"));
+                Assert.Contains("<Extension value=\"101\">2030-01-03 06:45</Extension>", File.ReadAllText(Harness.WakeupFile));
+                Assert.Equal(new DateTime(2030, 1, 3, 6, 45, 0), service.WakeUpCalls["101"]);
+                Harness.WaitUntil(() => Rows(main)[0].Contains("Thursday, January 3, 2030 6:45 AM"));
+                string log = string.Concat(Directory.GetFiles(Path.Combine(ServiceSetup.DataPath, "Data/Logs")).Select(Harness.ReadShared));
                 Assert.Contains("Message received from pipe:remove:103#", log);
                 Assert.Contains("Reply from the service:ACK103;rem", log);
                 Assert.Contains("Message received from pipe:101;2030-01-03 06:45#", log);
@@ -359,7 +325,7 @@ namespace Tests
             {
                 Find<TextBox>(page, box).Text = value;
             }
-            Assert.False((bool)Call(page, "SaveData", false));
+            Assert.False((bool)Harness.Invoke(page, "SaveData", false));
             Assert.Contains("(Error) Hotel Interface: " + expected, _out.ToString());
         }
 
@@ -377,7 +343,7 @@ namespace Tests
             items.Items.Add(Activator.CreateInstance(typeof(Configuration).Assembly.GetType("telvoTia.MinibarItem"), "Water", "5"));
             Find<TextBox>(page, "prodNameTextBox").Text = "Juice";
             Find<TextBox>(page, "prodCodeTextBox").Text = code;
-            Call(page, "addButton_Click", null, EventArgs.Empty);
+            Harness.Invoke(page, "addButton_Click", null, EventArgs.Empty);
             Assert.Equal(1 + added, items.Items.Count);
             Assert.Equal(expected != null, _out.ToString().Contains("(Error) Hotel Interface: " + expected));
         }
@@ -405,7 +371,7 @@ namespace Tests
             protocols.SelectedIndex = 1;
 
             Find<Control>(page, "selectGrpButton").Enabled = true;
-            Call(page, "selectGrpButton_Click", null, EventArgs.Empty);
+            Harness.Invoke(page, "selectGrpButton_Click", null, EventArgs.Empty);
             SelectGroups groups = Application.OpenForms.OfType<SelectGroups>().Single();
             CheckedListBox list = Find<CheckedListBox>(groups, "chkGrpListBox");
             Assert.Equal(new[] { "Rooms", "MANAGEMENT" }, list.Items.Cast<object>().Select(i => i.ToString()));
@@ -415,7 +381,7 @@ namespace Tests
             Assert.Equal("Rooms,MANAGEMENT", Find<Label>(page, "selectedGrpsLabel").Text);
 
             Find<TextBox>(page, "portPmsTextBox").Text = "5020";
-            Assert.True((bool)Call(page, "SaveData", false));
+            Assert.True((bool)Harness.Invoke(page, "SaveData", false));
             string conf = File.ReadAllText(Path.Combine(ServiceSetup.DataPath, "Bin/3CXHotelConfFile.xml"));
             Assert.Contains("<port_pms>5020</port_pms>", conf);
             Assert.Contains("<GROUPS>Rooms,__MANAGEMENT__</GROUPS>", conf);
@@ -462,7 +428,7 @@ namespace Tests
                     Find<TextBox>(page, change.Split('=')[0]).Text = change.Split('=')[1];
                 }
             }
-            Call(page, "activateButton_Click", null, EventArgs.Empty);
+            Harness.Invoke(page, "activateButton_Click", null, EventArgs.Empty);
             Assert.EndsWith("Hotel Interface: " + expected, _out.ToString().Trim());
         }
 
@@ -541,7 +507,7 @@ namespace Tests
         {
             VWGContext.Current.Session.IsLoggedOn = true;
             PhoneSysMainForm main = ShowMain();
-            ((SessionTimeOut)Field(main, "sessionTimeOut")).PerformEvent("LogSesOut");
+            ((SessionTimeOut)Harness.Field(main, "sessionTimeOut")).PerformEvent("LogSesOut");
             Assert.False(VWGContext.Current.Session.IsLoggedOn);
         }
 
@@ -559,12 +525,12 @@ namespace Tests
             HttpApplication application = new HttpApplication();
             typeof(HttpApplication).GetField("context", Any).SetValue(application, context);
             WebGUISecurityModule module = new WebGUISecurityModule();
-            Call(module, "httpApplication_PostAcquireRequestState", application, EventArgs.Empty);
+            Harness.Invoke(module, "httpApplication_PostAcquireRequestState", application, EventArgs.Empty);
             System.Web.SessionState.SessionStateUtility.AddHttpSessionStateToContext(context, new System.Web.SessionState.HttpSessionStateContainer("s1",
                 new System.Web.SessionState.SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, System.Web.SessionState.SessionStateMode.InProc, false));
             VWGSession session = new VWGSession { IsLoggedOn = !authenticated };
             context.Session["WebGUI.Session"] = session;
-            Call(module, "httpApplication_PostAcquireRequestState", application, EventArgs.Empty);
+            Harness.Invoke(module, "httpApplication_PostAcquireRequestState", application, EventArgs.Empty);
             Assert.Equal(authenticated, session.IsLoggedOn);
             Assert.Equal(authenticated, session["browser"] != null);
         }

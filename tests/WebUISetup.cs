@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using Gizmox.WebGUI.Forms;
 using LoggerNet;
 using syleZa;
 
@@ -53,6 +55,18 @@ namespace Tests
                 Log.Init(ServiceSetup.LogFile, Log.Severity.All, 65535);
                 _done = true;
             }
+        }
+
+        /// <summary>
+        /// The control of that name in the tree below root (root included)
+        /// </summary>
+        public static T Find<T>(Control root, string name) where T : class
+        {
+            if (root.Name == name)
+            {
+                return root as T;
+            }
+            return root.Controls.Cast<Control>().Select(c => Find<T>(c, name)).FirstOrDefault(c => c != null);
         }
     }
 }

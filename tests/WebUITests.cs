@@ -4,6 +4,7 @@ using System.Xml;
 using Gizmox.WebGUI.Forms;
 using telvoTia;
 using Xunit;
+using static Tests.WebUISetup;
 
 namespace Tests
 {
@@ -36,7 +37,7 @@ namespace Tests
                 Control shown = Show(page);
                 Assert.DoesNotContain("An exception occurred", output.ToString());
                 string[] parts = text.TrimStart('!').Split('.');
-                Control ctrl = Find(shown, parts[0]);
+                Control ctrl = Find<Control>(shown, parts[0]);
                 if (text.StartsWith("!"))
                 {
                     ctrl.PerformClick();
@@ -82,23 +83,6 @@ namespace Tests
         {
             page.PerformLoad();
             return page;
-        }
-
-        private static Control Find(Control root, string name)
-        {
-            if (root.Name == name)
-            {
-                return root;
-            }
-            foreach (Control child in root.Controls)
-            {
-                Control found = Find(child, name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
         }
     }
 }
