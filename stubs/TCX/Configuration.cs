@@ -28,8 +28,7 @@ namespace TCX.Configuration
     public enum ParameterType
     {
         String,
-        TypeString = String,
-        Integer
+        TypeString = String
     }
 
     /// <summary>
@@ -44,22 +43,17 @@ namespace TCX.Configuration
 
     public enum PropertyType
     {
-        String,
-        Integer
+        String
     }
 
     public enum VMEmailOptionsType
     {
         NoVMByEmail,
-        Notification,
-        Attachment,
-        AttachmentAndDelete
+        Attachment
     }
 
     public enum ConnectionStatus
     {
-        Dialing,
-        Ringing,
         Connected
     }
 
