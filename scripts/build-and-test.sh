@@ -3,7 +3,7 @@
 # stand-in, restores and builds everything and runs all tests under Mono.
 set -e
 cd "$(dirname "$0")/.."
-if ! command -v mono-service >/dev/null || ! command -v gcc >/dev/null || [ ! -d /usr/lib/postgresql ] || ! command -v csharp >/dev/null; then
+if ! command -v mono-service >/dev/null || ! command -v gcc >/dev/null || ! command -v pg_ctlcluster >/dev/null || ! command -v csharp >/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete postgresql gcc
 fi
