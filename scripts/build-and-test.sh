@@ -9,6 +9,7 @@ if ! command -v mono-service >/dev/null || ! command -v gcc >/dev/null || ! comm
 fi
 bash stubs/TCX/install.sh
 dotnet build Hotel.sln
-RUNNER=$(find ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48 -name xunit.console.exe | head -1)
+PACKAGES=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+RUNNER=$(find "$PACKAGES/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe | head -1)
 cd tests/bin/Debug/net48
 MONO_IOMAP=all mono "$RUNNER" Tests.dll -parallel none -noshadow
