@@ -355,7 +355,9 @@ namespace Tests
             }
             Pms.Send(string.Concat(records.Select(Rec)));
             WaitUntil(() => !tcx || Pms.Text.Length >= records.Length);
-            WaitUntil(() => Processed >= done + records.Count(r => tcx ? !r.StartsWith("NAM3") : r.Contains("|")));
+            // under TCXPMS a record answered NAK is not queued, nor is a NAM3
+            int queued = tcx ? Pms.Text.Count(c => c == '\u0006') - records.Count(r => r.StartsWith("NAM3")) : records.Count(r => r.Contains("|"));
+            WaitUntil(() => Processed >= done + queued);
             return Pms.Text;
         }
 

@@ -64,22 +64,25 @@ namespace Tests
         }
 
         [Fact]
-        public void NewMessageNotificationWaitsForItsAcknowledgement()
+        public void NewMessageNotificationIsSentAgainOnRequestAndWaitsForItsAcknowledgement()
         {
             using (var h = new Harness(SuppProtocols.LodgicLink))
             {
                 Extension room = Harness.Ext("101");
                 room.VoiceMailBox = new VMBInformation(1, 1);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                h.Pms.WaitFor(Frame(36, 0, 0, "144:0", "171:1", "174:101"));
+                string pending = Frame(36, 0, 0, "144:0", "171:1", "174:101");
+                h.Pms.WaitFor(pending);
                 room.VoiceMailBox = new VMBInformation(2, 2);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
+                h.Pms.Send(Frame(46, 0, 0));
+                h.Pms.WaitFor(pending + pending);
                 h.Pms.Send(Frame(45, 0, 0));
-                Harness.WaitUntil(() => h.Processed == 1);
+                Harness.WaitUntil(() => h.Processed == 2);
                 room.VoiceMailBox = new VMBInformation(3, 3);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
                 string got = h.Pms.WaitFor(Frame(36, 0, 0, "144:0", "171:3", "174:101"));
-                Assert.Equal(2 * Frame(36, 0, 0, "144:0", "171:1", "174:101").Length, got.Length);
+                Assert.Equal(3 * pending.Length, got.Length);
             }
         }
     }

@@ -48,11 +48,12 @@ namespace Tests
         }
 
         [Fact]
-        public void BadStatusIsAnsweredWithNak()
+        public void BadStatusIsAnsweredWithNakAndNotActedOn()
         {
             using (var h = new Harness(SuppProtocols.TCXPMS))
             {
-                Assert.Equal(NAK + NAK + NAK + ACK, h.Send("CHK2   101", "DND7   101", "MW 5   101", "DND0   101"));
+                Assert.Equal(NAK + NAK + NAK + ACK, h.Send("CHK5   103", "DND7   101", "MW 5   101", "DND0   101"));
+                Harness.AssertSaved("103:@FirstName=Anna;103:@LastName=Smith");
             }
         }
 
@@ -63,14 +64,15 @@ namespace Tests
             using (var pipe = h.ConnectPipe())
             {
                 string today = DateTime.Today.ToString("yyyy-MM-dd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");
-                h.Send("WKP0730  101", "WKP2430  102");
-                pipe.WaitFor("ACK101;" + today + " 07:30#ACK102;" + tomorrow + " 00:30#");
+                h.Send("WKP0730  101", "WKP2430  102", "WKP2424  103");
+                pipe.WaitFor("ACK101;" + today + " 07:30#ACK102;" + tomorrow + " 00:30#ACK103;" + tomorrow + " 00:24#");
                 string file = System.IO.File.ReadAllText(Harness.WakeupFile);
                 Assert.Contains("<Extension value=\"101\">" + today + " 07:30</Extension>", file);
                 Assert.Contains("<Extension value=\"102\">" + tomorrow + " 00:30</Extension>", file);
+                Assert.Contains("<Extension value=\"103\">" + tomorrow + " 00:24</Extension>", file);
                 h.Send("WKP      101");
                 pipe.WaitFor("ACK101;rem#");
-                Assert.Equal(new[] { "102" }, h.WakeUpCalls.Keys);
+                Assert.Equal(new[] { "102", "103" }, h.WakeUpCalls.Keys);
                 Assert.DoesNotContain("\"101\"", System.IO.File.ReadAllText(Harness.WakeupFile));
             }
         }

@@ -1,17 +1,16 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Gizmox.WebGUI.Forms;
+using HarmonyLib;
 using LoggerNet;
-using syleZa;
 
 namespace Tests
 {
     /// <summary>
     /// Points the web UI's Utilities at the data folder and phone-system install of ServiceSetup,
-    /// with the web UI's language files in Data/Language
+    /// with the web UI's language files in Data/Language, before its static constructor reads them
     /// </summary>
     public static class WebUISetup
     {
@@ -33,28 +32,33 @@ namespace Tests
                 {
                     File.Copy(file, Path.Combine(langDir, Path.GetFileName(file)), true);
                 }
-                // Setting the paths runs the static constructor first, which reads the settings
-                // from the machine's data folder (/usr/share/Hotelmodule, if there); what it would
-                // read from the test's 3CXHotelConfFile.xml is set after it, the log included (one log
-                // shared with the service's tests: the logger is one per process).
-                Type utilities = typeof(telvoTia.Utilities);
-                utilities.GetField("_appDataPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.DataPath);
-                utilities.GetField("appPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.PbxPath);
-                telvoTia.Utilities.ExistGroups = new List<string> { "Rooms" };
-                telvoTia.Utilities.CurrentProtocol = SuppProtocols.Fidelio;
-                if (telvoTia.Utilities.MadeCodeDict == null)
-                {
-                    telvoTia.Utilities.MadeCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
-                }
+                // The static constructor of Utilities reads its settings (log, groups, protocol, room
+                // status codes) from the data folder under CommonApplicationData as soon as the class is
+                // first touched, and Mono fixes that folder to /usr/share: it is made the test's root
+                // before, so the data folder is ServiceSetup.DataPath. Setting the phone-system install
+                // runs the static constructor.
+                new Harmony("Tests.WebUISetup").Patch(AccessTools.Method(typeof(Environment), "UnixGetFolderPath"), new HarmonyMethod(typeof(WebUISetup), nameof(TestDataFolder)));
+                typeof(telvoTia.Utilities).GetField("appPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ServiceSetup.PbxPath);
                 // The hosting values ASP.NET sets in the application's domain, read by forms authentication
                 foreach (string[] data in new[] { new[] { ".appDomain", "*" }, new[] { ".appPath", output + "/" }, new[] { ".appVPath", "/" }, new[] { ".appId", "tests" }, new[] { ".hostingVirtualPath", "/" } })
                 {
                     AppDomain.CurrentDomain.SetData(data[0], data[1]);
                 }
                 telvoTia.PhoneSysMainForm.PipeName = "\\\\.\\pipe\\hotel-tests-" + Guid.NewGuid().ToString("N");
+                // One log shared with the service's tests: the logger is one per process
                 Log.Init(ServiceSetup.LogFile, Log.Severity.All, 65535);
                 _done = true;
             }
+        }
+
+        private static bool TestDataFolder(Environment.SpecialFolder folder, ref string __result)
+        {
+            if (folder != Environment.SpecialFolder.CommonApplicationData)
+            {
+                return true;
+            }
+            __result = ServiceSetup.Root;
+            return false;
         }
 
         /// <summary>

@@ -1200,7 +1200,7 @@ namespace syleZa
                                     if (msgObj.Variables[MPmsObj.TimeVar].StartsWith("24"))
                                     {
                                         nextDay = true;
-                                        msgObj.Variables[MPmsObj.TimeVar] = msgObj.Variables[MPmsObj.TimeVar].Replace("24", "00");
+                                        msgObj.Variables[MPmsObj.TimeVar] = "00" + msgObj.Variables[MPmsObj.TimeVar].Substring(2);
                                     }
                                     dt = DateTime.ParseExact(msgObj.Variables[MPmsObj.TimeVar], "HHmm",
                                         DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AllowWhiteSpaces);
@@ -1497,11 +1497,11 @@ namespace syleZa
                     break;
                 case 46:
                     {
-                        // For a type 46 that matches a pending transaction, the received object is
-                        // sent back out as it is.
+                        // For a type 46 that matches a pending transaction, the pending message
+                        // is sent out again.
                         if (_ackUhlDict.ContainsKey(tmpObj.transaction))
                         {
-                            _tcpConn.SendData(Utilities.FlattenUhlData(tmpObj));
+                            _tcpConn.SendData(Utilities.FlattenUhlData(_ackUhlDict[tmpObj.transaction]));
                         }
                     }
                     break;

@@ -323,7 +323,7 @@ namespace syleZa
                     return false;
                 if (data == 0x03)
                 {
-                    if (mObj != null)
+                    if (mObj != null && !nakSent)
                     {
                         try
                         {
