@@ -71,18 +71,21 @@ namespace Tests
                 Extension room = Harness.Ext("101");
                 room.VoiceMailBox = new VMBInformation(1, 1);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
-                string pending = Frame(36, 0, 0, "144:0", "171:1", "174:101");
-                h.Pms.WaitFor(pending);
+                string first = Frame(36, 0, 0, "144:0", "171:1", "174:101");
+                h.Pms.WaitFor(first);
+                // a newer count while the first is not acknowledged is sent and is the one pending
                 room.VoiceMailBox = new VMBInformation(2, 2);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
+                string pending = Frame(36, 0, 0, "144:0", "171:2", "174:101");
+                h.Pms.WaitFor(first + pending);
                 h.Pms.Send(Frame(46, 0, 0));
-                h.Pms.WaitFor(pending + pending);
-                h.Pms.Send(Frame(45, 0, 0));
-                Harness.WaitUntil(() => h.Processed == 2);
+                h.Pms.WaitFor(first + pending + pending);
+                h.Pms.Send(Frame(45, 0, 0) + Frame(46, 0, 0));
+                Harness.WaitUntil(() => h.Processed == 3);
                 room.VoiceMailBox = new VMBInformation(3, 3);
                 PhoneSystem.Root.RaiseEvent("Updated", "VMBOXINFO", room);
                 string got = h.Pms.WaitFor(Frame(36, 0, 0, "144:0", "171:3", "174:101"));
-                Assert.Equal(3 * pending.Length, got.Length);
+                Assert.Equal(4 * pending.Length, got.Length);
             }
         }
     }

@@ -58,6 +58,21 @@ namespace Tests
                 Assert.DoesNotContain("err_wk;101#", pipe.Text);
                 Assert.DoesNotContain("RN101|DA" + day + "|TI" + time + "|ASNR", got);
                 Assert.Equal(2, CallsSince(calls).Length);
+
+                // a due call while the file is missing leaves the file's mutex free
+                File.Delete(Harness.WakeupFile);
+                h.Send("WR|RN103|DA" + day + "|TI" + time + "|");
+                h.Call("CheckWakeUpCalls");
+                var mutex = (Mutex)h.Get("_fileLockMutex");
+                Assert.True(System.Threading.Tasks.Task.Run(() =>
+                {
+                    bool free = mutex.WaitOne(0);
+                    if (free)
+                    {
+                        mutex.ReleaseMutex();
+                    }
+                    return free;
+                }).Result);
             }
         }
 
@@ -174,6 +189,7 @@ namespace Tests
                     Utilities.ReloadGroups();
                 }
 
+                PhoneSystem.Root.RaiseEvent("Deleted", "VMBOXINFO", Harness.Ext("103"));
                 PhoneSystem.Root.RaiseEvent("Deleted", "DN", fresh);
                 PhoneSystem.Root.RaiseEvent("Deleted", "DN", Harness.Ext("102"));
                 Assert.Equal(new[] { "103" }, extDict.Keys);

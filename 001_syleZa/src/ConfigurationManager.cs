@@ -27,9 +27,10 @@ namespace syleZa
 				// Only these names are accepted for AvProfile and AwayProfile.
 				_profNameLst = new List<string> {"Available", "Away", "Out of office", "Custom 1", "Custom 2"};
 
-				var iStream = File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-				xmlDoc.Load(iStream);
-				iStream.Close();
+				using (var iStream = File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+				{
+					xmlDoc.Load(iStream);
+				}
 
 				XmlNode node = null;
 				// Keys already loaded are kept, so calling this again never overwrites an earlier

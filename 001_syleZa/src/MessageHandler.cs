@@ -754,7 +754,7 @@ namespace syleZa
             }
             try
             {
-                if (e.ConfObject != null && e.ConfObject is Extension && !e.EntityName.Equals("REGISTRATION"))
+                if (e.ConfObject != null && e.ConfObject is Extension && !e.EntityName.Equals("REGISTRATION") && !e.EntityName.Equals("VMBOXINFO"))
                 {
                     Extension ext = e.ConfObject as Extension;
 
@@ -1402,15 +1402,16 @@ namespace syleZa
         /// <summary>
         /// update=true adds the room's node or replaces its time. update=false removes the node if
         /// it exists. If the file does not exist nothing is written, and the finally block still
-        /// releases the mutex.
+        /// releases the mutex if it was taken.
         /// </summary>
         private void SaveWakeUpTime(string number, DateTime time, bool update)
         {
+            bool locked = false;
             try
             {
                 // The named mutex is shared with the web server, which also edits the wake-up
-                // file. The wait result is not checked, so after 2 s the file is used anyway.
-                _fileLockMutex.WaitOne(2000, false);
+                // file. After 2 s the file is used anyway, and the mutex is then not released.
+                locked = _fileLockMutex.WaitOne(2000, false);
                 XmlDocument xDoc = new XmlDocument();
                 if (File.Exists(_wakeUpCallsXmlPath))
                 {
@@ -1456,7 +1457,10 @@ namespace syleZa
             }
             finally
             {
-                _fileLockMutex.ReleaseMutex();
+                if (locked)
+                {
+                    _fileLockMutex.ReleaseMutex();
+                }
             }
         }
 
@@ -1665,8 +1669,8 @@ namespace syleZa
                 uhllObj.messageList.Add(mess);
 
                 // Outgoing notifications stay in _ackUhlDict under their transaction number until
-                // a type 45 with that number arrives.
-                _ackUhlDict.Add(uhllObj.transaction, uhllObj);
+                // a type 45 with that number arrives; a newer one replaces the one still pending.
+                _ackUhlDict[uhllObj.transaction] = uhllObj;
                 _tcpConn.SendData(Utilities.FlattenUhlData(uhllObj));
                 LoggerNet.Log.Trace("Send new message notification for extension:" + ext.Number);
             }
@@ -1919,13 +1923,13 @@ namespace syleZa
                 }
                 else if (str.StartsWith(FiasFields.GuestName))
                 {
-                    guestName = str.Substring(FiasFields.GuestName.Length);
+                    guestName += str.Substring(FiasFields.GuestName.Length);
                     continue;
                 }
                 else if (str.StartsWith(FiasFields.FirstName))
                 {//the guest might have a second name specified
-                    // Fields are prepended, so a first name or title that comes after the last
-                    // name still ends up in front of it.
+                    // The last name is appended and the other fields are prepended, so a first
+                    // name or title ends up in front of the last name in any field order.
                     guestName = str.Substring(FiasFields.FirstName.Length) + " " + guestName;
                 }
                 else if (str.StartsWith(FiasFields.GuestTitle))
@@ -2509,7 +2513,8 @@ namespace syleZa
 
                 // The sequence number is recorded as a minibar posting before sending, so the PA
                 // reply can be routed to the minibar log.
-                addPostingSequence(++_seqNo, PostingTypes.Minibar);
+                int seqNo = Interlocked.Increment(ref _seqNo);
+                addPostingSequence(seqNo, PostingTypes.Minibar);
 
                 string[] splitedphrase = dialCode.Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries);
                 // Same pair layout as in SendMiniBarCode. Every pair adds one article field and
@@ -2526,7 +2531,7 @@ namespace syleZa
                     mess.Append(num);
                     mess.Append("|");
                     WriteMiniBarLog(string.Format("{0}|Send {1} item(s) request for minibar code {2}[{3}] from extension {4} with sequence no {5}",
-                        DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), num, splitedphrase[i], _miniBarCodes[splitedphrase[i]], extNo, _seqNo));
+                        DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), num, splitedphrase[i], _miniBarCodes[splitedphrase[i]], extNo, seqNo));
                 }
 
                 DateTime nowTime = DateTime.Now;
@@ -2537,7 +2542,7 @@ namespace syleZa
                 mess.Append(nowTime.ToString("HHmmss", DateTimeFormatInfo.InvariantInfo));
                 mess.Append("|");
                 mess.Append(FiasFields.SequenceNo);
-                mess.Append(_seqNo);
+                mess.Append(seqNo);
                 mess.Append("|");
 
                 mess.Append((char)0x03);//etx - end of message
@@ -2645,7 +2650,8 @@ namespace syleZa
 
                     // Recorded as a call charge posting so that FiasPostingAccepted writes the
                     // reply to the call charge log.
-                    addPostingSequence(++_seqNo, PostingTypes.CallCharge);
+                    int seqNo = Interlocked.Increment(ref _seqNo);
+                    addPostingSequence(seqNo, PostingTypes.CallCharge);
 
                     StringBuilder msgBuilder = new StringBuilder();
                     msgBuilder.Append((char)0x02);
@@ -2666,7 +2672,7 @@ namespace syleZa
                     msgBuilder.Append(((DateTime)rowRes["starttime"]).ToString("HHmmss", DateTimeFormatInfo.InvariantInfo));
                     msgBuilder.Append("|");
                     msgBuilder.Append(FiasFields.SequenceNo);
-                    msgBuilder.Append(_seqNo);
+                    msgBuilder.Append(seqNo);
                     msgBuilder.Append("|");
                     msgBuilder.Append(FiasFields.DialedDigits);
                     msgBuilder.Append(rowRes["to_no"].ToString());
@@ -2682,13 +2688,13 @@ namespace syleZa
                     msgBuilder.Append((char)0x03);//etx - end of message
 
                     WriteCallChargeLog(string.Format("{0}|Sending call charge information from extension {1} to destination {2} with sequence no {3}",
-                        DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), extNum, rowRes["to_no"], _seqNo));
+                        DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), extNum, rowRes["to_no"], seqNo));
 
                     string toSendMess = msgBuilder.ToString();
                     LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
                     _tcpConn.SendData(toSendMess);
                     LoggerNet.Log.Info(string.Format("Call charge information successfully sent for extension: {0} to destination {1} with sequence no {2}",
-                        extNum, rowRes["to_no"], _seqNo));
+                        extNum, rowRes["to_no"], seqNo));
 
                 }
                 else
@@ -3070,7 +3076,7 @@ namespace syleZa
 
             // Same file lock as in SaveWakeUpTime. Entries are removed from memory even when their
             // node is missing from the file.
-            _fileLockMutex.WaitOne(2000, false);
+            bool locked = _fileLockMutex.WaitOne(2000, false);
 
             try
             {
@@ -3110,7 +3116,13 @@ namespace syleZa
                 LoggerNet.Log.Error("Error message: " + e.Message);
                 LoggerNet.Log.Exception(e);
             }
-            _fileLockMutex.ReleaseMutex();
+            finally
+            {
+                if (locked)
+                {
+                    _fileLockMutex.ReleaseMutex();
+                }
+            }
         }
         #endregion
     }

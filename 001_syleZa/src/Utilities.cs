@@ -375,8 +375,8 @@ namespace syleZa
         {
             int resultValue = Utilities.StringToInt(str);
 
-            // Accepts 1..65534; 65535 and the int.MinValue empty marker are rejected.
-            if (resultValue > 0 && resultValue < 65535)
+            // Accepts 1..65535; the int.MinValue empty marker is rejected.
+            if (resultValue > 0 && resultValue <= 65535)
             {
                 return true;
             }
@@ -403,10 +403,11 @@ namespace syleZa
             {
                 XmlDocument doc = new XmlDocument();
 
-                FileStream _filestream = File.Open(
-                    Path.Combine(AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                doc.Load(_filestream);
-                _filestream.Close();
+                using (FileStream _filestream = File.Open(
+                    Path.Combine(AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                {
+                    doc.Load(_filestream);
+                }
 
                 XmlNode groupsNode = doc.SelectSingleNode("appSettings/GROUPS");
 
