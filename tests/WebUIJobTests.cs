@@ -77,12 +77,14 @@ namespace Tests
 
         /// <summary>
         /// W1: the login form refuses an empty user name or password and wrong credentials; the
-        /// right ones (or any, when none are set) set the forms-authentication cookie and redirect
+        /// right ones (the built-in admin / secret, when none are set) set the forms-authentication
+        /// cookie and redirect
         /// </summary>
         [Theory]
         [InlineData(null, "", "x", "MessageBox (Warning) Hotel Interface: Please enter a user name.")]
         [InlineData(null, "admin", "", "MessageBox (Warning) Hotel Interface: Please enter a password.")]
-        [InlineData(null, "anyone", "anything", "Redirect: ")]
+        [InlineData(null, "anyone", "anything", "MessageBox (Warning) Login: The user name or password is incorrect.")]
+        [InlineData(null, "admin", "secret", "Redirect: ")]
         [InlineData("front/desk", "front", "wrong", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "other", "desk", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "front", "desk", "Redirect: ")]
@@ -153,7 +155,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: a change the phone system reports (Updated, Inserted, Deleted) reaches the shown list
+        /// W3: a change the phone system reports (Updated, Inserted, Deleted) reaches the shown list;
+        /// an inserted row has all the cells of a loaded one; a room of a group not shown stays out
         /// </summary>
         [Fact]
         public void W3_PhoneSystemChangesUpdateTheList()
@@ -167,7 +170,16 @@ namespace Tests
             PhoneSystem.Root.RaiseEvent("Deleted", "DN", room);
             Assert.Equal(2, Rows(main).Length);
             PhoneSystem.Root.RaiseEvent("Inserted", "DN", room);
-            Assert.StartsWith("101|", Rows(main)[0]);
+            Assert.Equal("101| |Away|2|Blocked||Not specified", Rows(main)[0]);
+            Extension guest = Harness.Ext("103"), staff = Harness.Ext("102");
+            PhoneSystem.Root.RaiseEvent("Deleted", "DN", guest);
+            PhoneSystem.Root.RaiseEvent("Inserted", "DN", guest);
+            Assert.Equal("103|Anna Smith|Away|0|Available|Wednesday, January 2, 2030 7:30 AM|Clean, occupied", Rows(main)[2]);
+            PhoneSystem.Root.RaiseEvent("Deleted", "DN", staff);
+            staff.Groups[0].Name = "Staff";
+            PhoneSystem.Root.RaiseEvent("Updated", "DN", staff);
+            PhoneSystem.Root.RaiseEvent("Inserted", "DN", staff);
+            Assert.Equal(new[] { "101", "103" }, Rows(main).Select(r => r.Split('|')[0]));
         }
 
         /// <summary>
@@ -270,7 +282,7 @@ namespace Tests
         /// The configuration page behind the licence check: its controls filled as its load does
         /// after the check (protocols, IVRs, the settings file's values)
         /// </summary>
-        private static Configuration BehindLicenceCheck()
+        private static Configuration BehindLicenceCheck(int protocol = 1)
         {
             Configuration page = new Configuration();
             page.PerformLoad();
@@ -297,7 +309,7 @@ namespace Tests
             Find<TextBox>(page, "portPmsTextBox").Tag = "5010";
             Find<TextBox>(page, "localPortIvrTextBox").Text = "8090";
             Find<TextBox>(page, "nameDialCodeTextBox").Text = "*55";
-            protocols.SelectedIndex = 1;
+            protocols.SelectedIndex = protocol;
             return page;
         }
 
@@ -349,10 +361,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6 and W7 behind the licence check: switching protocols keeps both IPs; the groups dialog
-        /// lists the phone system's groups, selects all and returns the checked names; saving
-        /// writes the port and groups to the settings file and the parameters to the phone
-        /// system, then tries the service restart, which has no service manager under Mono
+        /// W6 and W7 behind the licence check: switching protocols keeps both IPs, also when the
+        /// page loads with TCXPMS; the groups dialog lists the phone system's groups, selects all and
+        /// returns the checked names, and checks only the names chosen before when opened again;
+        /// saving writes the port and groups to the settings file and the parameters to the phone
+        /// system, then tries the service restart, which has no service manager under Mono; a save
+        /// that fails (no wakeup_DR in the file) reports no success
         /// </summary>
         [Fact]
         public void W6_W7_ProtocolSwitchGroupsAndSave()
@@ -369,6 +383,9 @@ namespace Tests
             protocols.SelectedIndex = 0;
             Assert.Equal("10.0.0.5", ip.Text);
             protocols.SelectedIndex = 1;
+            Configuration loadedWithTcx = BehindLicenceCheck(0);
+            Find<ComboBox>(loadedWithTcx, "protocolComboBox").SelectedIndex = 1;
+            Assert.Equal("192.168.1.10", Find<TextBox>(loadedWithTcx, "ipPmsTextBox").Text);
 
             Find<Control>(page, "selectGrpButton").Enabled = true;
             Harness.Invoke(page, "selectGrpButton_Click", null, EventArgs.Empty);
@@ -379,6 +396,11 @@ namespace Tests
             Find<CheckBox>(groups, "selAllCheckBox").PerformClick();
             Find<Button>(groups, "okButton").PerformClick();
             Assert.Equal("Rooms,MANAGEMENT", Find<Label>(page, "selectedGrpsLabel").Text);
+            PhoneSystem.Root.Groups.Add(new Group { Name = "Rooms 2" });
+            SelectGroups again = new SelectGroups(page, "Rooms 2");
+            again.ShowDialog();
+            Assert.Equal(new object[] { "Rooms 2" }, Find<CheckedListBox>(again, "chkGrpListBox").CheckedItems);
+            again.Close();
 
             Find<TextBox>(page, "portPmsTextBox").Text = "5020";
             Assert.True((bool)Harness.Invoke(page, "SaveData", false));
@@ -388,8 +410,37 @@ namespace Tests
             Assert.Equal("1", PhoneSystem.Root.GetParameterByName("GROUPCHANGED").Value);
             Assert.Equal("0", PhoneSystem.Root.GetParameterByName("HOTELDIALCODEEN").Value);
             Assert.Contains("(Error) Hotel Interface: The service 3CXHotelModuleService could not be started.", _out.ToString());
+            File.WriteAllText(Path.Combine(ServiceSetup.DataPath, "Bin/3CXHotelConfFile.xml"), conf.Replace("<wakeup_DR>800</wakeup_DR>", ""));
+            Find<ComboBox>(page, "wakeDrComboBox").SelectedIndex = 1;
+            Assert.False((bool)Harness.Invoke(page, "SaveData", false));
             telvoTia.Utilities.ExistGroups = new List<string> { "Rooms" };
             File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ServiceSetup).Assembly.Location), "3CXHotelConfFile.xml"), Path.Combine(ServiceSetup.DataPath, "Bin/3CXHotelConfFile.xml"), true);
+        }
+
+        /// <summary>
+        /// W6 behind the licence check: prompts uploaded under the names of those in the media
+        /// folder replace them
+        /// </summary>
+        [Fact]
+        public void W6_UploadedPromptsReplaceTheirNamesakes()
+        {
+            Configuration page = BehindLicenceCheck();
+            Find<CheckBox>(page, "pbxConfigCheckBox").Checked = true;
+            Find<ComboBox>(page, "hotelIvrComboBox").SelectedIndex = -1;
+            string media = Path.Combine(telvoTia.Utilities.AppDataPath, telvoTia.Utilities.MediaFiles);
+            Directory.CreateDirectory(Path.Combine(ServiceSetup.DataPath, "Data/MediaFiles"));
+            foreach (string prompt in new[] { "success", "failed" })
+            {
+                File.WriteAllText(Path.Combine(media, prompt + ".wav"), "old");
+                PhoneSystem.Root.GetParameterByName(prompt == "success" ? "HOTELSUCCMEDIAFILE" : "HOTELFAILEDMEDIAFILE").Value = Path.Combine(media, prompt + ".wav");
+                // As an upload leaves it: the file in the temp folder, its name in the box
+                TextBox box = Find<TextBox>(page, prompt + "MediaTextBox");
+                box.Text = prompt + ".wav";
+                box.Tag = Path.Combine(ServiceSetup.Root, box.Text);
+                File.WriteAllText(box.Tag.ToString(), "new");
+            }
+            Harness.Invoke(page, "SaveData", false);
+            Assert.Equal(new[] { "new", "new" }, new[] { "success", "failed" }.Select(p => File.ReadAllText(Path.Combine(media, p + ".wav"))));
         }
 
         /// <summary>
@@ -463,7 +514,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// W10: the log viewer shows the log's lines newest first; a refresh adds only new lines
+        /// W10: the log viewer shows the log's lines newest first; a refresh adds only new lines,
+        /// also while the logger holds the log open, sharing it for reading only
         /// </summary>
         [Fact]
         public void W10_LogViewer()
@@ -476,6 +528,24 @@ namespace Tests
             File.AppendAllText(log, "10:09|Room 103 0.50\n");
             Find<ToolBar>(main, "refreshBtnToolBar").Buttons[0].PerformClick();
             Assert.Equal(new[] { "10:09|Room 103 0.50", "10:05|Room 102 1.10", "10:00|Room 101 0.20" }, Rows(main, "mbLogsListView"));
+            using (StreamWriter logger = new StreamWriter(Path.Combine(ServiceSetup.DataPath, "Data/Logs/Held.log")))
+            {
+                logger.WriteLine("10:12|Room 101 0.30");
+                logger.Flush();
+                LogViewer viewer = new LogViewer("Data/Logs/Held.log");
+                viewer.PerformLoad();
+                Assert.Equal(new[] { "10:12|Room 101 0.30" }, Rows(viewer, "mbLogsListView"));
+            }
+        }
+
+        /// <summary>
+        /// Two sessions' queries at the same time both run on the web UI's one database connection
+        /// </summary>
+        [Fact]
+        public void ConcurrentQueriesShareTheConnection()
+        {
+            System.Threading.Tasks.Task<System.Data.DataSet>[] queries = Enumerable.Range(0, 2).Select(i => System.Threading.Tasks.Task.Run(() => telvoTia.Utilities.ExecQuery("SELECT 1 FROM pg_sleep(0.2)"))).ToArray();
+            Assert.All(queries, query => Assert.Equal(1, query.Result.Tables[0].Rows.Count));
         }
 
         /// <summary>

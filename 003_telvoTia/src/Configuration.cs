@@ -368,7 +368,7 @@ namespace telvoTia
         private bool SaveData(bool applyBtn)
         {
             XmlDocument confDoc;
-            Stream confStream;
+            Stream confStream = null;
             XmlNode cfgProt;
 
             try
@@ -569,11 +569,11 @@ namespace telvoTia
 
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), successMediaTextBox.Text);
                     // The prompt is copied into the media folder when the stored path changed, or
-                    // when the target is missing but the picked source still exists. errParam now
-                    // holds the previous stored path, so that old copy is deleted before the new
-                    // one is copied in.
+                    // when the target is missing or a file of the same name was uploaded, and the
+                    // picked source still exists. errParam now holds the previous stored path, so
+                    // that old copy is deleted before the new one is copied in.
                     if (SaveParameter(ParameterDefinitions.HotelSuccFile, confFile, ps, out errParam) ||
-                        (!File.Exists(confFile) && File.Exists(successMediaTextBox.Tag.ToString())))
+                        ((!File.Exists(confFile) || successMediaTextBox.Tag.ToString() != confFile) && File.Exists(successMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
@@ -594,10 +594,10 @@ namespace telvoTia
 
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), failedMediaTextBox.Text);
                     // This follows the same rule as the success prompt. The copy happens on a path
-                    // change or a missing target, and the old copy named by errParam is removed
-                    // first.
+                    // change, a missing target or an upload of the same name, and the old copy
+                    // named by errParam is removed first.
                     if (SaveParameter(ParameterDefinitions.HotelFailFile, confFile, ps, out errParam) ||
-                        (!File.Exists(confFile) && File.Exists(failedMediaTextBox.Tag.ToString())))
+                        ((!File.Exists(confFile) || failedMediaTextBox.Tag.ToString() != confFile) && File.Exists(failedMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
@@ -673,6 +673,14 @@ namespace telvoTia
             catch (Exception ex)
             {
                 MessageBox.Show(Language.GetTranslation("An exception occurred ") + GetType().Name + " Error:" + ex.Message, Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+            finally
+            {
+                if (confStream != null)
+                {
+                    confStream.Close();
+                }
             }
 
             return true;
@@ -701,7 +709,12 @@ namespace telvoTia
             {
                 case SuppProtocols.TCXPMS:
                     {
-                        _ipPmsFidelio = ipPmsTextBox.Text;
+                        // The box holds the file-based IP only when a protocol was shown before;
+                        // at load it holds the designer default.
+                        if (_oldValue != SuppProtocols.None)
+                        {
+                            _ipPmsFidelio = ipPmsTextBox.Text;
+                        }
                         ipPmsTextBox.Text = _ipPms3cx;
                         break;
                     }

@@ -55,11 +55,12 @@ namespace telvoTia
             string path = Path.Combine(Utilities.AppDataPath, _logPath);
             if (File.Exists(path))
             {
+                StreamReader sr = null;
                 try
                 {
-                    // Opened with shared read and write so the writer of the log can keep writing
-                    // while it is read.
-                    StreamReader sr = new StreamReader(File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+                    // Opened for reading, with shared read and write so the writer of the log can
+                    // keep writing while it is read.
+                    sr = new StreamReader(File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                     // A file shorter than the saved offset was replaced or cut, so reading starts
                     // again at zero; existing rows stay.
                     if (sr.BaseStream.Length < _streamPos)//file has been reset or updated to new day
@@ -90,12 +91,19 @@ namespace telvoTia
                 }
                 catch (Exception exc)
                 {
-                    // On failure the offset is not advanced and the reader is not closed.
+                    // On failure the offset is not advanced; the reader is closed below.
                     MessageBox.Show(Language.GetTranslation("An exception occurred ") + this.GetType().Name +
                             " Error:" + exc.Message,
                     Language.GetTranslation("3CX Interface"),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    if (sr != null)
+                    {
+                        sr.Close();
+                    }
                 }
             }
         }

@@ -249,9 +249,10 @@ namespace telvoTia
 				userNameParam = root.GetParameterByName("HOTELUSERNAME");
 				passwordParam = root.GetParameterByName("HOTELPASSWORD");
 
+				// Until the admin credentials are set, only the built-in account admin / secret logs in.
 				if (userNameParam == null || passwordParam == null)
 				{
-					return LoginStatus.Logged;
+					return userName == "admin" && userPassword == "secret" ? LoginStatus.Logged : LoginStatus.UserIncorrect;
 				}
 
 				if (userNameParam.Value.Equals(userName))

@@ -424,8 +424,7 @@ namespace telvoTia
                     }
                     lvi.BackColor = Color.White;
                     lvi.Font = null;
-                    // Rows built by InsertExt may have fewer subitems, so each index is checked
-                    // before writing.
+                    // Each index is checked before writing.
                     if (lvi.SubItems.Count > 6)
                     {
                         lvi.SubItems[6].Text = string.Empty;
@@ -518,7 +517,11 @@ namespace telvoTia
             try
             {
                 _numberToExt[ext.Number] = ext;
-                // Applies the same view filters as OnLoad, but without the group check.
+                // Applies the same group and view filters as OnLoad.
+                if (ext.Groups.Length > 0 && !Utilities.ExistGroups.Contains(ext.Groups[0].Name))
+                {
+                    return;
+                }
                 if (_dispType == NodeType.EmptyRooms && Utilities.IsExtCheckedIn(ext) )
                 {
                     return;
@@ -545,11 +548,24 @@ namespace telvoTia
                     lvi.Font = new Font("Arial", 10, FontStyle.Bold, GraphicsUnit.Point, ((byte)(178)));
                 }
 
-                // No wake-up cell and no room-status cell are added here, so such rows have fewer
-                // than 8 subitems until the list is reloaded.
+                // As in OnLoad, the wake-up cell is always added, so the room status lands at index 7.
                 if (_dispType != NodeType.EmptyRooms && _mainForm.WakeUpCallDict.ContainsKey(ext.Number))
                 {
                     lvi.SubItems.Add(_mainForm.WakeUpCallDict[ext.Number].ToString("f", Utilities.EnCulture));
+                }
+                else
+                {
+                    lvi.SubItems.Add(string.Empty);
+                }
+                DNProperty prop = ext.GetPropertyByName("ROOMSTAT");
+                if (prop != null && Utilities.MadeCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
+                    Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
+                {
+                    lvi.SubItems.Add(Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][prop.Value]));
+                }
+                else
+                {
+                    lvi.SubItems.Add(Language.GetTranslation("roomstat.pms.notspecified"));
                 }
                 lvi.Tag = ext;
                 extListView.Items.Add(lvi);

@@ -47,7 +47,7 @@ namespace telvoTia
                             this.chkGrpListBox.Items.Add(str, Utilities.ExistGroups.Contains(grp.Name));
                         }
                         else
-                            this.chkGrpListBox.Items.Add(str, _currSelGroups.Contains(str));
+                            this.chkGrpListBox.Items.Add(str, Array.IndexOf(_currSelGroups.Split(','), str) >= 0);
                     }
                 }
            }

@@ -642,7 +642,7 @@ namespace telvoTia
 
         /// <summary>
         /// Sets the calling thread's culture to en-US as a side effect, then uses the one shared
-        /// connection; it opens the connection if needed and never closes it.
+        /// connection, one query at a time; it opens the connection if needed and never closes it.
         /// </summary>
         public static DataSet ExecQuery(string query)
         {
@@ -650,13 +650,16 @@ namespace telvoTia
             try
             {
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-                if (DBConn.State != ConnectionState.Open)
+                lock (DBConn)
                 {
-                    DBConn.Open();
+                    if (DBConn.State != ConnectionState.Open)
+                    {
+                        DBConn.Open();
+                    }
+                    dsResult = new DataSet();
+                    NpgsqlDataAdapter dataAdapter = new NpgsqlDataAdapter(query, DBConn);
+                    dataAdapter.Fill(dsResult);
                 }
-                dsResult = new DataSet();
-                NpgsqlDataAdapter dataAdapter = new NpgsqlDataAdapter(query, DBConn);
-                dataAdapter.Fill(dsResult);
             }
             catch (Exception ex) { throw (ex); }
             return dsResult;
@@ -667,18 +670,24 @@ namespace telvoTia
         /// </summary>
         public static void OpeDBConn()
         {
-            dbConnCount++;
-            if (DBConn.State != ConnectionState.Open)
+            lock (DBConn)
             {
-                DBConn.Open();
+                dbConnCount++;
+                if (DBConn.State != ConnectionState.Open)
+                {
+                    DBConn.Open();
+                }
             }
         }
         public static void CloseDBConn()
         {
-            dbConnCount--;
-            if (dbConnCount == 0)
+            lock (DBConn)
             {
-                DBConn.Close();
+                dbConnCount--;
+                if (dbConnCount == 0)
+                {
+                    DBConn.Close();
+                }
             }
         }
 
