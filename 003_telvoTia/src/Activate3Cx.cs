@@ -289,7 +289,10 @@ namespace telvoTia
 			countryComboBox.Items.Insert(0, new Country(String.Empty, "<select>"));
 			countryComboBox.SelectedIndex = 0;
 			System.Xml.XmlDocument doc = new XmlDocument();
-			doc.Load(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("telvoTia.countries.xml"));
+			using (Stream countries = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("telvoTia.countries.xml"))
+			{
+				doc.Load(countries);
+			}
 			XmlNodeList xnl = doc.DocumentElement.SelectNodes("Country");
 
 			foreach (XmlNode xn in xnl)

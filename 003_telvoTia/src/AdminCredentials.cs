@@ -333,21 +333,23 @@ namespace telvoTia
                 para.Save();
 
                 para = tcxs.GetParameterByName("HOTELPASSWORD");
-                if(para != null && para.Value != adminPassTextBox.Text.Trim())
-                    para.Value = adminPassTextBox.Text.Trim();
+                // The password is stored as typed and confirmed; the login compares it untrimmed.
+                if(para != null && para.Value != adminPassTextBox.Text)
+                    para.Value = adminPassTextBox.Text;
                 else if(para == null)
                 {
                     para = tcxs.CreateParameter();
                     para.Name = "HOTELPASSWORD";
                     para.Type = ParameterType.TypeString;
                     para.Description = string.Empty;
-                    para.Value = adminPassTextBox.Text.Trim();
+                    para.Value = adminPassTextBox.Text;
                 }
                 para.Save();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(Language.GetTranslation("An exception occurred ") + this.GetType().Name +" Error:" + ex.Message, Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
             return true;
         }

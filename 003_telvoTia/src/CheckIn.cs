@@ -247,7 +247,6 @@ namespace telvoTia {
                     ex.VMEmailOptions = VMEmailOptionsType.Attachment;
                 }
                 ex.OutboundCallerID = callerIdTextBox.Text;
-                Close();
                 // The property is created only once per extension and reused on later check-ins,
                 // so only the latest start time is kept.
                 DNProperty dnProp = ex.GetPropertyByName("STARTTIME");
@@ -270,8 +269,9 @@ namespace telvoTia {
                 string DNfolderpath = Path.Combine(Path.Combine(Utilities.DataFolder, Utilities.VoiceMail), ex.Number);
                 Utilities.DeleteVoiceMails(DNfolderpath);
                 Utilities.GeneratePhoneBook(ex);
-                // Listeners are told only after every step has succeeded. An exception skips this
-                // call.
+                // The dialog closes and listeners are told only after every step has succeeded. An
+                // exception skips this, so the dialog stays open for another try.
+                Close();
                 if (OkBtnClick != null)
                     OkBtnClick(ex);
             } catch (Exception ex) {

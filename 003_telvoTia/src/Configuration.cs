@@ -148,8 +148,14 @@ namespace telvoTia
                 XmlDocument confDoc = new XmlDocument();
                 // FileShare.ReadWrite lets the service keep the file open while the page reads it.
                 Stream confStream = System.IO.File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                confDoc.Load(confStream);
-                confStream.Close();
+                try
+                {
+                    confDoc.Load(confStream);
+                }
+                finally
+                {
+                    confStream.Close();
+                }
                 
                 // Get PMS data
                 XmlNode hotelModuleNode = confDoc.SelectSingleNode("appSettings/Hotel_Service_Module");
@@ -1051,7 +1057,7 @@ namespace telvoTia
             {
                 if (itm is MinibarItem)
                 {
-                    if ((itm as MinibarItem).prodCode.Equals(prodCodeTextBox.Text))
+                    if ((itm as MinibarItem).prodCode.Equals(prodCode))
                     {
                         duplicated = true;
                         break;

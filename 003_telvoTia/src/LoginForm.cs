@@ -74,8 +74,10 @@ namespace telvoTia
                 int configurationPort = 0;
                 if (!String.IsNullOrEmpty(sValue))
                 {
-                    Int32.TryParse(sValue.Trim(), out configurationPort);
-                    PhoneSystem.CfgServerPort = configurationPort;
+                    if (Int32.TryParse(sValue.Trim(), out configurationPort))
+                    {
+                        PhoneSystem.CfgServerPort = configurationPort;
+                    }
                 }
                 sValue = Utilities.GetPrivateProfileSectString("ConfService", "confUser", iniFile, string.Empty);
                 if (!String.IsNullOrEmpty(sValue))

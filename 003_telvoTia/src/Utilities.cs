@@ -815,6 +815,8 @@ namespace telvoTia
         {
             //Wrapped this method into a try-catch block, because if it failes in runtime throws an Access Denied exception 
             //when tries to update the ../conf/default/provisioning directory. 
+            StreamWriter astraStream = null;
+            Dictionary<string, XmlTextWriter> streamDict = new Dictionary<string, XmlTextWriter>();
             try
             {
                 // With no tenants there is nothing to list and no files are written or
@@ -831,8 +833,7 @@ namespace telvoTia
 
                 string provisioningPath = Path.Combine(DataFolder, @"3CX\Data\Http\Interface\provisioning");
                 
-                StreamWriter astraStream = new StreamWriter(Path.Combine(provisioningPath, "aastra_phonebook.csv"));
-                Dictionary<string, XmlTextWriter> streamDict = new Dictionary<string, XmlTextWriter>();
+                astraStream = new StreamWriter(Path.Combine(provisioningPath, "aastra_phonebook.csv"));
                 streamDict["grandStreamXml"] = new XmlTextWriter(Path.Combine(provisioningPath, "gs_phonebook.xml"), UTF);
                 streamDict["snomXml"] = new XmlTextWriter(Path.Combine(provisioningPath, "snom_phonebook.xml"), UTF);
                 streamDict["polycomXml"] = new XmlTextWriter(Path.Combine(provisioningPath, "000000000000-directory.xml"), UTF);
@@ -910,8 +911,8 @@ namespace telvoTia
                 streamDict["polycomXml"].WriteEndElement();
 
                 // Each writer has exactly one open root left at this point; closing it and the
-                // writer flushes the file. An exception earlier skips this, leaving the files open
-                // and partly written.
+                // writer flushes the file. After an exception earlier, the writers are closed in
+                // the finally block below, leaving the files partly written.
                 foreach (KeyValuePair<string, XmlTextWriter> kv in streamDict)
                 {
                     kv.Value.WriteEndElement();
@@ -929,6 +930,17 @@ namespace telvoTia
             {
                 Log.Error("An error occurred while writing the phone book directory");
                 Log.Exception(ex);
+            }
+            finally
+            {
+                foreach (XmlTextWriter writer in streamDict.Values)
+                {
+                    writer.Close();
+                }
+                if (astraStream != null)
+                {
+                    astraStream.Close();
+                }
             }
         }
         private static int ComparePhoneObj(PhoneBookObj x, PhoneBookObj y)
