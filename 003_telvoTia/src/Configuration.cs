@@ -148,8 +148,14 @@ namespace telvoTia
                 XmlDocument confDoc = new XmlDocument();
                 // FileShare.ReadWrite lets the service keep the file open while the page reads it.
                 Stream confStream = System.IO.File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                confDoc.Load(confStream);
-                confStream.Close();
+                try
+                {
+                    confDoc.Load(confStream);
+                }
+                finally
+                {
+                    confStream.Close();
+                }
                 
                 // Get PMS data
                 XmlNode hotelModuleNode = confDoc.SelectSingleNode("appSettings/Hotel_Service_Module");
@@ -368,7 +374,7 @@ namespace telvoTia
         private bool SaveData(bool applyBtn)
         {
             XmlDocument confDoc;
-            Stream confStream;
+            Stream confStream = null;
             XmlNode cfgProt;
 
             try
@@ -569,11 +575,11 @@ namespace telvoTia
 
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), successMediaTextBox.Text);
                     // The prompt is copied into the media folder when the stored path changed, or
-                    // when the target is missing but the picked source still exists. errParam now
-                    // holds the previous stored path, so that old copy is deleted before the new
-                    // one is copied in.
+                    // when the target is missing or a file of the same name was uploaded, and the
+                    // picked source still exists. errParam now holds the previous stored path, so
+                    // that old copy is deleted before the new one is copied in.
                     if (SaveParameter(ParameterDefinitions.HotelSuccFile, confFile, ps, out errParam) ||
-                        (!File.Exists(confFile) && File.Exists(successMediaTextBox.Tag.ToString())))
+                        ((!File.Exists(confFile) || successMediaTextBox.Tag.ToString() != confFile) && File.Exists(successMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
@@ -594,10 +600,10 @@ namespace telvoTia
 
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), failedMediaTextBox.Text);
                     // This follows the same rule as the success prompt. The copy happens on a path
-                    // change or a missing target, and the old copy named by errParam is removed
-                    // first.
+                    // change, a missing target or an upload of the same name, and the old copy
+                    // named by errParam is removed first.
                     if (SaveParameter(ParameterDefinitions.HotelFailFile, confFile, ps, out errParam) ||
-                        (!File.Exists(confFile) && File.Exists(failedMediaTextBox.Tag.ToString())))
+                        ((!File.Exists(confFile) || failedMediaTextBox.Tag.ToString() != confFile) && File.Exists(failedMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
@@ -673,6 +679,14 @@ namespace telvoTia
             catch (Exception ex)
             {
                 MessageBox.Show(Language.GetTranslation("An exception occurred ") + GetType().Name + " Error:" + ex.Message, Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
+            finally
+            {
+                if (confStream != null)
+                {
+                    confStream.Close();
+                }
             }
 
             return true;
@@ -701,7 +715,12 @@ namespace telvoTia
             {
                 case SuppProtocols.TCXPMS:
                     {
-                        _ipPmsFidelio = ipPmsTextBox.Text;
+                        // The box holds the file-based IP only when a protocol was shown before;
+                        // at load it holds the designer default.
+                        if (_oldValue != SuppProtocols.None)
+                        {
+                            _ipPmsFidelio = ipPmsTextBox.Text;
+                        }
                         ipPmsTextBox.Text = _ipPms3cx;
                         break;
                     }
@@ -1038,7 +1057,7 @@ namespace telvoTia
             {
                 if (itm is MinibarItem)
                 {
-                    if ((itm as MinibarItem).prodCode.Equals(prodCodeTextBox.Text))
+                    if ((itm as MinibarItem).prodCode.Equals(prodCode))
                     {
                         duplicated = true;
                         break;

@@ -74,8 +74,10 @@ namespace telvoTia
                 int configurationPort = 0;
                 if (!String.IsNullOrEmpty(sValue))
                 {
-                    Int32.TryParse(sValue.Trim(), out configurationPort);
-                    PhoneSystem.CfgServerPort = configurationPort;
+                    if (Int32.TryParse(sValue.Trim(), out configurationPort))
+                    {
+                        PhoneSystem.CfgServerPort = configurationPort;
+                    }
                 }
                 sValue = Utilities.GetPrivateProfileSectString("ConfService", "confUser", iniFile, string.Empty);
                 if (!String.IsNullOrEmpty(sValue))
@@ -249,9 +251,10 @@ namespace telvoTia
 				userNameParam = root.GetParameterByName("HOTELUSERNAME");
 				passwordParam = root.GetParameterByName("HOTELPASSWORD");
 
+				// Until the admin credentials are set, only the built-in account admin / secret logs in.
 				if (userNameParam == null || passwordParam == null)
 				{
-					return LoginStatus.Logged;
+					return userName == "admin" && userPassword == "secret" ? LoginStatus.Logged : LoginStatus.UserIncorrect;
 				}
 
 				if (userNameParam.Value.Equals(userName))
