@@ -76,24 +76,28 @@ namespace Tests
         }
 
         /// <summary>
-        /// W1: the login form refuses an empty user name or password and wrong credentials; the
-        /// right ones (the built-in admin / secret, when none are set) set the forms-authentication
-        /// cookie and redirect
+        /// W1: the login form refuses an empty user name or password and wrong credentials, and
+        /// anyone while the phone system holds none; the right ones (admin / secret in the
+        /// stand-in's data) set the forms-authentication cookie and redirect
         /// </summary>
         [Theory]
         [InlineData(null, "", "x", "MessageBox (Warning) Hotel Interface: Please enter a user name.")]
         [InlineData(null, "admin", "", "MessageBox (Warning) Hotel Interface: Please enter a password.")]
-        [InlineData(null, "anyone", "anything", "MessageBox (Warning) Login: The user name or password is incorrect.")]
+        [InlineData("", "admin", "secret", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData(null, "admin", "secret", "Redirect: ")]
         [InlineData("front/desk", "front", "wrong", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "other", "desk", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "front", "desk", "Redirect: ")]
         public void W1_Login(string credentials, string user, string password, string expected)
         {
-            if (credentials != null)
+            if (credentials == string.Empty)
             {
-                PhoneSystem.Root.Parameters.Add(new Parameter { Name = "HOTELUSERNAME", Value = credentials.Split('/')[0] });
-                PhoneSystem.Root.Parameters.Add(new Parameter { Name = "HOTELPASSWORD", Value = credentials.Split('/')[1] });
+                PhoneSystem.Root.Parameters.RemoveAll(p => p.Name == "HOTELUSERNAME" || p.Name == "HOTELPASSWORD");
+            }
+            else if (credentials != null)
+            {
+                PhoneSystem.Root.GetParameterByName("HOTELUSERNAME").Value = credentials.Split('/')[0];
+                PhoneSystem.Root.GetParameterByName("HOTELPASSWORD").Value = credentials.Split('/')[1];
             }
             LoginForm login = new LoginForm();
             login.Show();

@@ -251,10 +251,10 @@ namespace telvoTia
 				userNameParam = root.GetParameterByName("HOTELUSERNAME");
 				passwordParam = root.GetParameterByName("HOTELPASSWORD");
 
-				// Until the admin credentials are set, only the built-in account admin / secret logs in.
+				// Without the admin credentials in the phone system, no one logs in.
 				if (userNameParam == null || passwordParam == null)
 				{
-					return userName == "admin" && userPassword == "secret" ? LoginStatus.Logged : LoginStatus.UserIncorrect;
+					return LoginStatus.UserIncorrect;
 				}
 
 				if (userNameParam.Value.Equals(userName))
