@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using syleZa;
 using TCX.Configuration;
 using Xunit;
@@ -116,6 +118,72 @@ namespace Tests
                     h.Pms.Clear();
                     h.Pms.Send(ACK);
                 }
+            }
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("no address")]
+        public void AnyPmsMayConnectWhileNoValidAddressIsSet(string ip)
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            {
+                PhoneSystem.Root.RaiseEvent("Updated", "PARAMETER", new Parameter { Name = "3CXPMSIP", Value = ip });
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
+            }
+        }
+
+        [Fact]
+        public void ARecordSplitAcrossTwoWritesIsReadWhole()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            {
+                h.Pms.Send("\u0002CHK1   1");
+                System.Threading.Thread.Sleep(300);
+                h.Pms.Send("01\u0003");
+                h.Pms.WaitFor(ACK);
+                Harness.WaitUntil(() => h.Processed == 1);
+                Harness.AssertSaved("101:@LastName=101;101:@Internal=false");
+            }
+        }
+
+        [Fact]
+        public void ASecondPmsConnectionTakesOverFromTheFirst()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            {
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
+                using (Peer second = h.ConnectPms())
+                {
+                    Harness.WaitUntil(() => h.Pms.Closed);
+                    second.Send(Harness.Rec("CHK1   101"));
+                    second.WaitFor(ACK);
+                    Harness.WaitUntil(() => h.Processed == 1);
+                    Harness.AssertSaved("101:@LastName=101;101:@Internal=false");
+                }
+            }
+        }
+
+        [Fact]
+        public void ARefusedClientLeavesThePmsConnectionAlone()
+        {
+            using (var h = new Harness(SuppProtocols.TCXPMS))
+            {
+                PhoneSystem.Root.RaiseEvent("Updated", "PARAMETER", new Parameter { Name = "3CXPMSIP", Value = "127.0.0.1" });
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
+                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                socket.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0));
+                socket.Connect(IPAddress.Loopback, h.Port);
+                using (var refused = new Peer(socket))
+                {
+                    Harness.WaitUntil(() => refused.Closed);
+                }
+                h.Pms.Clear();
+                h.Pms.Send(ENQ);
+                h.Pms.WaitFor(ACK);
             }
         }
     }

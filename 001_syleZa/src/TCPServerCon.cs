@@ -92,7 +92,8 @@ namespace syleZa
                     return;
                 lock (lockObject)
                 {
-                    IPAddress.TryParse(str, out _acceptedIp);
+                    if (!IPAddress.TryParse(str, out _acceptedIp))
+                        _acceptedIp = IPAddress.Any;
                 }
             }
             catch (Exception e)
@@ -112,7 +113,7 @@ namespace syleZa
                     if (!_pmsCon)
                         Log.Info("PMS not connected on port: "+_port);
                     //accept connection
-                    _clientSocket = _serverSocket.Accept();
+                    Socket clientSocket = _serverSocket.Accept();
                     IPAddress acceptedIp;
                     lock (lockObject)
                     {
@@ -120,17 +121,25 @@ namespace syleZa
                     }
                     if (!acceptedIp.Equals(IPAddress.Any))
                     {
-                        if (!((IPEndPoint)_clientSocket.RemoteEndPoint).Address.Equals(acceptedIp))
+                        if (!((IPEndPoint)clientSocket.RemoteEndPoint).Address.Equals(acceptedIp))
                         {//close the connection
-                            Log.Error(string.Format("This IP is not accepted {0}. The only accepted client IP is {1}", ((IPEndPoint)_clientSocket.RemoteEndPoint).Address.ToString(), acceptedIp.ToString()));
-                            _clientSocket.Shutdown(SocketShutdown.Both);
-                            _clientSocket.Close();
+                            Log.Error(string.Format("This IP is not accepted {0}. The only accepted client IP is {1}", ((IPEndPoint)clientSocket.RemoteEndPoint).Address.ToString(), acceptedIp.ToString()));
+                            clientSocket.Shutdown(SocketShutdown.Both);
+                            clientSocket.Close();
                             continue;
                         }
                     }
                     _pmsCon = true;
                     Log.Info("PMS connected on port: " + _port);
                     pause.WaitOne();
+                    if (_bwReceiver != null)
+                    {//close the previous connection and wait until its receiver has ended
+                        if (_clientSocket.Connected)
+                            _clientSocket.Shutdown(SocketShutdown.Both);
+                        _clientSocket.Close();
+                        _bwReceiver.Join();
+                    }
+                    _clientSocket = clientSocket;
                     _networkStream = new NetworkStream(_clientSocket);
 
                     //setup receiver
@@ -387,8 +396,9 @@ namespace syleZa
         {
             byte[] data = new byte[length];
 
-            if (_networkStream.Read(data, 0, data.Length) == 0)
-                return false;
+            for (int read = 0, n; read < data.Length; read += n)
+                if ((n = _networkStream.Read(data, read, data.Length - read)) == 0)
+                    return false;
 
             value = Encoding.UTF8.GetString(data);
             return true;
@@ -396,7 +406,7 @@ namespace syleZa
 
         public bool Connected
         {
-            get { return _clientSocket.Connected; }
+            get { return _clientSocket != null && _clientSocket.Connected; }
         }
 
         public void SendData(object obj)
@@ -535,6 +545,8 @@ namespace syleZa
                     _serverSocket.Shutdown(SocketShutdown.Both);
                     _serverSocket.Close();
                 }
+                else if (_serverSocket != null)
+                    _serverSocket.Close();
                 if (_clientSocket != null && _clientSocket.Connected)
                 {
                     _clientSocket.Close();
