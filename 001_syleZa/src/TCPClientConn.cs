@@ -89,6 +89,7 @@ namespace syleZa
                     }
                     else
                     { //wait for connection
+                        _clientSocket.Close();
                         _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                         while (!_clientSocket.Connected)
                         {
@@ -163,7 +164,7 @@ namespace syleZa
                         UhllMess mess = new UhllMess();
 
                         if (!ReadBytes(1, ref tmpStr, ref lrc))
-                            break;
+                            return false;
                         val += tmpStr;
                         int.TryParse(val, out mess.dfID);
 
@@ -174,11 +175,11 @@ namespace syleZa
                             return false;
                         }
                         if (!ReadBytes(3, ref tmpStr, ref lrc))
-                            break;
+                            return false;
                         int.TryParse(tmpStr, out mess.length);
 
                         if (!ReadBytes(mess.length, ref tmpStr, ref lrc))
-                            break;
+                            return false;
                         mess.data = tmpStr;
 
                         tmpObj.messageList.Add(mess);
@@ -226,7 +227,10 @@ namespace syleZa
             try
             {
                 byte[] tmpMess = new byte[2];
-                if (servDisconnect = _networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
+                int read = _networkStream.Read(tmpMess, 0, tmpMess.Length);
+                if (read == 1)
+                    read += _networkStream.Read(tmpMess, 1, 1);
+                if (servDisconnect = read < tmpMess.Length)
                 {
                     return true;
                 }
@@ -247,8 +251,9 @@ namespace syleZa
         {
             byte[] data = new byte[length];
 
-            if (_networkStream.Read(data, 0, data.Length) == 0)
-                return false;
+            for (int read = 0, n; read < data.Length; read += n)
+                if ((n = _networkStream.Read(data, read, data.Length - read)) == 0)
+                    return false;
 
             foreach (byte b in data)
                 lrc = (byte)(lrc ^ b);
