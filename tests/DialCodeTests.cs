@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using syleZa;
 using TCX.Configuration;
 using Xunit;
@@ -160,6 +161,33 @@ namespace Tests
                 Harness.ChangeParameter("HOTELDIALCODEEN", "1");
                 h.StartWebServer();
                 Assert.Contains("success.wav", h.Dial("101", "*551"));
+            }
+        }
+
+        [Fact]
+        public void AnEmptyAccessCodeTakesTheCodeAsDialled()
+        {
+            using (var h = new Harness(SuppProtocols.Fidelio, "HOTELACCESSCODE", ""))
+            {
+                Assert.Contains("success.wav", h.Dial("101", "3"));
+                Assert.Equal("RE|RN101|RS3|", h.NextFrame());
+            }
+        }
+
+        [Fact]
+        public void StartGoesOnWhileTheFileLockIsHeldElsewhere()
+        {
+            using (var h = new Harness(SuppProtocols.Fidelio))
+            {
+                Harness.Invoke(h.Web, "Disconnect");
+                var mutex = (Mutex)h.Get("_fileLockMutex");
+                var held = new ManualResetEvent(false);
+                var holder = new Thread(() => { mutex.WaitOne(); held.Set(); Thread.Sleep(2500); mutex.ReleaseMutex(); });
+                holder.Start();
+                held.WaitOne();
+                h.StartWebServer();
+                holder.Join();
+                Assert.Contains("success.wav", h.Dial("101", "*55*1*2"));
             }
         }
     }

@@ -102,6 +102,7 @@ namespace syleZa
                 _miniBarCodes = new Dictionary<string, string>();
                 _extDict = extDict;
                 _miniBarOpt = string.Empty;
+                _prefix = string.Empty;
                 _rwl = new ReaderWriterLock();
                 _fileLockMutex = fileMutex;
             }
@@ -428,7 +429,7 @@ namespace syleZa
                         return;
                     }
                 }
-                else if (par == null)
+                else if (par == null || _port == 0)
                 {
                     if (shouldLogErr)
                         Log.Error("The web server stopped. Please configure a DR to be used for maid codes and minibar functions");
@@ -496,15 +497,15 @@ namespace syleZa
             // dictionary stays empty.
             _miniBarCodes.Clear();
             var xDoc = new XmlDocument();
+            bool locked = false;
             try
             {
                 // The mutex is shared with other users of the configuration file. This waits at
-                // most 2000 ms for it.
-                _fileLockMutex.WaitOne(2000, false);
+                // most 2000 ms for it, and reads the file without it after that.
+                locked = _fileLockMutex.WaitOne(2000, false);
                 // FileShare.ReadWrite lets other handles to the file stay open while it is read.
-                var fs = File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
-                xDoc.Load(fs);
-                fs.Close();
+                using (var fs = File.Open(Path.Combine(Utilities.AppDataPath, Utilities.ConfFile), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                    xDoc.Load(fs);
 
                 var node = xDoc.SelectSingleNode("appSettings/minibarItems");
                 if (node != null)
@@ -532,7 +533,8 @@ namespace syleZa
             }
             finally
             {
-                _fileLockMutex.ReleaseMutex();
+                if (locked)
+                    _fileLockMutex.ReleaseMutex();
             }
         }
 
@@ -689,7 +691,7 @@ namespace syleZa
 
                 string httpVersion = sBuffer.Substring(iStartPos, 8);
                 httpRequest = sBuffer.Substring(0, iStartPos - 1);
-                httpRequest.Replace("\\", "/");
+                httpRequest = httpRequest.Replace("\\", "/");
 
                 // Only the text after the last "/" is kept, and then the text after the last "?".
                 // With no "?", LastIndexOf gives -1, so the whole name is used as the query.
@@ -774,6 +776,7 @@ namespace syleZa
                             }
                             catch (ApplicationException ex)
                             {
+                                isMinicode = false;
                                 Log.Error("minibar exception");
                                 Log.Exception(ex);
                             }
@@ -866,6 +869,7 @@ namespace syleZa
             {
                 Log.Error("An error occurred while handling the an http connection");
                 Log.Exception(e);
+                (param as Socket).Close();
             }
         }
 
