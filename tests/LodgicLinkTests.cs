@@ -88,5 +88,23 @@ namespace Tests
                 Assert.Equal(4 * pending.Length, got.Length);
             }
         }
+
+        [Theory]
+        [InlineData(20)]
+        [InlineData(26)]
+        [InlineData(34)]
+        public void AFieldSplitAcrossTwoWritesIsReadWhole(int at)
+        {
+            using (var h = new Harness(SuppProtocols.LodgicLink))
+            {
+                string frame = Frame(14, 7, 3, "174:101", "8:John Smith");
+                h.Pms.Send(frame.Substring(0, at));
+                System.Threading.Thread.Sleep(300);
+                h.Pms.Send(frame.Substring(at));
+                h.Pms.WaitFor(Frame(45, 7, 3));
+                Harness.WaitUntil(() => h.Processed == 1);
+                Harness.AssertSaved("101:@FirstName=John;101:@LastName=Smith;101:@Internal=false");
+            }
+        }
     }
 }

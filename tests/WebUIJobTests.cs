@@ -488,12 +488,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W9: admin credentials refuse empty fields and an unconfirmed password; a valid change is
-        /// stored in the phone system and the next login uses it
+        /// W9: admin credentials, none set yet, refuse empty fields and an unconfirmed password; a
+        /// valid change is stored in the phone system and the next login uses it
         /// </summary>
         [Fact]
         public void W9_AdminCredentials()
         {
+            PhoneSystem.Root.Parameters.RemoveAll(p => p.Name == "HOTELUSERNAME" || p.Name == "HOTELPASSWORD");
             PhoneSysMainForm main = ShowMain();
             Find<Button>(main, "adminCredentialsButton").PerformClick();
             Control page = Page(main);

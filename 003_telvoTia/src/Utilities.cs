@@ -747,12 +747,12 @@ namespace telvoTia
         }
 
         /// <summary>
-        /// Accepts 1 to 65534; 65535 and anything that does not parse are rejected.
+        /// Accepts 1 to 65535; anything that does not parse is rejected.
         /// </summary>
         public static bool IsValidPort(string port)
         {
             int ctrlPort = StringToInt(port);
-            if (ctrlPort > 0 && ctrlPort < 65535)
+            if (ctrlPort > 0 && ctrlPort <= 65535)
             {
                 return true;
             }
