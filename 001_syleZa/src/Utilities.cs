@@ -542,6 +542,8 @@ namespace syleZa
         /// </summary>
         internal static void GeneratePhoneBook(DN dn)
         {
+            StreamWriter astraStream = null;
+            Dictionary<string, XmlTextWriter> streamDict = new Dictionary<string, XmlTextWriter>();
             try
             {
                 // Only the first tenant is used for the shared directory.
@@ -553,10 +555,8 @@ namespace syleZa
                 System.Text.Encoding enc = new UTF8Encoding();
 
                 string provisioningPath = Path.Combine(DataFolder, @"3CX\Data\Http\Interface\provisioning");
-                StreamWriter astraStream =
+                astraStream =
                     new StreamWriter(Path.Combine(provisioningPath, @"aastra_phonebook.csv"));
-
-                Dictionary<string, XmlTextWriter> streamDict = new Dictionary<string, XmlTextWriter>();
 
                 // All writers overwrite their files on every run, so the directory is fully
                 // regenerated each time.
@@ -656,6 +656,17 @@ namespace syleZa
             {
                 Log.Error("An error occurred while writing the phone book directory");
                 Log.Exception(ex);               
+            }
+            finally
+            {
+                foreach (XmlTextWriter writer in streamDict.Values)
+                {
+                    writer.Close();
+                }
+                if (astraStream != null)
+                {
+                    astraStream.Close();
+                }
             }
         }
 
