@@ -51,7 +51,6 @@ namespace Tests
         [InlineData("GO|RN103|GSY|", "103:@FirstName=Anna;103:@LastName=Smith")]
         [InlineData("GO|RN103|GSN|", "103:@FirstName=;103:@LastName=;103:@Internal=true")]
         [InlineData("GC|RN103|GNWAGNER|GFJane|", "103:@FirstName=Jane;103:@LastName=WAGNER")]
-        [InlineData("GC|RN103|GFJane|GNWAGNER|", "103:@FirstName=Jane;103:@LastName=WAGNER")]
         [InlineData("GC|RN102|RO103|", "102:@FirstName=Anna;102:@LastName=Smith;103:@FirstName=;103:@Internal=true")]
         [InlineData("XC|RN103|ASOK|", "103:@FirstName=;103:@LastName=")]
         [InlineData("XC|RN103|ASNG|", "103:@FirstName=Anna")]

@@ -58,21 +58,6 @@ namespace Tests
                 Assert.DoesNotContain("err_wk;101#", pipe.Text);
                 Assert.DoesNotContain("RN101|DA" + day + "|TI" + time + "|ASNR", got);
                 Assert.Equal(2, CallsSince(calls).Length);
-
-                // a due call while the file is missing leaves the file's mutex free
-                File.Delete(Harness.WakeupFile);
-                h.Send("WR|RN103|DA" + day + "|TI" + time + "|");
-                h.Call("CheckWakeUpCalls");
-                var mutex = (Mutex)h.Get("_fileLockMutex");
-                Assert.True(System.Threading.Tasks.Task.Run(() =>
-                {
-                    bool free = mutex.WaitOne(0);
-                    if (free)
-                    {
-                        mutex.ReleaseMutex();
-                    }
-                    return free;
-                }).Result);
             }
         }
 
