@@ -7,8 +7,8 @@ set -e
 cd "$(dirname "$0")/.."
 DATA=/usr/share/Hotelmodule
 mkdir -p "$DATA/Bin" "$DATA/Data/Logs" "$DATA/Data/WakeupCalls" "$DATA/Data/Language" "$DATA/Data/MediaFiles"
-[ -f "$DATA/Bin/3CXHotelConfFile.xml" ] || cp 001_syleZa/3CXHotelConfFile.xml "$DATA/Bin/"
+[ -f "$DATA/Bin/3CXHotelConfFile.xml" ] || cp syleZa/3CXHotelConfFile.xml "$DATA/Bin/"
 [ -f "$DATA/Data/WakeupCalls/Wakeup_Calls.xml" ] || echo "<WakeUpCalls />" > "$DATA/Data/WakeupCalls/Wakeup_Calls.xml"
-cp 003_telvoTia/Language/* "$DATA/Data/Language/"
+cp telvoTia/Language/* "$DATA/Data/Language/"
 mkdir -p /usr/share/3CX/Data/Http/Interface/provisioning
 bash stubs/TCX/install.sh >/dev/null

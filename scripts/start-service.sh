@@ -3,7 +3,7 @@
 # mono-service. Stop it with scripts/stop-service.sh.
 set -e
 cd "$(dirname "$0")/.."
-BIN=$PWD/001_syleZa/bin/Debug/net48
+BIN=$PWD/syleZa/bin/Debug/net48
 bash scripts/layout.sh
 cd "$BIN"
 MONO_IOMAP=all mono-service -l:/tmp/syleZa.lock -d:"$BIN" syleZa.exe

@@ -1,5 +1,5 @@
 // Plain stand-in for the Visual WebGUI framework (Gizmox.WebGUI), written for this project: only
-// the types and members the web UI (003_telvoTia) uses, with no renderer. This file holds the
+// the types and members the web UI (telvoTia) uses, with no renderer. This file holds the
 // Gizmox.WebGUI.Common namespaces: link parameters, the session / context / event / gateway
 // interfaces, gateway references and resource handles.
 

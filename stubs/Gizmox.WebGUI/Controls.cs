@@ -1,5 +1,5 @@
 // Plain stand-in for the Visual WebGUI framework (Gizmox.WebGUI), written for this project: only
-// the types and members the web UI (003_telvoTia) uses, with no renderer. This file holds the
+// the types and members the web UI (telvoTia) uses, with no renderer. This file holds the
 // concrete controls of Gizmox.WebGUI.Forms as plain objects: labels, buttons, text and check
 // boxes, panels, list controls (ComboBox, ListBox, CheckedListBox), ListView and ToolBar. How
 // their events are raised is described at the top of Forms.cs.

@@ -1,5 +1,5 @@
 // Plain stand-in for the Visual WebGUI framework (Gizmox.WebGUI), written for this project: only
-// the types and members the web UI (003_telvoTia) uses, with no renderer. This file holds the
+// the types and members the web UI (telvoTia) uses, with no renderer. This file holds the
 // small types of Gizmox.WebGUI.Forms: enums (numbered as their Windows Forms namesakes where
 // those exist), cursors, and the event arguments and handlers. Colours, fonts, sizes, points
 // and ContentAlignment are System.Drawing's and are not defined here.

@@ -1,5 +1,5 @@
 // Plain stand-in for the Visual WebGUI framework (Gizmox.WebGUI), written for this project: only
-// the types and members the web UI (003_telvoTia) uses, with no renderer. Controls are plain
+// the types and members the web UI (telvoTia) uses, with no renderer. Controls are plain
 // objects; nothing is drawn and no HTML is made. This file holds the base classes (Component,
 // Control, ContainerControl, Form, UserControl, LogonForm), the session and context, and the
 // framework's services: Application, MessageBox, Link, OpenFileDialog.
