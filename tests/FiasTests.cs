@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// S4 and S5: the FIAS link with a fake PMS on a loopback port
+    /// The FIAS link with a fake PMS on a loopback port
     /// </summary>
     public class FiasTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// S7: LodgicLink frames between the service and a fake PMS
+    /// LodgicLink frames between the service and a fake PMS
     /// </summary>
     public class LodgicLinkTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// S12 phone books written on check-in and check-out, S3 settings read from the file
+    /// Phone books written on check-in and check-out, settings read from the file
     /// </summary>
     public class PhoneBookAndSettingsTests
     {

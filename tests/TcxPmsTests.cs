@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// S6: the TCXPMS protocol, the service listening on port_pms with a fake PMS connecting
+    /// The TCXPMS protocol, the service listening on port_pms with a fake PMS connecting
     /// </summary>
     public class TcxPmsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// S9 wake-up calls, S10 the pipe to the web UI, S11 changes reported by the phone system
+    /// Wake-up calls, the pipe to the web UI, changes reported by the phone system
     /// </summary>
     public class WakeupTests
     {
