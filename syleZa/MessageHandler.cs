@@ -1254,7 +1254,7 @@ namespace syleZa
                 Extension ext = obj as Extension;
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("MW ");//waiting new or no new messages
                 //1 light on , 0 lights off
                 if (ext.VoiceMailBox.New > 0)
@@ -1268,7 +1268,7 @@ namespace syleZa
                 mess.Append(" ");
                 // Room numbers are right-aligned in 5 characters: "101" becomes "  101".
                 mess.AppendFormat("{0}", ext.Number.PadLeft(5, ' '));
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
 
@@ -1300,14 +1300,14 @@ namespace syleZa
 
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("MNB");
                 mess.AppendFormat(" ");
                 // The dial code takes a fixed 30-character field, padded with blanks on the right,
                 // and the room number follows it.
                 mess.AppendFormat("{0}", dialCode.PadRight(30, ' '));
                 mess.AppendFormat("{0}", dnNo.PadLeft(5, ' '));
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -1349,12 +1349,12 @@ namespace syleZa
 
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("STS");
                 // Maid status takes 2 characters: "1" is sent as "1 ".
                 mess.AppendFormat("{0}", dialCode.PadRight(2, ' '));
                 mess.AppendFormat("{0}", dnNo.PadLeft(5, ' '));
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -1380,11 +1380,11 @@ namespace syleZa
 
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("MR ");//message type
                 mess.AppendFormat("0001");//registration type
                 mess.AppendFormat("{0}", dnNo.Number.PadLeft(5, ' '));
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2037,7 +2037,7 @@ namespace syleZa
             {
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("WC");
                 mess.Append("|");
                 mess.Append(FiasFields.RoomNO);
@@ -2047,7 +2047,7 @@ namespace syleZa
                 mess.Append("|");
                 mess.Append(FiasFields.FiasTime);
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2069,7 +2069,7 @@ namespace syleZa
             {
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("WA");
                 mess.Append("|");
                 mess.Append(FiasFields.RoomNO);
@@ -2084,7 +2084,7 @@ namespace syleZa
                 mess.Append(FiasFields.AnswStat);
                 mess.Append(failed ? FiasFields.AnswStatNoResp : FiasFields.AnswStatOk);
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2106,7 +2106,7 @@ namespace syleZa
             {
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("LD");
                 mess.Append("|");
                 mess.Append(FiasFields.FiasDate);
@@ -2121,7 +2121,7 @@ namespace syleZa
                 mess.Append(FiasFields.Interface);
                 mess.Append("PB");
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2166,7 +2166,7 @@ namespace syleZa
 
                 //send not guaranteed messages now - LA
                 mess = new StringBuilder();
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("LA");
                 mess.Append("|");
                 mess.Append(FiasFields.FiasDate);
@@ -2175,7 +2175,7 @@ namespace syleZa
                 mess.Append(FiasFields.FiasTime);
                 mess.Append(DateTime.Now.ToString("HHmmss", DateTimeFormatInfo.InvariantInfo));
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2202,7 +2202,7 @@ namespace syleZa
                     isDatabaseSwapAlreadyRequested = true;
                     StringBuilder mess = new StringBuilder();
                     mess = new StringBuilder();
-                    mess.Append((char)0x02);
+                    mess.Append((char)Utilities.StxValue);
                     mess.Append("DR");
                     mess.Append("|");
                     mess.Append(FiasFields.FiasDate);
@@ -2211,7 +2211,7 @@ namespace syleZa
                     mess.Append(FiasFields.FiasTime);
                     mess.Append(DateTime.Now.ToString("HHmmss", DateTimeFormatInfo.InvariantInfo));
                     mess.Append("|");
-                    mess.Append((char)0x03);//etx - end of message
+                    mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                     string toSendMess = mess.ToString();
                     LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2233,7 +2233,7 @@ namespace syleZa
             {
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("LE");
                 mess.Append("|");
                 mess.Append(FiasFields.FiasDate);
@@ -2242,7 +2242,7 @@ namespace syleZa
                 mess.Append(FiasFields.FiasTime);
                 mess.Append(DateTime.Now.ToString("HHmmss", DateTimeFormatInfo.InvariantInfo));
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2270,7 +2270,7 @@ namespace syleZa
             }
             StringBuilder mess = new StringBuilder();
             //stx - start of message
-            mess.Append((char)0x02);
+            mess.Append((char)Utilities.StxValue);
             mess.Append("LR");
             mess.Append("|");
             mess.Append(FiasFields.RecIndicator);
@@ -2282,7 +2282,7 @@ namespace syleZa
                 mess.Append(str);
             }
             mess.Append("|");
-            mess.Append((char)0x03);//etx - end of message
+            mess.Append((char)Utilities.EtxValue);//etx - end of message
 
             string toSendMess = mess.ToString();
             LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2337,7 +2337,7 @@ namespace syleZa
             {
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("RE");
                 mess.Append("|");
                 mess.Append(FiasFields.RoomNO);
@@ -2346,7 +2346,7 @@ namespace syleZa
                 mess.Append(FiasFields.RoomStatus);
                 mess.Append(dialCode);
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2368,7 +2368,7 @@ namespace syleZa
                 Extension ext = obj as Extension;
                 StringBuilder mess = new StringBuilder();
                 //stx - start of message
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("RE");
                 mess.Append("|");
                 mess.Append(FiasFields.RoomNO);
@@ -2379,7 +2379,7 @@ namespace syleZa
                 // new and 5 total it is "0302".
                 mess.Append(ext.VoiceMailBox.New.ToString().PadLeft(2, '0') + (ext.VoiceMailBox.Total - ext.VoiceMailBox.New).ToString().PadLeft(2, '0'));
                 mess.Append("|");
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
                 _tcpConn.SendData(toSendMess);
@@ -2501,7 +2501,7 @@ namespace syleZa
             try
             {
                 StringBuilder mess = new StringBuilder();
-                mess.Append((char)0x02);
+                mess.Append((char)Utilities.StxValue);
                 mess.Append("PS");
                 mess.Append("|");
                 mess.Append(FiasFields.RoomNO);
@@ -2545,7 +2545,7 @@ namespace syleZa
                 mess.Append(seqNo);
                 mess.Append("|");
 
-                mess.Append((char)0x03);//etx - end of message
+                mess.Append((char)Utilities.EtxValue);//etx - end of message
 
                 string toSendMess = mess.ToString();
                 LoggerNet.Log.Debug("Sending message to PMS: " + toSendMess);
@@ -2654,7 +2654,7 @@ namespace syleZa
                     addPostingSequence(seqNo, PostingTypes.CallCharge);
 
                     StringBuilder msgBuilder = new StringBuilder();
-                    msgBuilder.Append((char)0x02);
+                    msgBuilder.Append((char)Utilities.StxValue);
                     msgBuilder.Append("PS");
                     msgBuilder.Append("|");
                     msgBuilder.Append(FiasFields.RoomNO);
@@ -2685,7 +2685,7 @@ namespace syleZa
                     // Whole days are not part of the text.
                     msgBuilder.Append(string.Format("{0:D2}{1:D2}{2:D2}", duration.Hours, duration.Minutes, duration.Seconds));
                     msgBuilder.Append("|");
-                    msgBuilder.Append((char)0x03);//etx - end of message
+                    msgBuilder.Append((char)Utilities.EtxValue);//etx - end of message
 
                     WriteCallChargeLog(string.Format("{0}|Sending call charge information from extension {1} to destination {2} with sequence no {3}",
                         DateTime.Now.ToString("yyyy/MM/dd  HH:mm:ss"), extNum, rowRes["to_no"], seqNo));

@@ -135,7 +135,7 @@ namespace syleZa
                 if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                     return false;
 
-                if (tmpMess[0] == (byte)0x02)
+                if (tmpMess[0] == Utilities.StxValue)
                 {
                     tmpObj = new UHLLObj();
                     if (!ReadBytes(2, ref tmpStr, ref lrc))
@@ -235,7 +235,7 @@ namespace syleZa
                     return true;
                 }
                 lrc = (byte)(lrc ^ tmpMess[0]);
-                if (tmpMess[0] == (byte)0x03 && lrc == tmpMess[1])
+                if (tmpMess[0] == Utilities.EtxValue && lrc == tmpMess[1])
                     return true;
                 lrc = (byte)(lrc ^ tmpMess[1]);
                 value = Encoding.ASCII.GetString(tmpMess);
@@ -272,7 +272,7 @@ namespace syleZa
                 if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                     return false;
 
-                if (tmpMess[0] == (byte)0x02)
+                if (tmpMess[0] == Utilities.StxValue)
                 {//read Variable length packet
                     if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                         return false;
@@ -282,7 +282,7 @@ namespace syleZa
                         if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                             return false;
                     }
-                    while (tmpMess[0] != (byte)0x03);
+                    while (tmpMess[0] != Utilities.EtxValue);
 
                     string mess = Encoding.ASCII.GetString(fefReceived.ToArray());
                     if (IsSuppMess(mess)) //enque only records of interest
@@ -303,7 +303,7 @@ namespace syleZa
                         if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                             return false;
                     }
-                    while (tmpMess[0] != (byte)0x03);
+                    while (tmpMess[0] != Utilities.EtxValue);
                 }
             }
             catch (Exception ex)

@@ -198,14 +198,14 @@ namespace syleZa
                 data = _networkStream.ReadByte();
                 if (data == -1)
                     return false;
-                if (data == 0x05)
+                if (data == Utilities.ENQ)
                 {//enquiry
-                    _clientSocket.Send(new byte[] { 0x06 });
+                    _clientSocket.Send(new byte[] { Utilities.ACK });
                     return true;
                 }
-                else if (data == 0x06 || data == 0x15)
+                else if (data == Utilities.ACK || data == Utilities.NACK)
                 {//acknoledge nack
-                    _ackReceived = data == 0x06;
+                    _ackReceived = data == Utilities.ACK;
                     _nakReceived = !_ackReceived;
 
 
@@ -217,7 +217,7 @@ namespace syleZa
 
                     return true;
                 }
-                else if (data != 0x02)
+                else if (data != Utilities.StxValue)
                 {
                     return true;
                 }
@@ -330,7 +330,7 @@ namespace syleZa
                 data = _networkStream.ReadByte();
                 if (data == -1)
                     return false;
-                if (data == 0x03)
+                if (data == Utilities.EtxValue)
                 {
                     if (mObj != null && !nakSent)
                     {
@@ -365,15 +365,15 @@ namespace syleZa
                         if (data == -1)
                             break;
                     }
-                    while (data != 0x03);
+                    while (data != Utilities.EtxValue);
 
                     if (data == -1)
                         return false;
                 }
                 if (nakSent)
-                    _clientSocket.Send(new byte[] { 0x15 });
+                    _clientSocket.Send(new byte[] { Utilities.NACK });
                 else
-                    _clientSocket.Send(new byte[] { 0x06 });
+                    _clientSocket.Send(new byte[] { Utilities.ACK });
             }
             catch (Exception ex)
             {// Socket exception occured
@@ -461,7 +461,7 @@ namespace syleZa
                             int count = 0;
                             do
                             {
-                                _clientSocket.Send(new byte[] { 0x05 });//send enquiry
+                                _clientSocket.Send(new byte[] { Utilities.ENQ });//send enquiry
 
                                 _waitForAcknoledge.WaitOne(WaitForAcknoldgeTimeout, false);
 
@@ -475,7 +475,7 @@ namespace syleZa
                                 _nakReceived = false;
                                 do
                                 {
-                                    _clientSocket.Send(new byte[] { 0x05 });//send enquiry
+                                    _clientSocket.Send(new byte[] { Utilities.ENQ });//send enquiry
 
                                     _waitForAcknoledge.WaitOne(WaitForAcknoldgeTimeout, false);
 
@@ -491,7 +491,7 @@ namespace syleZa
                                 _waitForAcknoledge.WaitOne(WaitForAcknoldgeTimeout, false);
                                 while (!_ackReceived && !_nakReceived && count != 4)
                                 {
-                                    _clientSocket.Send(new byte[] { 0x05 });
+                                    _clientSocket.Send(new byte[] { Utilities.ENQ });
                                     _waitForAcknoledge.WaitOne(WaitForAcknoldgeTimeout, false);
                                     _ackReceived = false;
                                     _nakReceived = false;
