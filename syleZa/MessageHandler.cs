@@ -1470,12 +1470,12 @@ namespace syleZa
             // Every UHLL message except an acknowledgement (45) or a retry request (46) is
             // acknowledged at once with type 45. The acknowledgement carries the same transaction
             // and sequence numbers.
-            if (tmpObj.messType != 45 &&
-                tmpObj.messType != 46)
+            if (tmpObj.messType != SupportedMess.ACKMess &&
+                tmpObj.messType != SupportedMess.NACKMess)
             {
                 UHLLObj ackObj = new UHLLObj();
                 ackObj.dmm = "333";
-                ackObj.messType = 45;
+                ackObj.messType = SupportedMess.ACKMess;
                 ackObj.transaction = tmpObj.transaction;
                 ackObj.seqNo = tmpObj.seqNo;
                 _tcpConn.SendData(Utilities.FlattenUhlData(ackObj));
@@ -1483,13 +1483,13 @@ namespace syleZa
 
             switch (tmpObj.messType)
             {
-                case 14: UhllCheckinRoom(tmpObj); break;
-                case 15: UhllCheckOutRoom(tmpObj); break;
-                case 18: UhllMoveRoom(tmpObj); break;
-                case 19: SetUhllDndStat(tmpObj); break;
-                case 22: UhllRequestMessCount(tmpObj); break;
-                case 60: UhllRestrictPhone(tmpObj); break;
-                case 45:
+                case SupportedMess.CheckInRoom: UhllCheckinRoom(tmpObj); break;
+                case SupportedMess.CheckOutRoom: UhllCheckOutRoom(tmpObj); break;
+                case SupportedMess.RoomMove: UhllMoveRoom(tmpObj); break;
+                case SupportedMess.DND: SetUhllDndStat(tmpObj); break;
+                case SupportedMess.RqMessCount: UhllRequestMessCount(tmpObj); break;
+                case SupportedMess.RestrictPhone: UhllRestrictPhone(tmpObj); break;
+                case SupportedMess.ACKMess:
                     {
                         // An acknowledgement for one of our pending transactions ends its tracking
                         // in _ackUhlDict.
@@ -1499,7 +1499,7 @@ namespace syleZa
                         }
                     }
                     break;
-                case 46:
+                case SupportedMess.NACKMess:
                     {
                         // For a type 46 that matches a pending transaction, the pending message
                         // is sent out again.
@@ -1621,7 +1621,7 @@ namespace syleZa
                 // the message count field, 171, to the fields it already has.
                 uhllObj.seqNo++;
                 UhllMess mess = new UhllMess();
-                mess.dfID = 171;
+                mess.dfID = DFID.UnrMessCount;
 
                 mess.data = ext.VoiceMailBox.New.ToString();
 
@@ -1644,26 +1644,26 @@ namespace syleZa
             {
                 Extension ext = obj as Extension;
                 UHLLObj uhllObj = new UHLLObj();
-                uhllObj.messType = 36;
+                uhllObj.messType = SupportedMess.NewMessNotif;
                 uhllObj.dmm = "333";
                 uhllObj.transaction = 0;
                 uhllObj.seqNo = 0;
 
                 UhllMess mess = new UhllMess();
-                mess.dfID = 144;
+                mess.dfID = DFID.genStat;
                 mess.length = 1;
                 mess.data = "0";
 
                 uhllObj.messageList.Add(mess);
 
                 mess = new UhllMess();
-                mess.dfID = 171;
+                mess.dfID = DFID.UnrMessCount;
                 mess.data = ext.VoiceMailBox.New.ToString();
                 mess.length = mess.data.Length;
                 uhllObj.messageList.Add(mess);
 
                 mess = new UhllMess();
-                mess.dfID = 174;
+                mess.dfID = DFID.StationNO;
                 mess.data = ext.Number;
                 mess.length = ext.Number.Length;
                 uhllObj.messageList.Add(mess);
@@ -1691,10 +1691,10 @@ namespace syleZa
             {
                 switch (message.dfID)
                 {
-                    case 8: dfid.FulName = message.data; break;
-                    case 174: dfid.ExtNumber = message.data; break;
-                    case 165: dfid.NewExtNumber = message.data; break;
-                    case 144: dfid.GenStat = message.data; break;
+                    case DFID.FullName: dfid.FulName = message.data; break;
+                    case DFID.StationNO: dfid.ExtNumber = message.data; break;
+                    case DFID.NewStationNo: dfid.NewExtNumber = message.data; break;
+                    case DFID.genStat: dfid.GenStat = message.data; break;
                     default: break;
                 }
             }

@@ -217,7 +217,7 @@ namespace syleZa
         /// <summary>
         /// Numeric message types accepted on the link; other type numbers are outside this list.
         /// </summary>
-        public static List<int> SupportedMessList = new List<int>(new int[] { 14, 15, 17, 18, 19, 22, 28, 36, 45, 46, 60 });
+        public static List<int> SupportedMessList = new List<int>(new int[] { SupportedMess.CheckInRoom, SupportedMess.CheckOutRoom, SupportedMess.MaidCode, SupportedMess.RoomMove, SupportedMess.DND, SupportedMess.RqMessCount, SupportedMess.GuestMessStat, SupportedMess.NewMessNotif, SupportedMess.ACKMess, SupportedMess.NACKMess, SupportedMess.RestrictPhone });
 
         /// <summary>
         /// Flattens the fias object as a bytearray
