@@ -254,18 +254,18 @@ namespace syleZa
                 _ackUhlDict = new Dictionary<int, UHLLObj>();
                 // obj is a Pair: the first object is the event that wakes the loop, and the second
                 // is the hosting WindowsService, which is stopped on a fatal error.
-                ManualResetEvent hUpdateCondEvent = (obj as Pair).FirstObj as ManualResetEvent;
+                ManualResetEvent pause = (obj as Pair).FirstObj as ManualResetEvent;
 
                 int currTenant = 0;
 
                 //get tenant
-                string tennatName = ConfigurationManager.AppSettings["tenant_name"];
+                string tenantName = ConfigurationManager.AppSettings["tenant_name"];
                 TCX.Configuration.Tenant[] tenants = PhoneSystem.Root.GetTenants();
                 Utilities.CurrentTenant = 0;
                 // If no tenant matches the configured name, tenant 0 is used.
                 for (currTenant = 0; currTenant < tenants.Length; currTenant++)
                 {
-                    if (tenants[currTenant].Name.Equals(tennatName))
+                    if (tenants[currTenant].Name.Equals(tenantName))
                     {
                         Utilities.CurrentTenant = currTenant;
                         break;
@@ -322,7 +322,7 @@ namespace syleZa
                         _miniBarDirection = 1;
                     }
 
-                    _httpServer = new WebServer(_fileLockMutex, hUpdateCondEvent, _miniBarDirection, _extDict);
+                    _httpServer = new WebServer(_fileLockMutex, pause, _miniBarDirection, _extDict);
 
                     _currProtocol = SuppProtocols.TCXPMS;
                     //check if the protocol is defined
@@ -390,7 +390,7 @@ namespace syleZa
                     // delete handlers.
                     if (_licese.isHotelEnabled() && _licese.isHotelPMS())
                     {
-                        _tcpConn.Initialize(hUpdateCondEvent);
+                        _tcpConn.Initialize(pause);
 
                         LoggerNet.Log.Info("PMS license load succeeded");
                         _pmsLicLoadSucc = true;
@@ -408,7 +408,7 @@ namespace syleZa
                     {
                         // counter grows by 500 per pass and resets at 5000, so wake-ups and due
                         // call charges are checked every tenth pass. Each pass sleeps 500 ms and
-                        // also blocks on hUpdateCondEvent, so the real gap is at least 5 s and can
+                        // also blocks on pause, so the real gap is at least 5 s and can
                         // be longer.
                         if (counter == 5000)
                         {
@@ -446,7 +446,7 @@ namespace syleZa
                         }
                         // Blocks until the event is set. The loop, and with it the wake-up check
                         // and the _running test, only moves on when the event is signalled.
-                        hUpdateCondEvent.WaitOne();
+                        pause.WaitOne();
                         Thread.Sleep(500);
                         counter += 500;
                     }
@@ -1827,7 +1827,7 @@ namespace syleZa
         {
             string guestName = string.Empty;
             string firstName = string.Empty;
-            string guestTile = string.Empty;
+            string guestTitle = string.Empty;
             string roomNo = string.Empty;
 
             foreach (string str in fieldsArr)
@@ -1846,11 +1846,11 @@ namespace syleZa
                 }
                 else if (str.StartsWith(FiasFields.GuestTitle))
                 {
-                    guestTile = str.Substring(FiasFields.GuestTitle.Length);
+                    guestTitle = str.Substring(FiasFields.GuestTitle.Length);
                 }
             }
 
-            guestName = String.Format("{0}{1} {2}" , guestTile , firstName , guestName ).Trim();
+            guestName = String.Format("{0}{1} {2}" , guestTitle , firstName , guestName ).Trim();
 
             CheckIn(FindExtension(roomNo), guestName);
         }
@@ -2742,18 +2742,18 @@ namespace syleZa
                     ext.FirstName = name;
                 }
 
-                DNProperty actPane = ext.GetPropertyByName("STARTTIME");
-                if (actPane == null)
+                DNProperty startTimeProp = ext.GetPropertyByName("STARTTIME");
+                if (startTimeProp == null)
                 {
-                    actPane = ext.CreateProperty();
-                    actPane.Description = "Start time for the check in extension";
-                    actPane.Name = "STARTTIME";
-                    actPane.Type = PropertyType.String;
+                    startTimeProp = ext.CreateProperty();
+                    startTimeProp.Description = "Start time for the check in extension";
+                    startTimeProp.Name = "STARTTIME";
+                    startTimeProp.Type = PropertyType.String;
                 }
                 // STARTTIME marks the check-in moment, written in a fixed culture so it reads the
                 // same whatever the server locale. Check-out sets it back to empty.
-                actPane.Value = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", Utilities.EnCulture);
-                actPane.Save();
+                startTimeProp.Value = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", Utilities.EnCulture);
+                startTimeProp.Save();
 
                 ext.UserStatus = UserStatusType.LoggedOff;
                 SetCurrProf(ext, ConfigurationManager.AppSettings["AvProfile"]);
@@ -2795,11 +2795,11 @@ namespace syleZa
                 // The voicemail counters and the folders that hold messages and their data are
                 // emptied, so the next guest starts with an empty box.
                 ext.VoiceMailBox = new VMBInformation(0, 0);// clear the voice mail message
-                DNProperty actPane = ext.GetPropertyByName("STARTTIME");
-                if (actPane != null)
+                DNProperty startTimeProp = ext.GetPropertyByName("STARTTIME");
+                if (startTimeProp != null)
                 {
-                    actPane.Value = string.Empty;
-                    actPane.Save();
+                    startTimeProp.Value = string.Empty;
+                    startTimeProp.Save();
                 }
 
                 ext.Save();
@@ -3021,7 +3021,7 @@ namespace syleZa
                 FiasLinkEnd();
                 Thread.Sleep(1000);
                 // Clearing _running ends the main loop at its next test, which can only happen
-                // after hUpdateCondEvent is set.
+                // after the pause event is set.
                 _running = false;
                 if (_tcpConn != null)
                 {

@@ -20,7 +20,7 @@ namespace syleZa
         private int _port;
         private Socket _clientSocket;
         private NetworkStream _networkStream;
-        private Thread _bwReceiver;
+        private Thread _receiverTh;
         private bool _pmsNotConDisplayed;
         private System.Threading.Semaphore semaphor = new System.Threading.Semaphore(1, 1);
         private ReadDataDelegate ReadData;
@@ -49,9 +49,9 @@ namespace syleZa
         {
             try
             {
-                _bwReceiver = new Thread(new ParameterizedThreadStart(StartReceive));
-                _bwReceiver.IsBackground = true;
-                _bwReceiver.Start(pause);
+                _receiverTh = new Thread(new ParameterizedThreadStart(StartReceive));
+                _receiverTh.IsBackground = true;
+                _receiverTh.Start(pause);
             }
             catch (Exception e)
             {
@@ -264,7 +264,7 @@ namespace syleZa
         private bool ReadFidelioMess()
         {
             byte[] tmpMess;
-            List<byte> fefReceived = new List<byte>();
+            List<byte> messBytes = new List<byte>();
             try
             {
                 tmpMess = new byte[1];
@@ -278,13 +278,13 @@ namespace syleZa
                         return false;
                     do
                     {
-                        fefReceived.Add(tmpMess[0]);
+                        messBytes.Add(tmpMess[0]);
                         if (_networkStream.Read(tmpMess, 0, tmpMess.Length) == 0)
                             return false;
                     }
                     while (tmpMess[0] != Utilities.EtxValue);
 
-                    string mess = Encoding.ASCII.GetString(fefReceived.ToArray());
+                    string mess = Encoding.ASCII.GetString(messBytes.ToArray());
                     if (IsSuppMess(mess)) //enque only records of interest
                     {
                         if (_messQueueSem.WaitOne(MaxSemWaitTime, false))
@@ -371,8 +371,8 @@ namespace syleZa
         {
             try
             {
-                if (_bwReceiver != null && _bwReceiver.IsAlive)
-                    _bwReceiver.Abort();
+                if (_receiverTh != null && _receiverTh.IsAlive)
+                    _receiverTh.Abort();
 
                 if (_clientSocket != null && _clientSocket.Connected)
                 {

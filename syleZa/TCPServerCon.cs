@@ -28,7 +28,7 @@ namespace syleZa
         private ManualResetEvent _waitForAcknoledge = new ManualResetEvent(false);
         private Socket _serverSocket;
         private NetworkStream _networkStream;
-        private Thread _bwReceiver;
+        private Thread _receiverTh;
         private Thread _accConnTh;
         private Semaphore _sendSemaphor = new Semaphore(1, 1);
         private Thread _senderTh;
@@ -39,12 +39,12 @@ namespace syleZa
         private IPAddress _acceptedIp;
         private object lockObject;
 
-        public TCPServerCon(int port, Queue messQueus, Semaphore queueSem)
+        public TCPServerCon(int port, Queue messQueue, Semaphore queueSem)
         {
             lockObject = new object();
             _port = port;
             _messQueueSem = queueSem;
-            _messQueue = messQueus;
+            _messQueue = messQueue;
             _serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             _sendItMess = new Queue();
             _pmsCon = false;
@@ -132,20 +132,20 @@ namespace syleZa
                     _pmsCon = true;
                     Log.Info("PMS connected on port: " + _port);
                     pause.WaitOne();
-                    if (_bwReceiver != null)
+                    if (_receiverTh != null)
                     {//close the previous connection and wait until its receiver has ended
                         if (_clientSocket.Connected)
                             _clientSocket.Shutdown(SocketShutdown.Both);
                         _clientSocket.Close();
-                        _bwReceiver.Join();
+                        _receiverTh.Join();
                     }
                     _clientSocket = clientSocket;
                     _networkStream = new NetworkStream(_clientSocket);
 
                     //setup receiver
-                    _bwReceiver = new Thread(new ParameterizedThreadStart(StartReceive));
-                    _bwReceiver.IsBackground = true;
-                    _bwReceiver.Start(obj);
+                    _receiverTh = new Thread(new ParameterizedThreadStart(StartReceive));
+                    _receiverTh.IsBackground = true;
+                    _receiverTh.Start(obj);
                 }
             }
             catch (Exception ex)
@@ -534,8 +534,8 @@ namespace syleZa
                     if (_accConnTh.IsAlive)
                         _accConnTh.Abort();
                 }
-                if (_bwReceiver != null && _bwReceiver.IsAlive)
-                    _bwReceiver.Abort();
+                if (_receiverTh != null && _receiverTh.IsAlive)
+                    _receiverTh.Abort();
 
                 if (_senderTh != null && _senderTh.IsAlive)
                     _senderTh.Abort();
