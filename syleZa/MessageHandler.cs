@@ -1705,13 +1705,11 @@ namespace syleZa
         #region PMS Message dependent functions
         private Extension FindExtension(string number)
         {
-            Extension dn;
             lock (_extDict)
             {
                 if (_extDict.ContainsKey(number))
                 {
-                    dn = _extDict[number];
-                    return dn;
+                    return _extDict[number];
                 }
             }
 
@@ -2201,7 +2199,6 @@ namespace syleZa
                 {
                     isDatabaseSwapAlreadyRequested = true;
                     StringBuilder mess = new StringBuilder();
-                    mess = new StringBuilder();
                     mess.Append((char)Utilities.StxValue);
                     mess.Append("DR");
                     mess.Append("|");

@@ -342,7 +342,7 @@ namespace syleZa
             try
             {
                 object obj = e.Argument;
-                if (obj is string || obj is String)
+                if (obj is string)
                     obj = Encoding.ASCII.GetBytes(obj.ToString());
                 try
                 {

@@ -223,7 +223,7 @@ namespace syleZa
                 }
                 if (!ReadBytes(3, ref str))//read function name and check the end of message
                     return false;
-                MPmsObj mObj = null;;
+                MPmsObj mObj = null;
                 Log.Debug(str + " message received");
                 switch (str)
                 {

@@ -231,7 +231,7 @@ namespace syleZa
             // Header layout: type (2 digits), dmm (3), two zero digits, transaction (4), sequence
             // (4); for example type 5, dmm 7, transaction 12, sequence 3 gives "05007000012"
             // followed by "0003".
-            output += uhllObj.messType.ToString().PadLeft(2,'0') + uhllObj.dmm.ToString().PadLeft(3,'0')
+            output += uhllObj.messType.ToString().PadLeft(2,'0') + uhllObj.dmm.PadLeft(3,'0')
               + string.Empty.PadLeft(2,'0') + uhllObj.transaction.ToString().PadLeft(4,'0') + uhllObj.seqNo.ToString().PadLeft(4,'0');
            
             foreach (UhllMess mess in uhllObj.messageList)
@@ -530,11 +530,9 @@ namespace syleZa
         public static string GetConnStr()
         {
             string iniPath = Path.Combine(AppPath, @"Bin\3CXPhoneSystem.ini");
-            string connStr = "Server=" + GetKeyValue("ConfService", "DBHost", iniPath) + "; Port=" +
+            return "Server=" + GetKeyValue("ConfService", "DBHost", iniPath) + "; Port=" +
                 GetKeyValue("ConfService", "DBPort", iniPath) + "; User Id=" + GetKeyValue("ConfService", "dbUser", iniPath) + "; Password="
                 + GetKeyValue("ConfService", "dbPassword", iniPath) + "; Database=" + GetKeyValue("ConfService", "DBName", iniPath) + ";";
-
-            return connStr;
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System.ServiceProcess;
 using System.Threading;
 using LoggerNet;
-using syleZa;
 
 namespace syleZa
 {
