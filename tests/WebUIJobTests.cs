@@ -18,7 +18,7 @@ using Configuration = telvoTia.Configuration;
 namespace Tests
 {
     /// <summary>
-    /// The web UI's jobs W1-W13, driven as the host example drives them: forms shown, controls
+    /// The web UI, driven as the host example drives it: forms shown, controls
     /// found by name, clicks and typing; what comes back is read from standard output (message
     /// boxes), the controls, the phone-system stand-in's data, the XML files and the logs
     /// </summary>
@@ -76,7 +76,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W1: the login form refuses an empty user name or password and wrong credentials, and
+        /// The login form refuses an empty user name or password and wrong credentials, and
         /// anyone while the phone system holds none; the right ones (admin / secret in the
         /// stand-in's data) set the forms-authentication cookie and redirect
         /// </summary>
@@ -88,7 +88,7 @@ namespace Tests
         [InlineData("front/desk", "front", "wrong", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "other", "desk", "MessageBox (Warning) Login: The user name or password is incorrect.")]
         [InlineData("front/desk", "front", "desk", "Redirect: ")]
-        public void W1_Login(string credentials, string user, string password, string expected)
+        public void Login(string credentials, string user, string password, string expected)
         {
             if (credentials == string.Empty)
             {
@@ -110,12 +110,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W2: each navigation entry shows its page in the content panel; a page's GoHome finds
+        /// Each navigation entry shows its page in the content panel; a page's GoHome finds
         /// the form three parents up and puts the rooms list back; selecting a room (behind the
         /// licence check, as RoomsCtrl calls it) sets the room actions
         /// </summary>
         [Fact]
-        public void W2_MainFormNavigationAndRoomActions()
+        public void MainFormNavigationAndRoomActions()
         {
             PhoneSysMainForm main = ShowMain();
             string[] pages = { "allRoomsButton:RoomsCtrl", "configurationButton:Configuration", "activationButton:Activate3Cx", "adminCredentialsButton:AdminCredentials", "minibarLogButton:LogViewer" };
@@ -141,7 +141,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: the rooms views with their columns (room, name, DND, messages, external calls,
+        /// The rooms views with their columns (room, name, DND, messages, external calls,
         /// wake-up time, room status translated for the protocol); rooms of other groups left out
         /// </summary>
         [Theory]
@@ -149,7 +149,7 @@ namespace Tests
         [InlineData("emptyRoomsButton", "101|||Available|0|Blocked||Not specified", null)]
         [InlineData("occupiedRoomsButton", null, "103|Anna Smith|Away|0|Available|Wednesday, January 2, 2030 7:30 AM|Clean, occupied")]
         [InlineData("wakeUpCallsButton", null, "103|Anna Smith|Away|0|Available|Wednesday, January 2, 2030 7:30 AM|Clean, occupied")]
-        public void W3_RoomsViews(string view, string room101, string room103)
+        public void RoomsViews(string view, string room101, string room103)
         {
             Harness.Ext("102").Groups[0].Name = "Staff";
             PhoneSysMainForm main = ShowMain();
@@ -159,11 +159,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: a change the phone system reports (Updated, Inserted, Deleted) reaches the shown list;
+        /// A change the phone system reports (Updated, Inserted, Deleted) reaches the shown list;
         /// an inserted row has all the cells of a loaded one; a room of a group not shown stays out
         /// </summary>
         [Fact]
-        public void W3_PhoneSystemChangesUpdateTheList()
+        public void PhoneSystemChangesUpdateTheList()
         {
             PhoneSysMainForm main = ShowMain();
             Extension room = Harness.Ext("101");
@@ -187,11 +187,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W4: check-in offers the free rooms only, requires a first name and a valid e-mail, then
+        /// Check-in offers the free rooms only, requires a first name and a valid e-mail, then
         /// sets up the extension and the list shows the room occupied
         /// </summary>
         [Fact]
-        public void W4_CheckIn()
+        public void CheckInSetsUpTheRoom()
         {
             // The test host's configuration gets the setting the web UI's web.config has
             System.Configuration.ConfigurationManager.AppSettings.Set("AvProfile", "Available");
@@ -226,12 +226,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W5: the wake-up calls dialog lists the calls of the XML; a deleted and an edited call
+        /// The wake-up calls dialog lists the calls of the XML; a deleted and an edited call
         /// reach the XML and, over the pipe, the service (behind its licence check), whose log
         /// shows them and whose ACK replies update the rooms list
         /// </summary>
         [Fact]
-        public void W5_WakeUpCallsReachXmlAndService()
+        public void WakeUpCallsReachXmlAndService()
         {
             using (Harness service = new Harness(SuppProtocols.Fidelio))
             {
@@ -269,10 +269,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6: in the free version every section of the configuration page is disabled
+        /// In the free version every section of the configuration page is disabled
         /// </summary>
         [Fact]
-        public void W6_ConfigurationDisabledInFreeVersion()
+        public void ConfigurationDisabledInFreeVersion()
         {
             Configuration page = new Configuration();
             page.PerformLoad();
@@ -318,7 +318,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6 behind the licence check: the rules SaveData applies before it saves anything
+        /// The configuration page behind the licence check: the rules SaveData applies before it
+        /// saves anything
         /// </summary>
         [Theory]
         [InlineData("ipPmsTextBox", "300.1.1.1", false, "The PMS IP address is not valid.")]
@@ -327,7 +328,7 @@ namespace Tests
         [InlineData("nameDialCodeTextBox", "", true, "Please enter the dial code.")]
         [InlineData("successMediaTextBox", "", true, "Please choose the success media file.")]
         [InlineData("hotelIvrComboBox", "0", true, "The wake-up call IVR and the hotel IVR must be different.")]
-        public void W6_ConfigurationRules(string box, string value, bool dialCodes, string expected)
+        public void ConfigurationRules(string box, string value, bool dialCodes, string expected)
         {
             Configuration page = BehindLicenceCheck();
             Find<CheckBox>(page, "pbxConfigCheckBox").Checked = dialCodes;
@@ -346,13 +347,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6 behind the licence check: minibar codes must be numeric and not repeated
+        /// The configuration page behind the licence check: minibar codes must be numeric and not
+        /// repeated
         /// </summary>
         [Theory]
         [InlineData("abc", "Please enter a product name and a numeric code.", 0)]
         [InlineData("5", "This minibar code is already in the list.", 0)]
         [InlineData("7", null, 1)]
-        public void W6_MinibarCodes(string code, string expected, int added)
+        public void MinibarCodes(string code, string expected, int added)
         {
             Configuration page = BehindLicenceCheck();
             ListBox items = Find<ListBox>(page, "minibarListBox");
@@ -365,15 +367,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6 and W7 behind the licence check: switching protocols keeps both IPs, also when the
-        /// page loads with TCXPMS; the groups dialog lists the phone system's groups, selects all and
-        /// returns the checked names, and checks only the names chosen before when opened again;
-        /// saving writes the port and groups to the settings file and the parameters to the phone
-        /// system, then tries the service restart, which has no service manager under Mono; a save
-        /// that fails (no wakeup_DR in the file) reports no success
+        /// The configuration page and its groups dialog behind the licence check: switching
+        /// protocols keeps both IPs, also when the page loads with TCXPMS; the groups dialog lists
+        /// the phone system's groups, selects all and returns the checked names, and checks only
+        /// the names chosen before when opened again; saving writes the port and groups to the
+        /// settings file and the parameters to the phone system, then tries the service restart,
+        /// which has no service manager under Mono; a save that fails (no wakeup_DR in the file)
+        /// reports no success
         /// </summary>
         [Fact]
-        public void W6_W7_ProtocolSwitchGroupsAndSave()
+        public void ProtocolSwitchGroupsAndSave()
         {
             Configuration page = BehindLicenceCheck();
             TextBox ip = Find<TextBox>(page, "ipPmsTextBox");
@@ -422,11 +425,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6 behind the licence check: prompts uploaded under the names of those in the media
-        /// folder replace them
+        /// The configuration page behind the licence check: prompts uploaded under the names of
+        /// those in the media folder replace them
         /// </summary>
         [Fact]
-        public void W6_UploadedPromptsReplaceTheirNamesakes()
+        public void UploadedPromptsReplaceTheirNamesakes()
         {
             Configuration page = BehindLicenceCheck();
             Find<CheckBox>(page, "pbxConfigCheckBox").Checked = true;
@@ -448,7 +451,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W8: the activation page lists the countries, refuses each empty or bad field with its
+        /// The activation page lists the countries, refuses each empty or bad field with its
         /// message, sends a valid form to the licence stand-in, which refuses, and shows why
         /// </summary>
         [Theory]
@@ -461,7 +464,7 @@ namespace Tests
         [InlineData("ressellerTextBox=", "Please enter the reseller.")]
         [InlineData("ressellerTextBox=0123456789012345678901234567890123456789012345", "The reseller may have at most 45 characters.")]
         [InlineData("valid", "The activation failed: The activation was refused: no licence is granted here")]
-        public void W8_Activation(string change, string expected)
+        public void Activation(string change, string expected)
         {
             Activate3Cx page = new Activate3Cx();
             page.PerformLoad();
@@ -488,11 +491,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W9: admin credentials, none set yet, refuse empty fields and an unconfirmed password; a
+        /// Admin credentials, none set yet, refuse empty fields and an unconfirmed password; a
         /// valid change is stored in the phone system and the next login uses it
         /// </summary>
         [Fact]
-        public void W9_AdminCredentials()
+        public void AdminCredentialsChangeTheLogin()
         {
             PhoneSystem.Root.Parameters.RemoveAll(p => p.Name == "HOTELUSERNAME" || p.Name == "HOTELPASSWORD");
             PhoneSysMainForm main = ShowMain();
@@ -519,11 +522,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W10: the log viewer shows the log's lines newest first; a refresh adds only new lines,
+        /// The log viewer shows the log's lines newest first; a refresh adds only new lines,
         /// also while the logger holds the log open, sharing it for reading only
         /// </summary>
         [Fact]
-        public void W10_LogViewer()
+        public void LogViewerShowsTheLogNewestFirst()
         {
             string log = Path.Combine(ServiceSetup.DataPath, "Data/Logs/CallCharge.log");
             File.WriteAllText(log, "10:00|Room 101 0.20\n10:05|Room 102 1.10\n");
@@ -554,13 +557,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W11: a printable list writes its columns and rows (not the hidden first one) as an HTML
+        /// A printable list writes its columns and rows (not the hidden first one) as an HTML
         /// table, with the footer row of a label in its Tag
         /// </summary>
         [Theory]
         [InlineData(null, "")]
         [InlineData("Total:5", "<TR><TD align=\"center\" colspan=\"3\">Total</TD><TD align=\"right\" colspan=\"2\">5</TD></TR>")]
-        public void W11_PrintableListView(string footer, string footerHtml)
+        public void PrintableListViewWritesAnHtmlTable(string footer, string footerHtml)
         {
             PrintableListView list = new PrintableListView();
             list.Columns.AddRange(new[] { new ColumnHeader(), new ColumnHeader { Text = "Room" }, new ColumnHeader { Text = "Time" } });
@@ -574,11 +577,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W12: the session time-out component is registered when the main form loads; the
+        /// The session time-out component is registered when the main form loads; the
         /// client's LogSesOut logs the user out
         /// </summary>
         [Fact]
-        public void W12_SessionTimeOutLogsOut()
+        public void SessionTimeOutLogsOut()
         {
             VWGContext.Current.Session.IsLoggedOn = true;
             PhoneSysMainForm main = ShowMain();
@@ -587,13 +590,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W13: with the request's session state, the security module sets the session's logged-on
+        /// With the request's session state, the security module sets the session's logged-on
         /// state to the request's authentication and keeps the browser type on log-on
         /// </summary>
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void W13_SecurityModule(bool authenticated)
+        public void SecurityModuleFollowsTheAuthentication(bool authenticated)
         {
             HttpContext context = HttpContext.Current;
             context.User = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(authenticated ? "front" : ""), null);
