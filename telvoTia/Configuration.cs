@@ -23,8 +23,8 @@ namespace telvoTia
 		private string _groupsStr;
 		private string _ipPms3cx;
 		private string _ipPmsFidelio;
-		private SuppProtocols _oldValue;
-		OpenFileDialog _browsePromptsDlg;
+		private SuppProtocols _prevProtocol;
+		OpenFileDialog _successPromptDlg;
 
 		private System.ComponentModel.IContainer components;
 		
@@ -100,7 +100,7 @@ namespace telvoTia
 
             // None marks that no protocol has been shown yet, so the first selection change does
             // not treat the box as holding the 3CX IP.
-            _oldValue = SuppProtocols.None;
+            _prevProtocol = SuppProtocols.None;
 
             // The tooltip is exposed through Tag, so the host can reach it.
             Tag = toolTip1;
@@ -444,7 +444,7 @@ namespace telvoTia
                     }
                 }
 
-                string errParam;
+                string oldValue;
 
                 PhoneSystem ps = PhoneSystem.Root;
                 bool serviceRestartNeeded = false;
@@ -468,7 +468,7 @@ namespace telvoTia
                 // Save the PMS IP
                 if ((SuppProtocols)((protocolComboBox.SelectedItem as GenericComboItem).value) == SuppProtocols.TCXPMS)
                 {
-                    SaveParameter(ParameterDefinitions.tCXPMSIP, ipPmsTextBox.Text.Trim(), ps, out errParam);
+                    SaveParameter(ParameterDefinitions.tCXPMSIP, ipPmsTextBox.Text.Trim(), ps, out oldValue);
                 }
                 else
                 {
@@ -510,7 +510,7 @@ namespace telvoTia
                         // The wake-up route is saved with forceSave, so the parameter is written
                         // even when its value already matches. This step is reached only when the
                         // selected index differs from the one recorded at load.
-                        SaveParameter(ParameterDefinitions.WakeupDR, cfgNode.SelectSingleNode("wakeup_DR").InnerText, ps, out errParam, true);
+                        SaveParameter(ParameterDefinitions.WakeupDR, cfgNode.SelectSingleNode("wakeup_DR").InnerText, ps, out oldValue, true);
                         serviceRestartNeeded = true;
                     }
                 }
@@ -549,7 +549,7 @@ namespace telvoTia
                     if (hotelIvrComboBox.SelectedItem != null)
                     {
                         selectedHotelIvr = (hotelIvrComboBox.SelectedItem as GenericComboItem).value as IVR;
-                        SaveParameter(ParameterDefinitions.HotelIvr, selectedHotelIvr.Number, ps, out errParam);
+                        SaveParameter(ParameterDefinitions.HotelIvr, selectedHotelIvr.Number, ps, out oldValue);
 
                         // Save the EXTERNALLINK property for the DDI
                         DNProperty externalLinkPrp = selectedHotelIvr.GetPropertyByName("EXTERNALLINK");
@@ -570,25 +570,25 @@ namespace telvoTia
                         }
                     }
                     
-                    SaveParameter(ParameterDefinitions.HotelWebSrvPort, localPortIvrTextBox.Text.Trim(), ps, out errParam);
-                    SaveParameter(ParameterDefinitions.HotelAccessCode, nameDialCodeTextBox.Text.Trim(), ps, out errParam);
+                    SaveParameter(ParameterDefinitions.HotelWebSrvPort, localPortIvrTextBox.Text.Trim(), ps, out oldValue);
+                    SaveParameter(ParameterDefinitions.HotelAccessCode, nameDialCodeTextBox.Text.Trim(), ps, out oldValue);
 
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), successMediaTextBox.Text);
                     // The prompt is copied into the media folder when the stored path changed, or
                     // when the target is missing or a file of the same name was uploaded, and the
-                    // picked source still exists. errParam now holds the previous stored path, so
+                    // picked source still exists. oldValue now holds the previous stored path, so
                     // that old copy is deleted before the new one is copied in.
-                    if (SaveParameter(ParameterDefinitions.HotelSuccFile, confFile, ps, out errParam) ||
+                    if (SaveParameter(ParameterDefinitions.HotelSuccFile, confFile, ps, out oldValue) ||
                         ((!File.Exists(confFile) || successMediaTextBox.Tag.ToString() != confFile) && File.Exists(successMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
-                            // errParam is the old parameter value from SaveParameter. It can be
+                            // oldValue is the old parameter value from SaveParameter. It can be
                             // empty when nothing was stored before, and File.Exists is false for
                             // an empty path.
-                            if(File.Exists(errParam))
+                            if(File.Exists(oldValue))
                             {
-                                File.Delete(errParam);
+                                File.Delete(oldValue);
                             }
                             File.Copy(successMediaTextBox.Tag.ToString(), confFile, true);
                         }
@@ -601,15 +601,15 @@ namespace telvoTia
                     confFile = Path.Combine(Path.Combine(Utilities.AppDataPath, Utilities.MediaFiles), failedMediaTextBox.Text);
                     // This follows the same rule as the success prompt. The copy happens on a path
                     // change, a missing target or an upload of the same name, and the old copy
-                    // named by errParam is removed first.
-                    if (SaveParameter(ParameterDefinitions.HotelFailFile, confFile, ps, out errParam) ||
+                    // named by oldValue is removed first.
+                    if (SaveParameter(ParameterDefinitions.HotelFailFile, confFile, ps, out oldValue) ||
                         ((!File.Exists(confFile) || failedMediaTextBox.Tag.ToString() != confFile) && File.Exists(failedMediaTextBox.Tag.ToString())))
                     {
                         try
                         {
-                            if (File.Exists(errParam))
+                            if (File.Exists(oldValue))
                             {
-                                File.Delete(errParam);
+                                File.Delete(oldValue);
                             }
                             File.Copy(failedMediaTextBox.Tag.ToString(), confFile, true);
                         }
@@ -620,10 +620,10 @@ namespace telvoTia
                     }
 
                     // Save minibar parameters
-                    SaveParameter(ParameterDefinitions.UseMinibar, minibarCheckBox.Checked ? "1" : "0", ps, out errParam);
+                    SaveParameter(ParameterDefinitions.UseMinibar, minibarCheckBox.Checked ? "1" : "0", ps, out oldValue);
                     if (minibarCheckBox.Checked)
                     {
-                        SaveParameter(ParameterDefinitions.MinibarDirect, ((MinibarDirection)(readDirComboBox.SelectedItem as GenericComboItem).value).ToString(), ps, out errParam);
+                        SaveParameter(ParameterDefinitions.MinibarDirect, ((MinibarDirection)(readDirComboBox.SelectedItem as GenericComboItem).value).ToString(), ps, out oldValue);
                         // This must run after UseMinibar is saved just above. SaveMiniBarCodes
                         // flips the stored value between "1" and "2", and the service watches for
                         // that change. If the order were reversed, the plain "1" would overwrite
@@ -638,7 +638,7 @@ namespace telvoTia
                         }
                     }
                 }
-                SaveParameter(ParameterDefinitions.EnDialCode, pbxConfigCheckBox.Checked ? "1" : "0", ps, out errParam);
+                SaveParameter(ParameterDefinitions.EnDialCode, pbxConfigCheckBox.Checked ? "1" : "0", ps, out oldValue);
 
                 if (restartSrv || serviceRestartNeeded)
                 {
@@ -665,7 +665,7 @@ namespace telvoTia
                         gChanged = (cgP.Value == "1" ? "2" : "1");
                     }
 
-                    SaveParameter(ParameterDefinitions.GroupChanged, gChanged, ps, out errParam);
+                    SaveParameter(ParameterDefinitions.GroupChanged, gChanged, ps, out oldValue);
                 } 
 
                 // The service is restarted on connection or protocol changes, and also whenever it
@@ -717,7 +717,7 @@ namespace telvoTia
                     {
                         // The box holds the file-based IP only when a protocol was shown before;
                         // at load it holds the designer default.
-                        if (_oldValue != SuppProtocols.None)
+                        if (_prevProtocol != SuppProtocols.None)
                         {
                             _ipPmsFidelio = ipPmsTextBox.Text;
                         }
@@ -729,7 +729,7 @@ namespace telvoTia
                     {
                         // The box holds the 3CX IP only when the previous selection was TCXPMS.
                         // Switching between two file-based protocols keeps the shared value.
-                        if (_oldValue == SuppProtocols.TCXPMS)
+                        if (_prevProtocol == SuppProtocols.TCXPMS)
                         {
                             _ipPms3cx = ipPmsTextBox.Text;
                         }
@@ -740,7 +740,7 @@ namespace telvoTia
                     }
             }
 
-            _oldValue = (SuppProtocols)((protocolComboBox.SelectedItem as GenericComboItem).value);
+            _prevProtocol = (SuppProtocols)((protocolComboBox.SelectedItem as GenericComboItem).value);
             
             // An empty box falls back to the loopback address, matching the designer default.
             if(ipPmsTextBox.Text.Trim() == string.Empty)
@@ -769,14 +769,14 @@ namespace telvoTia
         /// Both browse buttons share this handler. Only the success button's dialog is remembered,
         /// and browseDlg_FileOk uses it to decide which prompt box receives the upload.
         /// </summary>
-        private void successMediaButton_Click(object sender, EventArgs e)
+        private void mediaButton_Click(object sender, EventArgs e)
         {
             OpenFileDialog promptDlg = new OpenFileDialog();
             promptDlg.Multiselect = false;
             promptDlg.MaxFileSize = Utilities.MaxFileSize;
             if (sender as Button == successMediaButton)
             {
-                _browsePromptsDlg = promptDlg;
+                _successPromptDlg = promptDlg;
             }
 
             promptDlg.Title = Language.GetTranslation("Choose a file");
@@ -802,7 +802,7 @@ namespace telvoTia
                     string fileNameSimple = Path.GetFileName(file.PostedFileName);
                     fileName = Path.Combine(Path.GetTempPath(), fileNameSimple);
                     file.SaveAs(fileName);
-                    if (dlg == _browsePromptsDlg)
+                    if (dlg == _successPromptDlg)
                     {
                         successMediaTextBox.Text = fileNameSimple;
                         successMediaTextBox.Tag = fileName;
@@ -1554,7 +1554,7 @@ namespace telvoTia
             this.failedMediaButton.Size = new System.Drawing.Size(75, 23);
             this.failedMediaButton.TabIndex = 15;
             this.failedMediaButton.Text = "config.pbxconfig.browsebtn";
-            this.failedMediaButton.Click += new System.EventHandler(this.successMediaButton_Click);
+            this.failedMediaButton.Click += new System.EventHandler(this.mediaButton_Click);
             // 
             // successMediaButton
             // 
@@ -1563,7 +1563,7 @@ namespace telvoTia
             this.successMediaButton.Size = new System.Drawing.Size(75, 23);
             this.successMediaButton.TabIndex = 13;
             this.successMediaButton.Text = "config.pbxconfig.browsebtn";
-            this.successMediaButton.Click += new System.EventHandler(this.successMediaButton_Click);
+            this.successMediaButton.Click += new System.EventHandler(this.mediaButton_Click);
             // 
             // failedMediaTextBox
             // 
