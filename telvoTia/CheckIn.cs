@@ -49,7 +49,7 @@ namespace telvoTia {
                         extComboBox.Items.Add(new GenericComboItem(ex.Number, ex));
                         // The extension passed to the constructor is preselected only if it is
                         // still free; otherwise it does not appear in the list.
-                        if (_inputExt != null && _inputExt == (DN)ex) {
+                        if (_inputExt != null && _inputExt == ex) {
                             extComboBox.SelectedIndex = extComboBox.Items.Count - 1;
                         }
                     }

@@ -398,7 +398,7 @@ namespace telvoTia
                 if (pbxConfigCheckBox.Checked)
                 {
                     Utilities.ClearError(localPortIvrTextBox, localPortIvrLabel);
-                    if (localPortIvrTextBox.Text.ToString() == string.Empty || !Utilities.IsValidPort(localPortIvrTextBox.Text.ToString()))
+                    if (localPortIvrTextBox.Text == string.Empty || !Utilities.IsValidPort(localPortIvrTextBox.Text))
                     {
                         MessageBox.Show(Language.GetTranslation("config.errorport"), Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         Utilities.SetError(localPortIvrTextBox, localPortIvrLabel);
@@ -406,7 +406,7 @@ namespace telvoTia
                     }
 
                     Utilities.ClearError(nameDialCodeTextBox, nameMediaCodeLabel);
-                    if (nameDialCodeTextBox.Text.ToString() == string.Empty)
+                    if (nameDialCodeTextBox.Text == string.Empty)
                     {
                         MessageBox.Show(Language.GetTranslation("config.errordialcodename"), Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         Utilities.SetError(nameDialCodeTextBox, nameMediaCodeLabel);
@@ -414,7 +414,7 @@ namespace telvoTia
                     }
 
                     Utilities.ClearError(successMediaTextBox, succeessMediaLabel);
-                    if (successMediaTextBox.Text.ToString() == string.Empty)
+                    if (successMediaTextBox.Text == string.Empty)
                     {
                         MessageBox.Show(Language.GetTranslation("config.errorsuccessfile"), Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         Utilities.SetError(successMediaTextBox, succeessMediaLabel);
@@ -422,7 +422,7 @@ namespace telvoTia
                     }
 
                     Utilities.ClearError(failedMediaTextBox, failedMediaLabel);
-                    if (failedMediaTextBox.Text.ToString() == string.Empty)
+                    if (failedMediaTextBox.Text == string.Empty)
                     {
                         MessageBox.Show(Language.GetTranslation("config.errorfailedfile"), Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         Utilities.SetError(failedMediaTextBox, failedMediaLabel);

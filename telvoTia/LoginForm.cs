@@ -190,7 +190,7 @@ namespace telvoTia
         {
             foreach (GenericComboItem item in languageComboBox.Items)
             {
-                if ((item as GenericComboItem).value.ToString().Equals(language))
+                if (item.value.ToString().Equals(language))
                 {
                     languageComboBox.SelectedItem = item;
                     break;

@@ -631,13 +631,12 @@ namespace telvoTia
         public static string GetConnStr()
         {
             string iniFilePath = Path.Combine(AppPath, @"Bin\3CXPhoneSystem.ini");
-            string connStr = "Server=" + Utilities.GetPrivateProfileSectString("ConfService", "DBHost", iniFilePath, string.Empty)
+            return "Server=" + Utilities.GetPrivateProfileSectString("ConfService", "DBHost", iniFilePath, string.Empty)
                            + "; Port=" + Utilities.GetPrivateProfileSectString("ConfService", "DBPort", iniFilePath, string.Empty)
                            + "; User Id=" + Utilities.GetPrivateProfileSectString("ConfService", "dbUser", iniFilePath, string.Empty)
                            + "; Password=" + Utilities.GetPrivateProfileSectString("ConfService", "dbPassword", iniFilePath, string.Empty)
                            + "; Database=" + Utilities.GetPrivateProfileSectString("ConfService", "DBName", iniFilePath, string.Empty)
                            + ";";
-            return connStr; 
         }
 
         /// <summary>
@@ -950,7 +949,6 @@ namespace telvoTia
 
         private static void SavePersPhoneBook(string provisioningPath, List<PhoneBookObj> phoneBookList, Encoding enc, DN dn)
         {
-            var root = PhoneSystem.Root;
             if (dn == null)
             {
                 return;
