@@ -247,10 +247,10 @@ namespace telvoTia
                     DNProperty prop = ext.GetPropertyByName("ROOMSTAT");
                     // Falls back to "not specified" when the room has no ROOMSTAT property, the
                     // current protocol has no code table, or the code is unknown.
-                    if (prop != null && Utilities.MadeCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
-                        Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
+                    if (prop != null && Utilities.MaidCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
+                        Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
                     {
-                        lvi.SubItems.Add(Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][prop.Value]));
+                        lvi.SubItems.Add(Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][prop.Value]));
                     }
                     else
                     {
@@ -351,7 +351,7 @@ namespace telvoTia
                     RefreshUserControl(ext, EventType.Insert);
                     return;
                 }
-                bool isMadeCodeListed = false;
+                bool isMaidCodeListed = false;
 
                 bool sortFurther = false;
 
@@ -443,19 +443,19 @@ namespace telvoTia
                 }
 
 
-                var madeCode = ext.GetPropertyByName("ROOMSTAT");
-                if (madeCode != null)
+                var maidCode = ext.GetPropertyByName("ROOMSTAT");
+                if (maidCode != null)
                 {
                     // Unlike OnLoad, this assumes the current protocol has an entry in
-                    // MadeCodeDict; a missing one throws and is logged below.
-                    bool contains = Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(madeCode.Value);
-                    isMadeCodeListed = contains;
+                    // MaidCodeDict; a missing one throws and is logged below.
+                    bool contains = Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(maidCode.Value);
+                    isMaidCodeListed = contains;
                     if (contains && lvi.SubItems.Count > 7)
                     {
-                        lvi.SubItems[7].Text = Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][madeCode.Value]);
+                        lvi.SubItems[7].Text = Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][maidCode.Value]);
                     }
                 }
-                if (madeCode == null || !isMadeCodeListed)
+                if (maidCode == null || !isMaidCodeListed)
                 {
                     if (lvi.SubItems.Count > 7)
                     {
@@ -558,10 +558,10 @@ namespace telvoTia
                     lvi.SubItems.Add(string.Empty);
                 }
                 DNProperty prop = ext.GetPropertyByName("ROOMSTAT");
-                if (prop != null && Utilities.MadeCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
-                    Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
+                if (prop != null && Utilities.MaidCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
+                    Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
                 {
-                    lvi.SubItems.Add(Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][prop.Value]));
+                    lvi.SubItems.Add(Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][prop.Value]));
                 }
                 else
                 {

@@ -95,9 +95,9 @@ namespace telvoTia
         /// Max cmLicense file size
         /// </summary>
         public static int MaxFileSize = 1048576;
-        private static Dictionary<string, string> FidelioMadeCodeDict;
-        private static Dictionary<string, string> tcxPMSMadeCodeDict;
-        public static Dictionary<SuppProtocols, Dictionary<string, string>> MadeCodeDict;
+        private static Dictionary<string, string> FidelioMaidCodeDict;
+        private static Dictionary<string, string> tcxPMSMaidCodeDict;
+        public static Dictionary<SuppProtocols, Dictionary<string, string>> MaidCodeDict;
         public static SuppProtocols CurrentProtocol = SuppProtocols.TCXPMS;
 
         #region DllImport
@@ -179,33 +179,33 @@ namespace telvoTia
                     }
                 }
 
-                //initialize the MadeCodeDictionaries
-                FidelioMadeCodeDict = new Dictionary<string, string>();
-                FidelioMadeCodeDict.Add("1", "roomstat.fidelio.dirtyvacant");
-                FidelioMadeCodeDict.Add("2", "roomstat.fidelio.dirtyoccup");
-                FidelioMadeCodeDict.Add("3", "roomstat.fidelio.cleanvacant");
-                FidelioMadeCodeDict.Add("4", "roomstat.fidelio.cleanoccup");
-                FidelioMadeCodeDict.Add("5", "roomstat.fidelio.inspectedvacant");
-                FidelioMadeCodeDict.Add("6", "roomstat.fidelio.inspectedoccup");
+                //initialize the MaidCodeDictionaries
+                FidelioMaidCodeDict = new Dictionary<string, string>();
+                FidelioMaidCodeDict.Add("1", "roomstat.fidelio.dirtyvacant");
+                FidelioMaidCodeDict.Add("2", "roomstat.fidelio.dirtyoccup");
+                FidelioMaidCodeDict.Add("3", "roomstat.fidelio.cleanvacant");
+                FidelioMaidCodeDict.Add("4", "roomstat.fidelio.cleanoccup");
+                FidelioMaidCodeDict.Add("5", "roomstat.fidelio.inspectedvacant");
+                FidelioMaidCodeDict.Add("6", "roomstat.fidelio.inspectedoccup");
 
-                tcxPMSMadeCodeDict = new Dictionary<string, string>();
-                tcxPMSMadeCodeDict.Add("1", "roomstat.pms.maidpresent");
-                tcxPMSMadeCodeDict.Add("2", "roomstat.pms.clean");
-                tcxPMSMadeCodeDict.Add("3", "roomstat.pms.notclean");
-                tcxPMSMadeCodeDict.Add("4", "roomstat.pms.outofservice");
-                tcxPMSMadeCodeDict.Add("5", "roomstat.pms.tobeinspected");
-                tcxPMSMadeCodeDict.Add("6", "roomstat.pms.occupclean");
-                tcxPMSMadeCodeDict.Add("7", "roomstat.pms.occupnotclean");
-                tcxPMSMadeCodeDict.Add("8", "roomstat.pms.vacantclean");
-                tcxPMSMadeCodeDict.Add("9", "roomstat.pms.vacantnotclean");    
+                tcxPMSMaidCodeDict = new Dictionary<string, string>();
+                tcxPMSMaidCodeDict.Add("1", "roomstat.pms.maidpresent");
+                tcxPMSMaidCodeDict.Add("2", "roomstat.pms.clean");
+                tcxPMSMaidCodeDict.Add("3", "roomstat.pms.notclean");
+                tcxPMSMaidCodeDict.Add("4", "roomstat.pms.outofservice");
+                tcxPMSMaidCodeDict.Add("5", "roomstat.pms.tobeinspected");
+                tcxPMSMaidCodeDict.Add("6", "roomstat.pms.occupclean");
+                tcxPMSMaidCodeDict.Add("7", "roomstat.pms.occupnotclean");
+                tcxPMSMaidCodeDict.Add("8", "roomstat.pms.vacantclean");
+                tcxPMSMaidCodeDict.Add("9", "roomstat.pms.vacantnotclean");    
 
                 // Every protocol gets an entry, even an empty one, so a lookup by CurrentProtocol
                 // finds a dictionary instead of throwing.
-                MadeCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
-                MadeCodeDict.Add(SuppProtocols.Fidelio, FidelioMadeCodeDict);
-                MadeCodeDict.Add(SuppProtocols.TCXPMS, tcxPMSMadeCodeDict);
-                MadeCodeDict.Add(SuppProtocols.LodgicLink, new Dictionary<string, string>());
-                MadeCodeDict.Add(SuppProtocols.None, new Dictionary<string,string>());
+                MaidCodeDict = new Dictionary<SuppProtocols, Dictionary<string, string>>();
+                MaidCodeDict.Add(SuppProtocols.Fidelio, FidelioMaidCodeDict);
+                MaidCodeDict.Add(SuppProtocols.TCXPMS, tcxPMSMaidCodeDict);
+                MaidCodeDict.Add(SuppProtocols.LodgicLink, new Dictionary<string, string>());
+                MaidCodeDict.Add(SuppProtocols.None, new Dictionary<string,string>());
 
             }
             catch (Exception ex)
