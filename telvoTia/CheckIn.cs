@@ -9,7 +9,7 @@ namespace telvoTia {
     /// <summary>
     /// Receives the extension that was just checked in, after all of its settings have been saved.
     /// </summary>
-    public delegate void OkBtnClickDelegate(Extension ex);
+    public delegate void OkBtnClickDelegate(Extension ext);
 
     public class CheckIn : BaseForm {
         private System.ComponentModel.IContainer components = null;
@@ -41,15 +41,15 @@ namespace telvoTia {
                 // Only the first tenant is read, so extensions of any other tenant are never
                 // offered.
                 Tenant tenant = root.GetTenants()[0];
-                Extension[] distinctExts = tenant.GetExtensions();
-                foreach (Extension ex in distinctExts) {
+                Extension[] exts = tenant.GetExtensions();
+                foreach (Extension ext in exts) {
                     // Only extensions that are not checked in are listed, so a guest cannot be put
                     // on an occupied line.
-                    if (!Utilities.IsExtCheckedIn(ex)) {
-                        extComboBox.Items.Add(new GenericComboItem(ex.Number, ex));
+                    if (!Utilities.IsExtCheckedIn(ext)) {
+                        extComboBox.Items.Add(new GenericComboItem(ext.Number, ext));
                         // The extension passed to the constructor is preselected only if it is
                         // still free; otherwise it does not appear in the list.
-                        if (_inputExt != null && _inputExt == ex) {
+                        if (_inputExt != null && _inputExt == ext) {
                             extComboBox.SelectedIndex = extComboBox.Items.Count - 1;
                         }
                     }
@@ -236,22 +236,22 @@ namespace telvoTia {
                     Utilities.SetError(mailTextBox, mailLabel);
                     return;
                 }
-                Extension ex = ((extComboBox.SelectedItem as GenericComboItem).value as Extension);
-                ex.FirstName = fNameTextBox.Text;
-                ex.LastName = lNameTextBox.Text;
+                Extension ext = ((extComboBox.SelectedItem as GenericComboItem).value as Extension);
+                ext.FirstName = fNameTextBox.Text;
+                ext.LastName = lNameTextBox.Text;
                 // Voicemail-to-email with attachment is switched on only when an address is given;
                 // otherwise the extension keeps its current e-mail and voicemail settings.
                 if (mailaddr != string.Empty) {
-                    ex.EmailAddress = mailaddr;
-                    ex.VMEnabled = true;
-                    ex.VMEmailOptions = VMEmailOptionsType.Attachment;
+                    ext.EmailAddress = mailaddr;
+                    ext.VMEnabled = true;
+                    ext.VMEmailOptions = VMEmailOptionsType.Attachment;
                 }
-                ex.OutboundCallerID = callerIdTextBox.Text;
+                ext.OutboundCallerID = callerIdTextBox.Text;
                 // The property is created only once per extension and reused on later check-ins,
                 // so only the latest start time is kept.
-                DNProperty dnProp = ex.GetPropertyByName("STARTTIME");
+                DNProperty dnProp = ext.GetPropertyByName("STARTTIME");
                 if (dnProp == null) {
-                    dnProp = ex.CreateProperty();
+                    dnProp = ext.CreateProperty();
                     dnProp.Description = "Start time for the check in extension";
                     dnProp.Name = "STARTTIME";
                     dnProp.Type = PropertyType.String;
@@ -260,20 +260,20 @@ namespace telvoTia {
                 // server's regional settings are.
                 dnProp.Value = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", Utilities.EnCulture);
                 dnProp.Save();
-                ex.Internal = false;
-                ex.VoiceMailBox = new VMBInformation(0, 0);
-                PhoneSysMainForm.SetCurrProf(ex, System.Configuration.ConfigurationManager.AppSettings["AvProfile"]);
-                ex.UserStatus = UserStatusType.Available;
-                ex.Save();
+                ext.Internal = false;
+                ext.VoiceMailBox = new VMBInformation(0, 0);
+                PhoneSysMainForm.SetCurrProf(ext, System.Configuration.ConfigurationManager.AppSettings["AvProfile"]);
+                ext.UserStatus = UserStatusType.Available;
+                ext.Save();
                 // The folder path is DataFolder\VoiceMail\<extension number>.
-                string DNfolderpath = Path.Combine(Path.Combine(Utilities.DataFolder, Utilities.VoiceMail), ex.Number);
+                string DNfolderpath = Path.Combine(Path.Combine(Utilities.DataFolder, Utilities.VoiceMail), ext.Number);
                 Utilities.DeleteVoiceMails(DNfolderpath);
-                Utilities.GeneratePhoneBook(ex);
+                Utilities.GeneratePhoneBook(ext);
                 // The dialog closes and listeners are told only after every step has succeeded. An
                 // exception skips this, so the dialog stays open for another try.
                 Close();
                 if (OkBtnClick != null)
-                    OkBtnClick(ex);
+                    OkBtnClick(ext);
             } catch (Exception ex) {
                 MessageBox.Show(Language.GetTranslation("An exception occurred ") + GetType().Name + " Error:" + ex.Message, Language.GetTranslation("3CX Interface"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
