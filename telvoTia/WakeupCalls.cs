@@ -75,7 +75,7 @@ namespace telvoTia
             base.OnLoad(e);
         }
 
-        private void srvStatListView_DoubleClick(object sender, System.EventArgs e)
+        private void wakeupCallsListView_DoubleClick(object sender, System.EventArgs e)
         {
         }
 
@@ -223,7 +223,7 @@ namespace telvoTia
             this.wakeupCallsListView.Name = "wakeupCallsListView";
             this.wakeupCallsListView.Size = new System.Drawing.Size(369, 300);
             this.wakeupCallsListView.TabIndex = 0;
-            this.wakeupCallsListView.DoubleClick += new System.EventHandler(this.srvStatListView_DoubleClick);
+            this.wakeupCallsListView.DoubleClick += new System.EventHandler(this.wakeupCallsListView_DoubleClick);
             // 
             // columnHeader1
             // 
