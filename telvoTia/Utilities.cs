@@ -630,7 +630,7 @@ namespace telvoTia
         /// </summary>
         public static string GetConnStr()
         {
-            string iniFilePath = Path.Combine(AppPath, @"Bin\3CXPhoneSystem.ini");
+            string iniFilePath = Path.Combine(AppPath, MainIniFile);
             return "Server=" + Utilities.GetPrivateProfileSectString("ConfService", "DBHost", iniFilePath, string.Empty)
                            + "; Port=" + Utilities.GetPrivateProfileSectString("ConfService", "DBPort", iniFilePath, string.Empty)
                            + "; User Id=" + Utilities.GetPrivateProfileSectString("ConfService", "dbUser", iniFilePath, string.Empty)
