@@ -46,7 +46,7 @@ namespace telvoTia
         /// Counts VisibleChanged events; only the second one triggers DisableControls on the main
         /// form.
         /// </summary>
-        private int _visibleStatus;
+        private int _visibleChanges;
 
 
         protected override void Dispose(bool disposing)
@@ -173,7 +173,7 @@ namespace telvoTia
             _availableStr = Language.GetTranslation("avail_str");
             _awayStr = Language.GetTranslation("away_str");
             _blockedStr = Language.GetTranslation("block_str");
-            _visibleStatus = 0;
+            _visibleChanges = 0;
 
             if (_dispType == NodeType.EmptyRooms)
             {
@@ -299,14 +299,14 @@ namespace telvoTia
 
         private void RoomsCtrl_VisibleChanged(object sender, EventArgs e)
         {
-            if (_visibleStatus == 1 && _mainForm != null)
+            if (_visibleChanges == 1 && _mainForm != null)
             {
                 // Only the second visibility change reaches here, since the counter keeps rising
                 // past 1.
                 _mainForm.DisableControls();
             }
 
-            _visibleStatus++;
+            _visibleChanges++;
         }
 
         #endregion
