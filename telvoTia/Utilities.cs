@@ -632,11 +632,11 @@ namespace telvoTia
         {
             string iniFilePath = Path.Combine(AppPath, MainIniFile);
             return "Server=" + Utilities.GetPrivateProfileSectString("ConfService", "DBHost", iniFilePath, string.Empty)
-                           + "; Port=" + Utilities.GetPrivateProfileSectString("ConfService", "DBPort", iniFilePath, string.Empty)
-                           + "; User Id=" + Utilities.GetPrivateProfileSectString("ConfService", "dbUser", iniFilePath, string.Empty)
-                           + "; Password=" + Utilities.GetPrivateProfileSectString("ConfService", "dbPassword", iniFilePath, string.Empty)
-                           + "; Database=" + Utilities.GetPrivateProfileSectString("ConfService", "DBName", iniFilePath, string.Empty)
-                           + ";";
+                 + "; Port=" + Utilities.GetPrivateProfileSectString("ConfService", "DBPort", iniFilePath, string.Empty)
+                 + "; User Id=" + Utilities.GetPrivateProfileSectString("ConfService", "dbUser", iniFilePath, string.Empty)
+                 + "; Password=" + Utilities.GetPrivateProfileSectString("ConfService", "dbPassword", iniFilePath, string.Empty)
+                 + "; Database=" + Utilities.GetPrivateProfileSectString("ConfService", "DBName", iniFilePath, string.Empty)
+                 + ";";
         }
 
         /// <summary>
