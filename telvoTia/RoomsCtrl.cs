@@ -46,7 +46,7 @@ namespace telvoTia
         /// Counts VisibleChanged events; only the second one triggers DisableControls on the main
         /// form.
         /// </summary>
-        private int _visibleStatus;
+        private int _visibleChanges;
 
 
         protected override void Dispose(bool disposing)
@@ -173,7 +173,7 @@ namespace telvoTia
             _availableStr = Language.GetTranslation("avail_str");
             _awayStr = Language.GetTranslation("away_str");
             _blockedStr = Language.GetTranslation("block_str");
-            _visibleStatus = 0;
+            _visibleChanges = 0;
 
             if (_dispType == NodeType.EmptyRooms)
             {
@@ -247,10 +247,10 @@ namespace telvoTia
                     DNProperty prop = ext.GetPropertyByName("ROOMSTAT");
                     // Falls back to "not specified" when the room has no ROOMSTAT property, the
                     // current protocol has no code table, or the code is unknown.
-                    if (prop != null && Utilities.MadeCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
-                        Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
+                    if (prop != null && Utilities.MaidCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
+                        Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
                     {
-                        lvi.SubItems.Add(Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][prop.Value]));
+                        lvi.SubItems.Add(Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][prop.Value]));
                     }
                     else
                     {
@@ -299,14 +299,14 @@ namespace telvoTia
 
         private void RoomsCtrl_VisibleChanged(object sender, EventArgs e)
         {
-            if (_visibleStatus == 1 && _mainForm != null)
+            if (_visibleChanges == 1 && _mainForm != null)
             {
                 // Only the second visibility change reaches here, since the counter keeps rising
                 // past 1.
                 _mainForm.DisableControls();
             }
 
-            _visibleStatus++;
+            _visibleChanges++;
         }
 
         #endregion
@@ -351,7 +351,7 @@ namespace telvoTia
                     RefreshUserControl(ext, EventType.Insert);
                     return;
                 }
-                bool isMadeCodeListed = false;
+                bool isMaidCodeListed = false;
 
                 bool sortFurther = false;
 
@@ -443,19 +443,19 @@ namespace telvoTia
                 }
 
 
-                var madeCode = ext.GetPropertyByName("ROOMSTAT");
-                if (madeCode != null)
+                var maidCode = ext.GetPropertyByName("ROOMSTAT");
+                if (maidCode != null)
                 {
                     // Unlike OnLoad, this assumes the current protocol has an entry in
-                    // MadeCodeDict; a missing one throws and is logged below.
-                    bool contains = Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(madeCode.Value);
-                    isMadeCodeListed = contains;
+                    // MaidCodeDict; a missing one throws and is logged below.
+                    bool contains = Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(maidCode.Value);
+                    isMaidCodeListed = contains;
                     if (contains && lvi.SubItems.Count > 7)
                     {
-                        lvi.SubItems[7].Text = Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][madeCode.Value]);
+                        lvi.SubItems[7].Text = Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][maidCode.Value]);
                     }
                 }
-                if (madeCode == null || !isMadeCodeListed)
+                if (maidCode == null || !isMaidCodeListed)
                 {
                     if (lvi.SubItems.Count > 7)
                     {
@@ -558,10 +558,10 @@ namespace telvoTia
                     lvi.SubItems.Add(string.Empty);
                 }
                 DNProperty prop = ext.GetPropertyByName("ROOMSTAT");
-                if (prop != null && Utilities.MadeCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
-                    Utilities.MadeCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
+                if (prop != null && Utilities.MaidCodeDict.ContainsKey(Utilities.CurrentProtocol) &&
+                    Utilities.MaidCodeDict[Utilities.CurrentProtocol].ContainsKey(prop.Value))
                 {
-                    lvi.SubItems.Add(Language.GetTranslation(Utilities.MadeCodeDict[Utilities.CurrentProtocol][prop.Value]));
+                    lvi.SubItems.Add(Language.GetTranslation(Utilities.MaidCodeDict[Utilities.CurrentProtocol][prop.Value]));
                 }
                 else
                 {
